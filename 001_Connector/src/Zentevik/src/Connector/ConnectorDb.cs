@@ -1,0 +1,3 @@
+namespace Zentevik.Connector;
+
+public enum MemFieldKind { fkText, fkNumber, fkDate, fkBool }

@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+
+namespace Zentevik.Controls
+{
+    /// <summary>
+    /// Implements an edit control which supports the logical attributes of font and paragraph formatting, as well as embedded OLE objects.
+    /// </summary>
+    /// <remarks>Wrapper class for Microsoft RichTextBox</remarks>
+    public class AcRichEdit : RichTextBox
+    {
+        AcRichStyler FStyler;
+
+        /// <summary>
+        /// Constructs a new <see cref="AcRichEdit"/> object.
+        /// </summary>
+        public AcRichEdit()
+        {
+            this.FStyler = new AcRichStyler(this);
+        }
+
+        /// <summary>
+        /// Gets or sets the text (in RTF format) in the RichEdit control.
+        /// </summary>
+        /// <remarks><see cref="RichTextBox"/> includes the inner workings of <see cref="RichEdit"/>,
+        /// while <see cref="Rtf"/> is the RTF version of the text.
+        /// </remarks>
+        public string Content
+        {
+            get => this.TextLength == 0 ? "" : (this.Rtf ?? "");
+            set
+            {
+                if (value is null)
+                    value = "";
+
+                var contentToLoad = value.TrimStart('\uFEFF', ' ', '\t', '\r', '\n', '\0');
+                if (contentToLoad.StartsWith(@"{\rtf"))
+                {
+                    try { this.Rtf = contentToLoad; return; } // Try to load as standard RTF first
+                    catch (ArgumentException) // Fails for Wide, non-escaped chars
+                    {
+                        try
+                        {
+                            using var stream = new MemoryStream(Encoding.GetEncoding(1252).GetBytes(contentToLoad));
+                            this.LoadFile(stream, RichTextBoxStreamType.RichText);
+                            return;
+                        }
+                        catch (ArgumentException)
+                        {
+                            // This typically happens when the content is not actually RTF but plain text starting with "{"
+                            // We ignore this because the base Text property will be set after this block.
+                        }
+                    }
+                }
+                this.Text = value;
+            }
+        }
+
+        /// <inheritdoc />
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            FStyler = null;
+        }
+
+        /// <inheritdoc />
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            FStyler?.Apply();
+        }
+
+        /// <inheritdoc />
+        protected override void OnEnabledChanged(EventArgs e)
+        {
+            base.OnEnabledChanged(e);
+            FStyler?.Apply();
+        }
+
+        /// <inheritdoc />
+        protected override void OnBackColorChanged(EventArgs e)
+        {
+            base.OnBackColorChanged(e);
+            FStyler?.Apply();
+        }
+
+        /// <inheritdoc />
+        protected override void OnFontChanged(EventArgs e)
+        {
+            base.OnFontChanged(e);
+            FStyler?.Apply();
+        }
+
+        /// <inheritdoc />
+        protected override void WndProc(ref Message m)
+        {
+            if (FStyler == null)
+            {
+                base.WndProc(ref m);
+                return;
+            }
+
+            switch (m.Msg)
+            {
+                case 0x000C:  // WM_SETTEXT
+                case 0x0449:  // EM_STREAMIN
+                    base.WndProc(ref m);
+                    FStyler.Restore();
+                    break;
+
+                case 0x044A:  // EM_STREAMOUT
+                    FStyler.Release();
+                    base.WndProc(ref m);
+                    FStyler.Restore();
+                    break;
+
+                default:
+                    base.WndProc(ref m);
+                    break;
+            }
+        }
+    }
+
+}

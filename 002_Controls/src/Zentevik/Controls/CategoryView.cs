@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace Zentevik.Controls;
+
+public struct AcDBColumn
+{
+    public AcControlOptions FOptions;
+}

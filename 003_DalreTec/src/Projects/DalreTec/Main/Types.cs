@@ -1,0 +1,4 @@
+namespace DalreTec.Main
+{
+	public enum MenuNodeType { ntModule, ntView }
+}

@@ -1,0 +1,5 @@
+namespace DalreTec.Module
+{
+	public enum ErrorNodeType { ntFolder, ntNode }
+	public enum GridViewLayout { gmlDefault, gmlCustom, gmlDialog }
+}

@@ -1,0 +1,4 @@
+namespace DalreTec.Releases
+{
+	public enum ReleaseField { rfId, rfCategory, rfDate, rfDescription, rfRelation, rfSupplierNo, rfCustomerNo, rfCompanyNo, rfCompanyName }
+}

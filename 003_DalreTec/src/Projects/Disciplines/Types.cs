@@ -1,0 +1,4 @@
+namespace DalreTec.Disciplines
+{
+	public enum DisciplineStatus { dsOpen, dsClosed = 2, dsRejected }
+}

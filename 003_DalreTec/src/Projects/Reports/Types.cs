@@ -1,0 +1,4 @@
+namespace DalreTec.Reports
+{
+	public enum ReportFormat { FastReport, Json, Excel }
+}

@@ -1,0 +1,4 @@
+namespace DalreTec.Setup
+{
+	public enum DalretecProgramDataType { dtGroup, dtProgram }
+}

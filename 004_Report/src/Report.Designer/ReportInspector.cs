@@ -1,0 +1,40 @@
+using Zentevik.Controls;
+using System;
+using static Zentevik.Report.ReportUi;
+
+namespace Zentevik.Report
+{
+    public class ReportInspector : TreeGrid
+    {
+        public ReportInspector()
+        {
+            GridType = AcGridType.EditorAccord;
+            NodeDataSize = IntPtr.Size;
+            Options =   TreeGridOptions.CellEditorExpTip |
+											TreeGridOptions.ColumnMove | 
+                      TreeGridOptions.SmoothUpDown |
+                      TreeGridOptions.EnterNavigation |
+                      TreeGridOptions.CursorKeys |
+                      TreeGridOptions.MouseMoveExp;
+
+            AddColumn("Eigenschaft", S(130), 0, AcControlOptions.IsInfo | AcControlOptions.ShowEllipsis);
+            AddColumn("Wert", S(200), 0, AcControlOptions.ShowEllipsis);
+
+            AutoSizeColumn = 1;
+        }
+
+        protected override void OnMouseUp(System.Windows.Forms.MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+
+            if (e.Button == System.Windows.Forms.MouseButtons.Left
+                && !IsEditing()
+                && FocusedNode != null
+                && GetNodeAt(e.X, e.Y) == FocusedNode
+                && GetColumnAt(e.X) == 1)
+            {
+                EditNode(FocusedNode, 1);
+            }
+        }
+    }
+}
