@@ -30,8 +30,6 @@ namespace System.Windows.Forms
 		extension(Control control)
 		{
 			public int DeviceDpi => ScreenDpi;
-
-			public int LogicalToDeviceUnits(int value) => (int)Math.Round(value * ScreenDpi / 96.0);
 		}
 	}
 }

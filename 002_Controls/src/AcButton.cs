@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Drawing.Drawing2D;
+using System.Windows.Forms.VisualStyles;
 
 namespace Zentevik.Controls;
 
@@ -18,6 +19,7 @@ public class AcButton : AcControl, IButtonControl
     private ImageList? FImages;
     private Image? FGlyph;
     private bool FDown;
+    private bool FNatural;
 
     /// <summary>Füllfarbe; wenn gesetzt, wird statt des Standardrahmens flächig mit Rand gezeichnet.</summary>
     public Color? FaceColor
@@ -183,6 +185,18 @@ public class AcButton : AcControl, IButtonControl
         }
     }
 
+    /// <summary>Natürliches Aussehen: Rahmen und Text im Systemstil (ButtonRenderer) statt in den Stilfarben.</summary>
+    [DefaultValue(false)]
+    public bool Natural
+    {
+        get => FNatural;
+        set
+        {
+            FNatural = value;
+            Invalidate();
+        }
+    }
+
     /// <summary>Text horizontal/vertikal zentrieren. true=zentriert (Default).</summary>
     [DefaultValue(true)]
     public bool CenterText { get; set; } = true;
@@ -237,7 +251,15 @@ public class AcButton : AcControl, IButtonControl
     {
         base.OnPaint(e);
         var g = e.Graphics;
-        if (FFaceColor.HasValue)
+        if (FNatural)
+        {
+            var pbs = !Enabled ? PushButtonState.Disabled
+                : State.HasFlag(AcControlState.csPushed) || FDown ? PushButtonState.Pressed
+                : State.HasFlag(AcControlState.csHot) ? PushButtonState.Hot
+                : FIsDefault ? PushButtonState.Default : PushButtonState.Normal;
+            ButtonRenderer.DrawButton(g, ClientRectangle, pbs);
+        }
+        else if (FFaceColor.HasValue)
         {
             using (var b = new SolidBrush(FFaceColor.Value))
                 g.FillRectangle(b, ClientRectangle);
@@ -326,7 +348,8 @@ public class AcButton : AcControl, IButtonControl
         {
             if (CenterText)
             {
-                var clr = Enabled ? CoreColor(AcColorType.ctText) : AcStyle.StyleColor(SystemColors.GrayText);
+                var clr = FNatural ? (Enabled ? SystemColors.ControlText : SystemColors.GrayText)
+                    : Enabled ? CoreColor(AcColorType.ctText) : AcStyle.StyleColor(SystemColors.GrayText);
                 if (State.HasFlag(AcControlState.csPushed))
                     textRect.Offset(1, 1);
                 TextRenderer.DrawText(g, Text, Font, textRect, clr,

@@ -10,8 +10,8 @@ public class AcCheckList : AcPanel {
   public AcCheckList() {
     AutoScroll = true;
     BorderStyle = BorderStyle.FixedSingle;
-    BackColor = AcTheme.Window;
-    ForeColor = AcTheme.WindowText;
+    BackColor = AcStyle.GetColor(AcColorType.ctWindow);
+    ForeColor = AcStyle.GetColor(AcColorType.ctText);
   }
 
   public int Count { get { return FBoxes.Count; } }

@@ -56,8 +56,10 @@ public class AcComboBox : AcDropEdit {
     TextRenderer.DrawText(e.Graphics, DisplayText(e.Index), e.Font, new Point(x, bounds.Top + ((bounds.Height - textH) / 2)), e.ForeColor, TextFormatFlags.NoPadding);
   }
 
-  [DllImport("user32.dll")]
-  private static extern bool PostMessage(nint hWnd, int msg, nint wParam, nint lParam);
+  // Posted to the control's own message loop: BeginInvoke works where user32 PostMessage is missing (Mono).
+  private void PostMessage(nint hWnd, int msg, nint wParam, nint lParam) {
+    BeginInvoke(new Action(() => { var m = Message.Create(hWnd, msg, wParam, lParam); WndProc(ref m); }));
+  }
   public AcComboBox() {
     FInputEnabled = false;
     FDropIndex = -1;

@@ -82,8 +82,8 @@ public class AcDBGrid : DataGridView
         }
     }
 
-    public AcDBGridColumn AddColumn(string ACaption, string AFieldName, int AWidth, string AListSql,
-        HorizontalAlignment AAlign, AcControlOptions AOptions)
+    public AcDBGridColumn AddColumn(string ACaption, string AFieldName, int AWidth, string AListSql = "",
+        HorizontalAlignment AAlign = HorizontalAlignment.Left, AcControlOptions AOptions = AcControlOptions.None)
     {
         var AColumn = new AcDBGridColumn
         {

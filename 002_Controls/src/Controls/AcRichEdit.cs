@@ -123,4 +123,61 @@ namespace Zentevik.Controls
         }
     }
 
+    /// <summary>
+    /// Colours of an <see cref="AcRichEdit"/> while the edit colours of the style are active
+    /// (<see cref="AcStyleColors.Active"/>): back and text colour of the control, and the text
+    /// colour of its content, which is set back to the standard colour while the RTF is read out.
+    /// </summary>
+    public class AcRichStyler
+    {
+        private readonly AcRichEdit FOwner;
+        private bool FColored;
+
+        public AcRichStyler(AcRichEdit owner)
+        {
+            FOwner = owner;
+        }
+
+        /// <summary>Control colours by the enabled state; the content follows.</summary>
+        public void Apply()
+        {
+            if (!AcStyleColors.Active)
+                return;
+            var back = FOwner.Enabled ? AcStyleColors.Edit : AcStyleColors.EditDisabled;
+            var text = FOwner.Enabled ? AcStyleColors.EditText : AcStyleColors.EditTextDisabled;
+            if (FOwner.BackColor != back)
+                FOwner.BackColor = back;
+            if (FOwner.ForeColor != text)
+                FOwner.ForeColor = text;
+            Restore();
+        }
+
+        /// <summary>Content in the style's text colour (after new text or RTF came in).</summary>
+        public void Restore()
+        {
+            if (AcStyleColors.Active && FOwner.IsHandleCreated)
+            {
+                Paint(FOwner.ForeColor);
+                FColored = true;
+            }
+        }
+
+        /// <summary>Content back in the standard text colour, so the RTF read out carries no style colour.</summary>
+        public void Release()
+        {
+            if (FColored && FOwner.IsHandleCreated)
+            {
+                Paint(SystemColors.WindowText);
+                FColored = false;
+            }
+        }
+
+        private void Paint(Color color)
+        {
+            int start = FOwner.SelectionStart, length = FOwner.SelectionLength;
+            FOwner.SelectAll();
+            FOwner.SelectionColor = color;
+            FOwner.Select(start, length);
+        }
+    }
 }

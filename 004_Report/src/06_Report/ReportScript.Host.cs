@@ -553,6 +553,46 @@ internal class ReportScriptHost : IReportScriptHost
 			return index;
 		}
 	}
+	/* Calling a function on a parameter input, a data set or an image. A data
+	 * set is kept for Restore before it is opened or closed; an image loads
+	 * its file into the copy for the output, as SetMember does. */
+	public object CallMethod(object AObject, string AName, object[] AArguments)
+	{
+		string what = AName.ToLowerInvariant();
+		if(AObject is ReportParameter input)
+			return CallInput(input, what, AArguments);
+		if(AObject is ReportDataSet ds && (what == "open" || what == "close" || what == "refresh"))
+		{
+			if(AArguments.Length > 0)
+				throw new EReportScript($"{AName}() hat keine Argumente", 0, 0);
+			Keep(ds);
+			if(what != "open")
+				ds.Close();
+			if(what != "close")
+				ds.Active = true;
+			return null;
+		}
+		if(AObject is ReportImage image && what == "loadfromfile")
+		{
+			if(AArguments.Length != 1 || AArguments[0] is not string AFile)
+				throw new EReportScript("LoadFromFile erwartet einen Dateinamen", 0, 0);
+			if(!FItems.TryGetValue(image, out ReportItem changed))
+			{
+				changed = image.CloneForOutput();
+				FItems[image] = changed;
+			}
+			try
+			{
+				((ReportImage)changed).LoadFromFile(AFile);
+			}
+			catch(Exception E) when(E is System.IO.IOException || E is UnauthorizedAccessException || E is ArgumentException || E is NotSupportedException)
+			{
+				throw new EReportScript($"Das Bild \"{AFile}\" lässt sich nicht laden: {E.Message}", 0, 0);
+			}
+			return null;
+		}
+		throw new EReportScript($"Die Funktion \"{AName}\" gibt es hier nicht", 0, 0);
+	}
 	/* What a script may read from a parameter input. */
 	private bool GetInput(ReportParameter AInput, string AName, out object AValue)
 	{
@@ -584,7 +624,7 @@ internal class ReportScriptHost : IReportScriptHost
 				AValue = (decimal)AInput.Choices().Count;
 				return true;
 			case "itemindex":
-				AValue = (decimal)AInput.Choices().FindIndex(C => C.Key == AInput.Value);
+				AValue = (decimal)AInput.Choices().FindIndex(C => C.Value == AInput.Value);
 				return true;
 			default:
 				return false;
@@ -623,7 +663,7 @@ internal class ReportScriptHost : IReportScriptHost
 			{
 				var choices = AInput.Choices();
 				int index = AValue is decimal ? (int)(decimal)AValue : -1;
-				AInput.Value = index >= 0 && index < choices.Count ? choices[index].Key : "";
+				AInput.Value = index >= 0 && index < choices.Count ? choices[index].Value : "";
 				return;
 			}
 			default:
@@ -654,7 +694,7 @@ internal class ReportScriptHost : IReportScriptHost
 			if(AOn)
 				Values.Add(AKey);
 			/* in order of the list */
-			AInput.Value = String.Join("\n", Choices.Select(C => C.Key).Where(Values.Contains));
+			AInput.Value = String.Join("\n", Choices.Select(C => C.Value).Where(Values.Contains));
 		}
 		switch(AName)
 		{
@@ -662,14 +702,14 @@ internal class ReportScriptHost : IReportScriptHost
 				return Choices[Index(0)].Text;
 			case "checked":
 				return AInput.Kind == ParameterKind.pkList
-					? Values.Contains(Choices[Index(0)].Key)
-					: AInput.Value == Choices[Index(0)].Key;
+					? Values.Contains(Choices[Index(0)].Value)
+					: AInput.Value == Choices[Index(0)].Value;
 			case "check":
-				Mark(Choices[Index(0)].Key, A.Length > 1 && ReportScript.Truth(A[1]));
+				Mark(Choices[Index(0)].Value, A.Length > 1 && ReportScript.Truth(A[1]));
 				return null;
 			/* Selects all choices, or none. */
 			case "all":
-				AInput.Value = A.Length > 0 && ReportScript.Truth(A[0]) ? String.Join("\n", Choices.Select(C => C.Key)) : "";
+				AInput.Value = A.Length > 0 && ReportScript.Truth(A[0]) ? String.Join("\n", Choices.Select(C => C.Value)) : "";
 				return null;
 			/* Adds an entry to the choices at run time and returns its index. */
 			case "add":

@@ -77,7 +77,7 @@ public class ReportParameters:ReportInspector
 
     private void GridInspect(TreeGrid Sender,int Column,ref DX_DisplayFormat Format,ref bool UseList)
     {
-        Format = DX_DisplayFormat.Memo;
+        Format = DX_DisplayFormat.dfText;
         UseList=false;
     }    
 

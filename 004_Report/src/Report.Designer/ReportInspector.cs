@@ -8,17 +8,12 @@ namespace Zentevik.Report
     {
         public ReportInspector()
         {
-            GridType = AcGridType.EditorAccord;
+            GridType = AcGridType.gtInspector;
             NodeDataSize = IntPtr.Size;
-            Options =   TreeGridOptions.CellEditorExpTip |
-											TreeGridOptions.ColumnMove | 
-                      TreeGridOptions.SmoothUpDown |
-                      TreeGridOptions.EnterNavigation |
-                      TreeGridOptions.CursorKeys |
-                      TreeGridOptions.MouseMoveExp;
+            Options =   TreeGridOptions.toEdit;
 
-            AddColumn("Eigenschaft", S(130), 0, AcControlOptions.IsInfo | AcControlOptions.ShowEllipsis);
-            AddColumn("Wert", S(200), 0, AcControlOptions.ShowEllipsis);
+            AddColumn("Eigenschaft", S(130), 0, AcControlOptions.coReadOnly);
+            AddColumn("Wert", S(200), 0, AcControlOptions.None);
 
             AutoSizeColumn = 1;
         }

@@ -206,7 +206,7 @@ public class ReportCodeEdit : AcRichEdit
       if (XPointer == IntPtr.Zero)
         return;
       var XID = new Guid("8CC497C0-A1DF-11CE-8098-00AA0047BE5D"); // ITextDocument
-      if (Marshal.QueryInterface(XPointer, in XID, out var XDocumentPointer) != 0)
+      if (Marshal.QueryInterface(XPointer, ref XID, out var XDocumentPointer) != 0)
         return;
       try
       {
@@ -220,6 +220,8 @@ public class ReportCodeEdit : AcRichEdit
     }
     catch (COMException) { }
     catch (InvalidCastException) { }
+    catch (DllNotFoundException) { }        // kein user32/OLE (Linux)
+    catch (EntryPointNotFoundException) { }
     finally
     {
       if (XDocument is not null)

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.Common;
 using Zentevik.Controls;
-using Connector;
 namespace Zentevik.Report;
 
 public class ReportInputs : AcPanel

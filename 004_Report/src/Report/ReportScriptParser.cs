@@ -709,7 +709,7 @@ internal class ScriptParser
 				}
 
 				FPos++;
-				ScriptNode part = New(key.Kind == ScriptNodeKind.nkName ? ScriptNodeKind.nkFunction : ScriptNodeKind.nkMethod, item);
+				ScriptNode part = New(key.Kind == ScriptNodeKind.nkName ? ScriptNodeKind.nkCall : ScriptNodeKind.nkMethod, item);
 
 				if (key.Kind == ScriptNodeKind.nkMember)
 				{

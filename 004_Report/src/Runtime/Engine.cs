@@ -435,7 +435,7 @@ namespace Zentevik.Report
     {
       object LValue = ReportDataConst.Unassigned;
       for (int I = 0; I < FParameters.Count; I++)
-        if (ReportUtils.SameText(FParameters[I].Name, AName) && FParameters[I].Use == ParameterUse.puConnection)
+        if (ReportUtils.SameText(FParameters[I].Name, AName) && FParameters[I].Use == ParameterUse.puQuery)
         {
           if (FParameters[I].Kind == ParameterKind.pkList) return FParameters[I].Values;
           if (FParameters[I].Kind == ParameterKind.pkCheck)

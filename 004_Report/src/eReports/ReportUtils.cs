@@ -49,9 +49,39 @@ namespace Zentevik.Report
             if (Start < AText.Length) Result.Add(AText.Substring(Start));
             return Result;
         }
-        public static bool SameText(string A, string B)
+        public static bool SameText(this string A, string B)
         {
             return string.Equals(A, B, StringComparison.CurrentCultureIgnoreCase);
+        }
+        /*
+         * Ein Wert als Zahl: Zahlentypen direkt, Text mit Punkt oder im Format
+         * der Ländereinstellung ("1,5"). Leer, null und anderes ergibt false.
+         */
+        public static bool ToNumber(object AValue, out decimal ANumber)
+        {
+            ANumber = 0;
+            switch (AValue)
+            {
+                case decimal D:
+                    ANumber = D;
+                    return true;
+                case sbyte or byte or short or ushort or int or uint or long or ulong or float or double:
+                    try
+                    {
+                        ANumber = Convert.ToDecimal(AValue, System.Globalization.CultureInfo.InvariantCulture);
+                        return true;
+                    }
+                    catch (OverflowException)   // auch NaN und Unendlich
+                    {
+                        return false;
+                    }
+                case string S:
+                    S = S.Trim();
+                    return S != "" && (decimal.TryParse(S, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ANumber)
+                        || decimal.TryParse(S, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out ANumber));
+                default:
+                    return false;
+            }
         }
     }
 }

@@ -136,7 +136,7 @@ namespace Zentevik.Controls
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            if (e.KeyChar >= (char)32 && ItemKind == AcItemKind.ikText &&
+            if (e.KeyChar >= (char)32 && ItemKind == ItemKind.ikDefault &&
                 FDataLink.Field != null && !FDataLink.Field.IsValidChar(e.KeyChar))
             {
                 System.Media.SystemSounds.Beep.Play();

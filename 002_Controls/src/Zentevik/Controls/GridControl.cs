@@ -4,9 +4,6 @@ namespace Zentevik.Controls;
 
 #region Core
 
-/// <summary>Art des Diagramms</summary>
-public enum AcChartKind { ckLine, ckBar, ckPie }
-
 /// <summary>Datentyp eines Feldes</summary>
 public enum AcFieldType { ftUnknown, ftString, ftInteger, ftFloat, ftBoolean, ftDate, ftDateTime }
 #endregion

@@ -61,11 +61,11 @@ public class AcDBEdit : AcEdit
 	}
 
 	// The edit's own read-only mode. TextBox.ReadOnly is hidden by the data link's
-	// ReadOnly, so the edit mode is set through EM_SETREADONLY.
+	// ReadOnly, so the edit mode is set through base.ReadOnly.
 	private void SetEditReadOnly(bool readOnly)
 	{
 		if (IsHandleCreated)
-			SendMessage(Handle, EM_SETREADONLY, readOnly ? (System.IntPtr) 1 : (System.IntPtr) 0, System.IntPtr.Zero);
+			base.ReadOnly = readOnly;
 	}
 
 	protected override void OnHandleCreated(System.EventArgs e)

@@ -181,13 +181,12 @@ public class AcDropEdit : TextBox
 	protected virtual void ResolveText() {}
 
 	// Edit-part access for derived types, and the right margin kept free for the button.
-	protected bool EditReadOnly => IsHandleCreated &&
-		(GetWindowLong(Handle, GWL_STYLE) & ES_READONLY) != 0;
+	protected bool EditReadOnly => IsHandleCreated && base.ReadOnly;
 
 	protected void SetEditReadOnly(bool readOnly)
 	{
 		if (IsHandleCreated)
-			SendMessage(Handle, EM_SETREADONLY, readOnly ? (System.IntPtr) 1 : (System.IntPtr) 0, System.IntPtr.Zero);
+			base.ReadOnly = readOnly;
 	}
 
 	protected void UpdateButton()
@@ -214,5 +213,46 @@ public class AcDropEdit : TextBox
 		base.OnSizeChanged(e);
 		// Height can change without any handle creation message.
 		UpdateButton();
+	}
+}
+
+// Borderless drop-down window of AcDropEdit, AcComboBox and AcDatePicker: shown below
+// (or, without room, above) its anchor, closed by HidePopup or when it loses focus.
+
+public class AcPopupForm : Form
+{
+	public AcPopupForm()
+	{
+		FormBorderStyle = FormBorderStyle.None;
+		StartPosition = FormStartPosition.Manual;
+		ShowInTaskbar = false;
+		KeyPreview = true;
+		BackColor = AcStyle.StyleColor(SystemColors.Window);
+	}
+
+	/// <summary>Form that owns the popup while it is open.</summary>
+	public Form PopupParent { get; set; }
+
+	/// <summary>Environment.TickCount when the popup was last closed.</summary>
+	public int ClosedAt { get; private set; }
+
+	public void ShowAt(Control anchor, int width, int height)
+	{
+		Rectangle below = anchor.RectangleToScreen(anchor.ClientRectangle);
+		Rectangle area = Screen.FromControl(anchor).WorkingArea;
+		int left = Math.Max(area.Left, Math.Min(below.Left, area.Right - width));
+		int top = below.Bottom + height <= area.Bottom ? below.Bottom : Math.Max(area.Top, below.Top - height);
+		Owner = PopupParent;
+		SetBounds(left, top, width, height);
+		if (!Visible)
+			Show();
+		Activate();
+	}
+
+	public void HidePopup()
+	{
+		ClosedAt = Environment.TickCount;
+		if (Visible)
+			Hide();
 	}
 }

@@ -19,46 +19,22 @@ namespace Zentevik.Report
     private int FImageCount = 0;
     private string FPageObjects = "";
     private int FPageCount = 0;
-    [DllImport("gdi32.dll")]
-    private static extern IntPtr CreateCompatibleDC(IntPtr hdc);
-    [DllImport("gdi32.dll")]
-    private static extern bool DeleteDC(IntPtr hdc);
-    [DllImport("gdi32.dll")]
-    private static extern IntPtr SelectObject(IntPtr hdc, IntPtr h);
-    [DllImport("gdi32.dll")]
-    private static extern bool DeleteObject(IntPtr h);
-    [DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
-    private static extern IntPtr CreateFontW(int h, int w, int esc, int ori, int weight, uint italic, uint underline, uint strike, uint charset, uint outPrec, uint clipPrec, uint quality, uint pitchFam, string face);
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-    private struct TEXTMETRICW
-    {
-      public int tmHeight, tmAscent, tmDescent, tmInternalLeading, tmExternalLeading, tmAveCharWidth, tmMaxCharWidth, tmWeight, tmOverhang;
-      public int tmDigitizedAspectX, tmDigitizedAspectY;
-      public char tmFirstChar, tmLastChar, tmDefaultChar, tmBreakChar;
-      public byte tmItalic, tmUnderlined, tmStruckOut, tmPitchAndFamily, tmCharSet;
-    }
-
-    [DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
-    private static extern bool GetTextMetricsW(IntPtr hdc, out TEXTMETRICW tm);
-    [DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
-    private static extern uint GetOutlineTextMetricsW(IntPtr hdc, uint cb, IntPtr lpotm);
-    [DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
-    private static extern bool GetCharWidth32W(IntPtr hdc, uint first, uint last, out int width);
-    [DllImport("gdi32.dll")]
-    private static extern uint GetFontData(IntPtr hdc, uint table, uint offset, byte[] buffer, uint size);
-
     private const double PT = 72.0 / 25.4;
     private const int MAX_PIXELS = 40000000;
-    private const uint TAG_TTCF = 0x66637474;
-    private const uint TAG_OS2 = 0x324F534F;
-    private const uint GDI_ERROR = 0xFFFFFFFF;
+    /* Tabellen-Kennungen der TrueType-Datei (big-endian) */
+    private const uint TAG_TTCF = 0x74746366;
+    private const uint TAG_OTTO = 0x4F54544F;
+    private const uint TAG_OS2 = 0x4F532F32;
+    private const uint TAG_HEAD = 0x68656164;
+    private const uint TAG_HHEA = 0x68686561;
+    private const uint TAG_HMTX = 0x686D7478;
+    private const uint TAG_CMAP = 0x636D6170;
+    private const uint TAG_POST = 0x706F7374;
     private static readonly System.Globalization.CultureInfo Neutral = System.Globalization.CultureInfo.InvariantCulture;
     private static readonly string AnsiChars;
 
     static ReportExporterPdf()
     {
-      /* .NET Core kennt ANSI-Kodepunkte (Windows-1252) von Hause nicht */
-      Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
       byte[] ABytes = new byte[256];
       for (int I = 0; I <= 255; I++) ABytes[I] = (byte) I;
       AnsiChars = Encoding.GetEncoding(1252).GetString(ABytes);
@@ -251,85 +227,214 @@ namespace Zentevik.Report
       else if (AFont.Italic)
         AFont.BaseName += ",Italic";
 
-      /* Metrik aus GDI (Units je em = 1000) */
-      IntPtr AContext = CreateCompatibleDC(IntPtr.Zero);
-      IntPtr ARawFont_ = CreateFontW(0 - 1000, 0, 0, 0, AFont.Bold ? 700 : 400, (uint) (AFont.Italic ? 1 : 0), 0, 0, 1, 4, 0, 4, 0, AName);
-      IntPtr APrevious = SelectObject(AContext, ARawFont_);
+      /* Metrik aus der TrueType-Datei (über fontconfig), sonst aus System.Drawing (Units je em = 1000) */
+      byte[] AFile = FontFile(AName, AFont.Bold, AFont.Italic);
+
+      if ((AFile == null) || !ReadTrueType(AFont, AFile))
+        ReadMetrics(AFont, AName, AStyle);
+
+      return AFont;
+    }
+
+    /// <summary>Inhalt der Schriftdatei, die fontconfig (fc-match) für Name und Stil wählt; null ohne fontconfig oder Datei.</summary>
+    private static byte[] FontFile(string AName, bool ABold, bool AItalic)
+    {
+      string APattern = AName.Replace("\\", "").Replace("\"", "").Replace("-", "\\-").Replace(":", "\\:") + (ABold ? ":bold" : "") + (AItalic ? ":italic" : "");
+      string AFileName;
 
       try
       {
-        TEXTMETRICW ATemp;
-        GetTextMetricsW(AContext, out ATemp);
-        AFont.Ascent = ATemp.tmAscent;
-        AFont.Descent = ATemp.tmDescent;
-        AFont.LineHeight = ATemp.tmHeight;
-        AFont.FixedPitch = (ATemp.tmPitchAndFamily & 1) == 0;
-        AFont.CapHeight = ATemp.tmAscent;
-        AFont.UnderPos = 0 - ATemp.tmDescent / 2;
-        AFont.UnderSize = 50;
-        AFont.BoxLeft = 0;
-        AFont.BoxTop = 0 - ATemp.tmDescent;
-        AFont.BoxRight = ATemp.tmMaxCharWidth;
-        AFont.BoxBottom = ATemp.tmAscent;
-
-        uint ASize = GetOutlineTextMetricsW(AContext, 0, IntPtr.Zero);
-
-        if (ASize > 0)
+        var AInfo = new System.Diagnostics.ProcessStartInfo("fc-match", "-f \"%{file}\" \"" + APattern + "\"")
         {
-          IntPtr ABuffer = Marshal.AllocHGlobal((int) ASize);
+          UseShellExecute = false,
+          RedirectStandardOutput = true,
+          CreateNoWindow = true
+        };
 
-          try
-          {
-            GetOutlineTextMetricsW(AContext, ASize, ABuffer);
-            AFont.BoxLeft = Marshal.ReadInt32(ABuffer, 120);
-            AFont.BoxTop = Marshal.ReadInt32(ABuffer, 124);
-            AFont.BoxRight = Marshal.ReadInt32(ABuffer, 128);
-            AFont.BoxBottom = Marshal.ReadInt32(ABuffer, 132);
-            AFont.CapHeight = Marshal.ReadInt32(ABuffer, 112);
-            AFont.ItalicAngle = Marshal.ReadInt32(ABuffer, 92) / 10;
-            AFont.UnderPos = Marshal.ReadInt32(ABuffer, 196);
-            AFont.UnderSize = Math.Max(1, Marshal.ReadInt32(ABuffer, 192));
-          }
-          finally
-          {
-            Marshal.FreeHGlobal(ABuffer);
-          }
+        using (var AProcess = System.Diagnostics.Process.Start(AInfo))
+        {
+          AFileName = AProcess.StandardOutput.ReadToEnd().Trim();
+          AProcess.WaitForExit();
         }
+
+        return ((AFileName != "") && System.IO.File.Exists(AFileName)) ? System.IO.File.ReadAllBytes(AFileName) : null;
+      }
+      catch (Exception)
+      {
+        /* Kein fontconfig (Windows) oder Datei nicht lesbar */
+        return null;
+      }
+    }
+
+    private static int U16(byte[] F, int P) => (F[P] << 8) | F[P + 1];
+
+    private static int S16(byte[] F, int P) => (short) U16(F, P);
+
+    private static uint U32(byte[] F, int P) => ((uint) F[P] << 24) | ((uint) F[P + 1] << 16) | ((uint) F[P + 2] << 8) | F[P + 3];
+
+    /// <summary>Glyphe eines Zeichens aus einer cmap-Tabelle im Format 4 (0 = fehlt).</summary>
+    private static int Glyph(byte[] F, int ATable, char AChar)
+    {
+      int ASegments = U16(F, ATable + 6);
+      int AEnds = ATable + 14;
+      int AStarts = AEnds + ASegments + 2;
+      int ADeltas = AStarts + ASegments;
+      int ARanges = ADeltas + ASegments;
+
+      for (int I = 0; I < ASegments; I += 2)
+      {
+        if (AChar > U16(F, AEnds + I))
+          continue;
+
+        int AStart = U16(F, AStarts + I);
+
+        if (AChar < AStart)
+          return 0;
+
+        int ADelta = U16(F, ADeltas + I);
+        int ARange = U16(F, ARanges + I);
+
+        if (ARange == 0)
+          return (AChar + ADelta) & 0xFFFF;
+
+        int AGlyph = U16(F, ARanges + I + ARange + 2 * (AChar - AStart));
+        return (AGlyph == 0) ? 0 : ((AGlyph + ADelta) & 0xFFFF);
+      }
+
+      return 0;
+    }
+
+    /// <summary>Metrik, Breiten und (falls gewünscht und erlaubt) Einbettung aus einer TrueType-Datei; falsch, wenn sie nicht lesbar ist.</summary>
+    private bool ReadTrueType(PdfFont AFont, byte[] F)
+    {
+      try
+      {
+        /* Tabellenverzeichnis (bei einer Sammlung das der ersten Schrift) */
+        uint AVersion = U32(F, 0);
+        bool ACollection = AVersion == TAG_TTCF;
+        int ADirectory = ACollection ? (int) U32(F, 12) : 0;
+
+        if (ACollection)
+          AVersion = U32(F, ADirectory);
+
+        Dictionary<uint, int> ATables = new Dictionary<uint, int>();
+
+        for (int I = 0; I < U16(F, ADirectory + 4); I++)
+          ATables[U32(F, ADirectory + 12 + I * 16)] = (int) U32(F, ADirectory + 12 + I * 16 + 8);
+
+        int AHead = ATables[TAG_HEAD];
+        int AHhea = ATables[TAG_HHEA];
+        int AHmtx = ATables[TAG_HMTX];
+        int ACmap = ATables[TAG_CMAP];
+        double AScale = 1000.0 / U16(F, AHead + 18);
+        int Scaled(int AValue) => (int) Math.Round(AValue * AScale);
+
+        AFont.BoxLeft = Scaled(S16(F, AHead + 36));
+        AFont.BoxBottom = Scaled(S16(F, AHead + 38));
+        AFont.BoxRight = Scaled(S16(F, AHead + 40));
+        AFont.BoxTop = Scaled(S16(F, AHead + 42));
+
+        /* Zeilenmaße wie GDI: usWinAscent/usWinDescent aus OS/2, sonst hhea */
+        AFont.Ascent = Scaled(S16(F, AHhea + 4));
+        AFont.Descent = 0 - Scaled(S16(F, AHhea + 6));
+        AFont.CapHeight = AFont.Ascent;
+        bool AEmbeddable = true;
+
+        if (ATables.TryGetValue(TAG_OS2, out int AOs2))
+        {
+          AFont.Ascent = Scaled(U16(F, AOs2 + 74));
+          AFont.Descent = Scaled(U16(F, AOs2 + 76));
+
+          if (U16(F, AOs2) >= 2)
+            AFont.CapHeight = Scaled(S16(F, AOs2 + 88));
+
+          /* fsType: 2 = eingeschränkte Lizenz, keine Einbettung */
+          AEmbeddable = (F[AOs2 + 9] & 0xF) != 2;
+        }
+
+        AFont.LineHeight = AFont.Ascent + AFont.Descent;
+        AFont.ItalicAngle = 0;
+        AFont.UnderPos = 0 - AFont.Descent / 2;
+        AFont.UnderSize = 50;
+        AFont.FixedPitch = false;
+
+        if (ATables.TryGetValue(TAG_POST, out int APost))
+        {
+          AFont.ItalicAngle = (int) Math.Round((int) U32(F, APost + 4) / 65536.0);
+          AFont.UnderPos = Scaled(S16(F, APost + 8));
+          AFont.UnderSize = Math.Max(1, Scaled(S16(F, APost + 10)));
+          AFont.FixedPitch = U32(F, APost + 12) != 0;
+        }
+
+        /* Breiten über die Unicode-Zuordnung (cmap Format 4) */
+        int ASubtable = -1;
+
+        for (int I = 0; (I < U16(F, ACmap + 2)) && (ASubtable < 0); I++)
+        {
+          int APlatform = U16(F, ACmap + 4 + I * 8);
+          int AEncoding = U16(F, ACmap + 4 + I * 8 + 2);
+          int AOffset = ACmap + (int) U32(F, ACmap + 4 + I * 8 + 4);
+
+          if (((APlatform == 0) || ((APlatform == 3) && (AEncoding == 1))) && (U16(F, AOffset) == 4))
+            ASubtable = AOffset;
+        }
+
+        if (ASubtable < 0)
+          return false;
+
+        int AMetrics = U16(F, AHhea + 34);
+
+        for (int AChar = 32; AChar <= 255; AChar++)
+          AFont.Widths[AChar] = Scaled(U16(F, AHmtx + 4 * Math.Min(Glyph(F, ASubtable, AnsiChars[AChar]), AMetrics - 1)));
+
+        /* TrueType-Schrift einbetten (keine Sammlung, keine CFF-Umrisse, Einbettung erlaubt) */
+        if (FEmbedFonts && !ACollection && (AVersion != TAG_OTTO) && AEmbeddable)
+          AFont.Data = F;
+
+        return true;
+      }
+      catch (Exception)
+      {
+        /* Keine TrueType-Datei (z. B. Type 1) oder beschädigt */
+        return false;
+      }
+    }
+
+    /// <summary>Metrik und Breiten über System.Drawing, wenn keine Schriftdatei zu lesen ist (ohne Einbettung).</summary>
+    private static void ReadMetrics(PdfFont AFont, string AName, FontStyle AStyle)
+    {
+      FontStyle AShape = AStyle & (FontStyle.Bold | FontStyle.Italic);
+
+      using (System.Drawing.Font AMeasure = new System.Drawing.Font(AName, 1000, AShape, GraphicsUnit.Pixel))
+      using (Bitmap ABitmap = new Bitmap(1, 1))
+      using (Graphics AGraphic = Graphics.FromImage(ABitmap))
+      using (StringFormat AFormat = new StringFormat(StringFormat.GenericTypographic))
+      {
+        FontFamily AFamily = AMeasure.FontFamily;
+        double AScale = 1000.0 / AFamily.GetEmHeight(AShape);
+        AFont.Ascent = (int) Math.Round(AFamily.GetCellAscent(AShape) * AScale);
+        AFont.Descent = (int) Math.Round(AFamily.GetCellDescent(AShape) * AScale);
+        AFont.LineHeight = AFont.Ascent + AFont.Descent;
+        AFont.CapHeight = AFont.Ascent;
+        AFont.ItalicAngle = 0;
+        AFont.UnderPos = 0 - AFont.Descent / 2;
+        AFont.UnderSize = 50;
+        AFont.Data = new byte[0];
+        AFormat.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+        int AMaximum = 0;
 
         for (int AChar = 32; AChar <= 255; AChar++)
         {
-          int AWidth;
-          GetCharWidth32W(AContext, AnsiChars[AChar], AnsiChars[AChar], out AWidth);
-          AFont.Widths[AChar] = AWidth;
+          AFont.Widths[AChar] = (int) Math.Round(AGraphic.MeasureString(AnsiChars[AChar].ToString(), AMeasure, PointF.Empty, AFormat).Width);
+          AMaximum = Math.Max(AMaximum, AFont.Widths[AChar]);
         }
 
-        /* TrueType-Schrift einbetten (keine Sammlung, Einbettung erlaubt) */
-        if (FEmbedFonts && GetFontData(AContext, TAG_TTCF, 0, null, 0) == GDI_ERROR)
-        {
-          byte[] ATags = new byte[2];
-
-          if ((GetFontData(AContext, TAG_OS2, 8, ATags, 2) != GDI_ERROR) && ((ATags[1] & 0xF) != 2))
-          {
-            uint AFileSize = GetFontData(AContext, 0, 0, null, 0);
-
-            if ((AFileSize != GDI_ERROR) && (AFileSize > 0))
-            {
-              AFont.Data = new byte[(int) AFileSize];
-
-              if (GetFontData(AContext, 0, 0, AFont.Data, AFileSize) == GDI_ERROR)
-                AFont.Data = new byte[0];
-            }
-          }
-        }
+        AFont.FixedPitch = AFont.Widths['i'] == AFont.Widths['W'];
+        AFont.BoxLeft = 0;
+        AFont.BoxBottom = 0 - AFont.Descent;
+        AFont.BoxRight = AMaximum;
+        AFont.BoxTop = AFont.Ascent;
       }
-      finally
-      {
-        SelectObject(AContext, APrevious);
-        DeleteObject(ARawFont_);
-        DeleteDC(AContext);
-      }
-
-      return AFont;
     }
 
     /// <summary>Text mit Umbruch und Ausrichtung/Textblock-Ausrichtung setzen.</summary>
@@ -424,7 +529,7 @@ namespace Zentevik.Report
 
     private void WriteCode(StringBuilder B, ReportScancode ACode, string AValue, double X, double Y, double W, double H)
     {
-      ScancodeKind[] AKind_ = { ScancodeKind.sckBarcode128, ScancodeKind.sckDataMatrix, ScancodeKind.sckQRCode };
+      ScancodeKind[] AKind_ = { ScancodeKind.scBar, ScancodeKind.scQR, ScancodeKind.scMatrix };
       Scancode AObject = new Scancode(AKind_[(int) ACode.Kind], AValue);
 
       try
@@ -440,7 +545,7 @@ namespace Zentevik.Report
 
         double ACell, ADrop, ATop;
 
-        if (AObject.Kind == ScancodeKind.sckBarcode128)
+        if (AObject.Kind == ScancodeKind.scBar)
         {
           ACell = W / (AObject.ModuleCols + 2 * AObject.QuietZone);
           ADrop = H;
@@ -687,8 +792,12 @@ namespace Zentevik.Report
       FFonts.Clear();
     }
 
+    /// <summary>Vorbereitete Seiten (Indizes ab 0, null = alle) als PDF schreiben.</summary>
     public void ExportPrepared(List<PreparedPage> APrepared, int[] APages, string ATitle, string AFileName)
     {
+      if (APages == null)
+        APages = Enumerable.Range(0, APrepared.Count).ToArray();
+
       Begin_();
       StringBuilder B = new StringBuilder();
 

@@ -166,7 +166,7 @@ public List<ReportCodeHint> Find(string AText, int ACaret, bool AForce,
   void Add(string AName, ReportCodeKind AKind, string ADetail, string AInsert = "") {
     if (Regex.IsMatch(AName, "^" + NAME + "$") && AName.StartsWith(LPrefix,
         StringComparison.CurrentCultureIgnoreCase)
-        && !LResult.Any(H => SameText(H.Name, AName)))
+        && !LResult.Any(H => ReportUtils.SameText(H.Name, AName)))
       LResult.Add(new ReportCodeHint { Name = AName, Kind = AKind, Detail = ADetail,
         Insert = AInsert != "" ? AInsert : AName });
   }
@@ -284,7 +284,7 @@ private ReportElement? OwnerOf(string AName) {
   if (LSource != null)
     return LSource;
   foreach (ReportElement LElement in All())
-    if (LElement is not ReportPage && SameText(LElement.Name, AName))
+    if (LElement is not ReportPage && ReportUtils.SameText(LElement.Name, AName))
       return LElement;
   return null;
 }

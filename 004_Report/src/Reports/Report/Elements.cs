@@ -314,10 +314,10 @@ namespace Zentevik.Report
 		private ReportFont FFont;
 
 		/// <summary>Textausrichtung</summary>
-		private ReportAlign FAlign = ReportAlign.Left;
+		private ReportAlign FAlign = ReportAlign.alLeft;
 
 		/// <summary>Ausrichtung vertical</summary>
-		private ReportVAlign FVAlign = ReportVAlign.Top;
+		private ReportVAlign FVAlign = ReportVAlign.alTop;
 
 		/// <summary>Zeilenumbruch zulassen</summary>
 		private bool FWordWrap = true;
@@ -424,9 +424,9 @@ namespace Zentevik.Report
 		/// <summary>Optionales In JSON-Datenstruktur sichern: Aussehen</summary>
 		private void SaveLook(Json AJson)
 		{
-			if (FAlign != ReportAlign.Left)
+			if (FAlign != ReportAlign.alLeft)
 				AJson["align"].AsString = ReportElementsConst.ALIGN_KEY[(int)FAlign];
-			if (FVAlign != ReportVAlign.Top)
+			if (FVAlign != ReportVAlign.alTop)
 				AJson["valign"].AsString = ReportElementsConst.VALIGN_KEY[(int)FVAlign];
 			if (!FWordWrap)
 				AJson["wordWrap"].AsBoolean = false;
@@ -434,7 +434,7 @@ namespace Zentevik.Report
 				AJson["canGrow"].AsBoolean = true;
 			if (FFill != Color.Empty)
 				AJson["fill"].AsString = ColorToJson(FFill);
-			if (FFormatKind != ReportFormat.Text)
+			if (FFormatKind != ReportFormat.fmText)
 			{
 				AJson["formatKind"].AsString = ReportElementsConst.FORMAT_KEY[(int)FFormatKind];
 				AJson["format"].AsString = FFormat;
@@ -576,6 +576,55 @@ namespace Zentevik.Report
 
 		/// <summary>Formatierung dieses Textes</summary>
 		public string Format { get => FFormat; set { if (value != FFormat) { FFormat = value; Change(ReportChange.rcLayout); } } }
+
+		/// <summary>
+		/// Einen eingesetzten Wert nach Formatart und Format darstellen (leeres Format: FORMAT_DEFAULT).
+		/// ARaw ist der Wert selbst, AText seine Textform; passt der Wert nicht zur Formatart, bleibt der Text.
+		/// </summary>
+		public string FormatValue(object ARaw, string AText)
+		{
+			if (FFormatKind == ReportFormat.fmText || ARaw == null || ARaw is DBNull)
+				return AText;
+			string vFormat = FFormat != "" ? FFormat : ReportElementsConst.FORMAT_DEFAULT[(int)FFormatKind];
+			var vCulture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				switch (FFormatKind)
+				{
+					case ReportFormat.fmNumber:
+						return ARaw is not bool && ToNumber(ARaw, out decimal vNumber) ? vNumber.ToString(vFormat, vCulture) : AText;
+					case ReportFormat.fmDate:
+						DateTime vDate;
+						if (ARaw is DateTime vMoment)
+							vDate = vMoment;
+						else if (ARaw is DateTimeOffset vOffset)
+							vDate = vOffset.DateTime;
+						else if (!(ARaw is string vDateText && (ReportParameter.ParseDate(vDateText.Trim(), out vDate)
+							|| DateTime.TryParse(vDateText, vCulture, System.Globalization.DateTimeStyles.None, out vDate))))
+							return AText;
+						return vDate.ToString(vFormat, vCulture);
+					case ReportFormat.fmBool:
+						bool vFlag;
+						if (ARaw is bool vBool)
+							vFlag = vBool;
+						else if (ARaw is string vFlagText)
+							vFlag = ReportParameter.IsTrue(vFlagText);
+						else if (ToNumber(ARaw, out decimal vFlagNumber))
+							vFlag = vFlagNumber != 0;
+						else
+							return AText;
+						// "Nein,Ja": Text für falsch, Text für wahr
+						int vComma = vFormat.IndexOf(',');
+						return vComma < 0 ? (vFlag ? vFormat : "") : vFlag ? vFormat.Substring(vComma + 1) : vFormat.Substring(0, vComma);
+					default:
+						return AText;
+				}
+			}
+			catch (FormatException)
+			{
+				return AText;   // ungültiges Format
+			}
+		}
 	}
 
 	/// <summary>Auszugebender Code</summary>

@@ -79,7 +79,7 @@ namespace Zentevik.Report {
     /// Ruft eine Funktion im Code auf.
     /// Hat sie einen Parameter, erhält sie den Absender.
     /// </summary>
-    public void Call(string AName, object ASender) {
+    public void Call(string AName, object ASender = null) {
       ScriptNode Function;
       if (!FFunctions.TryGetValue(AName, out Function)) {
         throw new EReportScript($"Die Funktion \"{AName}\" fehlt im Code", 0, 0);

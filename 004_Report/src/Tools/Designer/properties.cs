@@ -291,10 +291,10 @@ public partial class ReportProperties: ReportInspector {
 			case ReportProp.rpBeforePrint:
 			case ReportProp.rpAfterPrint:
 			case ReportProp.rpChange:
-				Format = DX_DisplayFormat.Str;
+				Format = DX_DisplayFormat.dfText;
 				break;
 			default:
-				Format = DX_DisplayFormat.None;
+				Format = DX_DisplayFormat.dfText;
 				break;
 		}
 	}
@@ -366,7 +366,7 @@ public partial class ReportProperties: ReportInspector {
 						AddProps(new[] { ReportProp.rpText, ReportProp.rpFont });
 						AddProps(new[] { ReportProp.rpFontName, ReportProp.rpFontSize, ReportProp.rpFontBold, ReportProp.rpFontItalic, ReportProp.rpFontUnderline, ReportProp.rpFontColor }, FindProp(ReportProp.rpFont));
 						AddProps(new[] { ReportProp.rpAlign, ReportProp.rpVAlign, ReportProp.rpWordWrap, ReportProp.rpCanGrow, ReportProp.rpFill, ReportProp.rpFormatKind });
-						if (((ReportText)FElement).FormatKind != ReportFormat.rfNone) {
+						if (((ReportText)FElement).FormatKind != ReportFormat.fmText) {
 							AddProps(new[] { ReportProp.rpFormat });
 						}
 						AddProps(new[] { ReportProp.rpFrame });
@@ -386,7 +386,7 @@ public partial class ReportProperties: ReportInspector {
 						props.Add(ReportProp.rpParameterValue);
 						props.Add(ReportProp.rpRequired);
 					}
-					if (Parameter.Kind is ParameterKind.pkList or ParameterKind.pkLookup) {
+					if (Parameter.Kind is ParameterKind.pkList or ParameterKind.pkChoice) {
 						props.Add(ReportProp.rpSource);
 						if (Parameter.Source == "") {
 							props.Add(ReportProp.rpItems);

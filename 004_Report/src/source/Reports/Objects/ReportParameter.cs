@@ -173,7 +173,7 @@ namespace Zentevik.Report
         }
         private static bool IsChoice(ParameterKind AKind)
         {
-            return AKind == ParameterKind.pkList || AKind == ParameterKind.pkMultiple;
+            return AKind == ParameterKind.pkList || AKind == ParameterKind.pkChoice;
         }
         public static bool IsTrue(string AText)
         {
@@ -210,9 +210,9 @@ namespace Zentevik.Report
         // Werte einer gewählten Liste (einzeln)
         public string[] Values { get { return FValue == "" ? Array.Empty<string>() : FValue.Split('\n'); } }
         // Auswahlwerte als [Wert, Anzeige]: vom Programm gesetzt, aus den Zeilen von Items oder aus den Zeilen einer Datenquelle
-        public List<(string Value, string Label)> Choices()
+        public List<(string Value, string Text)> Choices()
         {
-            var Result = new List<(string Value, string Label)>();
+            var Result = new List<(string Value, string Text)>();
             if (RuntimeItems != null)   // vom Programm gesetzt - nicht im Bericht gespeichert
             {
                 foreach (string Guid in RuntimeItems) Result.Add((Guid, Guid));
@@ -239,6 +239,7 @@ namespace Zentevik.Report
             if (Table.Table == null || Table.Table.Columns.Count == 0) return Result;
             string Valuespalte = FField != "" && Table.Table.Columns.Contains(FField) ? FField : Table.Table.Columns[0].ColumnName;
             string Labelspalte = FKey != "" && Table.Table.Columns.Contains(FKey) ? FKey : Valuespalte;
+            // Wert ist die Schlüsselspalte (Key, bei FastReport KeyField), angezeigt wird die Feldspalte (Field, ListField)
             foreach (System.Data.DataRow Row in Table.Table.Rows)
                 Result.Add((Convert.ToString(Row[Labelspalte], CultureInfo.CurrentCulture) ?? "", Convert.ToString(Row[Valuespalte], CultureInfo.CurrentCulture) ?? ""));
             return Result;

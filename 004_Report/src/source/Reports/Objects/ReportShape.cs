@@ -51,7 +51,7 @@ namespace Zentevik.Report
         }
 
         // Als Linien gelten die beiden Richtungslinien (fallend und steigend)
-        public bool IsLine { get { return FKind == ReportShapeKind.shLineDown || FKind == ReportShapeKind.shLineUp; } }
+        public bool IsLine { get { return FKind == ReportShapeKind.shLine || FKind == ReportShapeKind.shRise; } }
         public ReportShapeKind Kind
         {
             get { return FKind; }

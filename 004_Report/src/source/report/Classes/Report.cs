@@ -12,9 +12,9 @@ namespace Zentevik.Report
 		// ein Wert aus Json - null, wenn der Name fehlt oder der Wert leer ist
 		public static Json JsonFind(Json AJson, string AKey)
 		{
-			return AJson.AsObject.TryGetValue(AKey, out Json Sub) && Sub != null && Sub.JsonType != JsonType.jsNil ? Sub : null;
+			return AJson.AsObject.TryGetValue(AKey, out Json Sub) && Sub != null && Sub.JsonType != JsonType.jtUnknown ? Sub : null;
 		}
-		public static string JsonText(Json AJson, string AKey, string ADefault)
+		public static string JsonText(Json AJson, string AKey, string ADefault = "")
 		{
 			Json Sub = JsonFind(AJson, AKey);
 			return Sub == null ? ADefault : Sub.AsString;
@@ -84,7 +84,7 @@ namespace Zentevik.Report
         }
         public static Color JsonToColor(string AText)
         {
-            if (AText.Length != 7 || AText[0] != '#' || !int.TryParse(AText.AsSpan(1, 6), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out int RGB)) throw new EReportFile($"Ungültige Farbe \"{AText}\"");
+            if (AText.Length != 7 || AText[0] != '#' || !int.TryParse(AText.Substring(1, 6), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out int RGB)) throw new EReportFile($"Ungültige Farbe \"{AText}\"");
             return Color.FromArgb((RGB >> 16) & 0xFF, (RGB >> 8) & 0xFF, RGB & 0xFF);
         }
     }

@@ -365,13 +365,13 @@ public class ReportDesigner : AcPanel
 			}
 		};
 		FTree.Images = FImages;
-		FTree.Options = TreeGridOptions.Root | TreeGridOptions.MultiSelect | TreeGridOptions.DrawLines | TreeGridOptions.DrawNodes | TreeGridOptions.Tabs | TreeGridOptions.DragNodes;
+		FTree.Options = TreeGridOptions.toShowRoot | TreeGridOptions.toMultiSelect | TreeGridOptions.toTreeLines | TreeGridOptions.toButtons | TreeGridOptions.toDragDrop;
 		FTree.OnGetValue = TreeGetValue;
 		FTree.OnGetImageIndex = TreeGetImage;
 		FTree.OnFocusChanged += TreeFocusChanged;
 		FTree.GridDragOver += TreeDragOver;
 		FTree.DragDrop += TreeDragDrop;
-		FTree.AddColumn("Name", S(280), DX_DisplayFormat.dxDefault, AcControlOptions.ctModifiable);
+		FTree.AddColumn("Name", S(280), DX_DisplayFormat.dfText, AcControlOptions.None);
 		FTree.AutoSizeColumn = 0;
 		//Alle Elemente lassen sich über das Kontextmenü komplett zusammen- oder aufklappen.
 		var TreeMenu = new AcContextMenu();
@@ -629,7 +629,7 @@ public class ReportDesigner : AcPanel
 		FWorkspace.Page = FPage;
 		FWorkspace.Selected = FSelected;
 		//Nur bei Änderungen am Aufbau wird der Baum neu erzeugt; sonst genügt ein Neuzeichnen.
-		if (AChange == ReportChange.Report)
+		if (AChange == ReportChange.rcStructure)
 		{
 			RebuildTree();
 			FParameters.Rebuild();
@@ -1119,7 +1119,7 @@ public class ReportDesigner : AcPanel
 			//Auf ein Element gezogen: vor oder hinter diesem in dessen Band einfügen.
 			var Band = (ReportBand)TargetItem.Parent!;
 			var Index = Band.IndexOfItem(TargetItem);
-			if (FTree.DropMode != TreeGridAttachMode.taBeforeNode) Index++;
+			if (FTree.DropMode != TreeGridAttachMode.amBefore) Index++;
 			Band.AdoptItem(Item, Index);
 		}
 		else ((ReportBand)Target).AdoptItem(Item, -1);
@@ -1199,13 +1199,13 @@ public class ReportDesigner : AcPanel
 		FDataTree = new TreeGrid { Parent = DataPage.Body, Dock = DockStyle.Fill };
 		FDataTree.NodeDataSize = IntPtr.Size;
 		FDataTree.Images = FImages;
-		FDataTree.Options = TreeGridOptions.Root | TreeGridOptions.MultiSelect | TreeGridOptions.DrawLines
-			| TreeGridOptions.DrawNodes | TreeGridOptions.Tabs;
+		FDataTree.Options = TreeGridOptions.toShowRoot | TreeGridOptions.toMultiSelect | TreeGridOptions.toTreeLines
+			| TreeGridOptions.toButtons;
 		FDataTree.OnGetValue = TreeGetValue;
 		FDataTree.OnGetImageIndex = DataGetImage;
 		FDataTree.OnFocusChanged += DataFocusChanged;
-		FDataTree.AddColumn("Name", S(280), DX_DisplayFormat.dxDefault,
-			AcControlOptions.ctModifiable);
+		FDataTree.AddColumn("Name", S(280), DX_DisplayFormat.dfText,
+			AcControlOptions.None);
 		FDataTree.AutoSizeColumn = 0;
 	}
 

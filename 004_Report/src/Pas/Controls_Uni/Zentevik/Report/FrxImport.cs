@@ -809,8 +809,8 @@ public class FrxImporter
 			ATarget.CustomWidth = APage.PaperWidth;
 			ATarget.CustomHeight = APage.PaperHeight;
 		}
-		ATarget.Orientation = landscape ? PaperOrientation.poLandscape
-			: PaperOrientation.poPortrait;
+		ATarget.Orientation = landscape ? PaperOrientation.orLandscape
+			: PaperOrientation.orPortrait;
 		ATarget.EndlessHeight = APage.EndlessHeight;
 		ATarget.MarginLeft = 0;
 		ATarget.MarginTop = 0;
@@ -1339,7 +1339,7 @@ public class FrxImporter
 		var result = new ReportShape(ABand)
 		{
 			Kind = ALine.Diagonal && (ALine.Width < 0) != (ALine.Height < 0)
-				? ReportShapeKind.shDiagBack : ReportShapeKind.shDiagFore,
+				? ReportShapeKind.shRise : ReportShapeKind.shLine,
 			LineWidth = LineMm(ALine.Frame),
 			LineColor = ALine.Frame.Color == Color.Empty ? Color.Black : ALine.Frame.Color
 		};
