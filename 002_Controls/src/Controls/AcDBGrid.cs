@@ -82,14 +82,14 @@ public class AcDBGrid : DataGridView
         }
     }
 
-    public AcDBGridColumn AddColumn(string ACaption, string AFieldName, int AWidth, string AListSql = "",
-        HorizontalAlignment AAlign = HorizontalAlignment.Left, AcControlOptions AOptions = AcControlOptions.None)
+    public AcDBGridColumn AddColumn(string ACaption, string AFieldName, int AWidth = 100, string AListSql = "",
+        HorizontalAlignment AAlign = HorizontalAlignment.Left, AcControlOptions options = AcControlOptions.None)
     {
         var AColumn = new AcDBGridColumn
         {
             FieldName = AFieldName,
             HeaderText = ACaption,
-            ReadOnly = AOptions.HasFlag(AcControlOptions.coReadOnly),
+            ReadOnly = options.HasFlag(AcControlOptions.coReadOnly),
             Width = AWidth,
             SortMode = DataGridViewColumnSortMode.NotSortable,
         };
@@ -102,7 +102,7 @@ public class AcDBGrid : DataGridView
         AColumn.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
         Columns.Add(AColumn);
 
-        FColumns.Add(new AcDBColumn { FOptions = AOptions });
+        FColumns.Add(new AcDBColumn { FOptions = options });
         if (AListSql != "" && FComboBox != null)
         {
             FComboBox.Tag = AColumn.Index;
