@@ -15,6 +15,8 @@ namespace Zentevik.Report
     /// <summary>Name des PDF-Pseudodruckers in der Druckerliste</summary>
     private const string PDF_PRINTER = "PDF-Datei";
     private const string PDF_FILTER = "PDF (*.pdf)|*.pdf|Alle Dateien (*.*)|*.*";
+    /// <summary>Höchstzahl der Pixel einer gerasterten Druckseite</summary>
+    private const int MAX_PIXELS = 40000000;
 
     /// <summary>Zuordnung CodeKind -> ScancodeKind (gleiche Reihenfolge: Code 128, QR-Code, DataMatrix)</summary>
     private static readonly ScancodeKind[] CODE_KIND = { ScancodeKind.scBar, ScancodeKind.scQR, ScancodeKind.scMatrix };
@@ -38,7 +40,7 @@ namespace Zentevik.Report
     /// <summary>Gewählter Drucker (oder der PDF-Pseudodrucker)</summary>
     public string PrinterName
     {
-      get => FPrinterName; set => FPrinterName = value ?? "";
+      get => FPrinterName; set => FPrinterName = value;
     }
 
     /// <summary>Anzahl der Exemplare (1 bis 999)</summary>
@@ -50,7 +52,7 @@ namespace Zentevik.Report
     /// <summary>Zu druckende Seiten, z. B. "1-3, 5"; leer für alle</summary>
     public string Pages
     {
-      get => FPages; set => FPages = value ?? "";
+      get => FPages; set => FPages = value;
     }
 
     /// <summary>Beidseitig drucken</summary>
@@ -77,7 +79,7 @@ namespace Zentevik.Report
     /// <summary>Name der (zuletzt geschriebenen) PDF-Datei</summary>
     public string FileName
     {
-      get => FFileName; set => FFileName = value ?? "";
+      get => FFileName; set => FFileName = value;
     }
 
     /// <summary>Installierte Drucker (unter Mono die CUPS-Drucker) und zuletzt der PDF-Pseudodrucker.</summary>
@@ -243,11 +245,34 @@ namespace Zentevik.Report
         ADocument.PrintPage += (ASender, AEvent) =>
         {
           Graphics AGraphic = AEvent.Graphics;
+          PreparedPage APage = APrepared[AIndexes[ANext]];
           AGraphic.PageUnit = GraphicsUnit.Pixel;
 
-          /* Der Ursprung liegt am bedruckbaren Bereich: auf die Papierkante zurückschieben */
-          AGraphic.TranslateTransform((float) (0 - AEvent.PageSettings.HardMarginX * AGraphic.DpiX / 100.0), (float) (0 - AEvent.PageSettings.HardMarginY * AGraphic.DpiY / 100.0));
-          DrawPreparedPage(AGraphic, APrepared[AIndexes[ANext]], Point.Empty, AGraphic.DpiX / 25.4, AGraphic.DpiY / 25.4);
+          /*
+           * Die Seite in der Auflösung des Druckers (mit Speicherdeckel) rastern und als Bild ausgeben:
+           * libgdiplus (Mono) setzt Text auf Druckerseiten in Punkt statt in Seiteneinheiten.
+           */
+          double ADpiX = AGraphic.DpiX, ADpiY = AGraphic.DpiY;
+
+          while ((APage.Width / 25.4 * ADpiX) * (APage.Height / 25.4 * ADpiY) > MAX_PIXELS)
+          {
+            ADpiX *= 0.8;
+            ADpiY *= 0.8;
+          }
+
+          using (Bitmap ABitmap = new Bitmap(Math.Max(1, ReportUtils.Round(APage.Width / 25.4 * ADpiX)), Math.Max(1, ReportUtils.Round(APage.Height / 25.4 * ADpiY)), System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+          {
+            using (Graphics ACanvas = Graphics.FromImage(ABitmap))
+            {
+              ACanvas.Clear(Color.White);
+              DrawPreparedPage(ACanvas, APage, Point.Empty, ADpiX / 25.4, ADpiY / 25.4);
+            }
+
+            /* Der Ursprung liegt am bedruckbaren Bereich: auf die Papierkante zurückschieben */
+            AGraphic.TranslateTransform((float) (0 - AEvent.PageSettings.HardMarginX * AGraphic.DpiX / 100.0), (float) (0 - AEvent.PageSettings.HardMarginY * AGraphic.DpiY / 100.0));
+            AGraphic.DrawImage(ABitmap, new RectangleF(0, 0, (float) (APage.Width / 25.4 * AGraphic.DpiX), (float) (APage.Height / 25.4 * AGraphic.DpiY)));
+          }
+
           ANext++;
           AEvent.HasMorePages = ANext < AIndexes.Length;
         };

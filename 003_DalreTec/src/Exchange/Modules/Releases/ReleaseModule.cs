@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using DalreTec.Module;
 using Microsoft.VisualBasic;
 using Message = DalreTec.Base.Res.Message;
@@ -90,18 +90,13 @@ namespace DalreTec.Releases
             BuildControls();
             WireGridView();
 
-            this.DataGrid.Options = TreeGridOptions.ShowLeadTrack
-                                       | TreeGridOptions.SelColumnChange
-                                       | TreeGridOptions.LockCount1
-                                       | TreeGridOptions.LockCount2
-                                       | TreeGridOptions.HideFocusRect
-                                       | TreeGridOptions.AllowResize
-                                       | TreeGridOptions.FixedLineHeight
-                                       | TreeGridOptions.RowSelect;
-            this.DataGrid.AddColumn("ID", 160, DX_DisplayFormat.General, AcControlOptions.ReadOnly);
-            this.DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.Date, AcControlOptions.ReadOnly);
-            this.DataGrid.AddColumn(Term.Description2, 240, DX_DisplayFormat.General, AcControlOptions.ReadOnly | AcControlOptions.LockOffset);
-            this.DataGrid.AddColumn(Term.Company, 240, DX_DisplayFormat.General, AcControlOptions.ReadOnly | AcControlOptions.LockOffset);
+            this.DataGrid.Options = TreeGridOptions.toTreeLines
+                                       | TreeGridOptions.toHeader
+                                       | TreeGridOptions.toRowSelect;
+            this.DataGrid.AddColumn("ID", 160, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+            this.DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.dfDate, AcControlOptions.coReadOnly);
+            this.DataGrid.AddColumn(Term.Description2, 240, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+            this.DataGrid.AddColumn(Term.Company, 240, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
             this.DataGrid.OnGetValue += DataGridGetValue;
             this.DataGrid.OnGetImageIndex = (TreeGrid sender, TreeGridNode node, int column, ref int imageIndex) =>
             {
@@ -320,11 +315,11 @@ namespace DalreTec.Releases
             {
                 _filtersAdded = true;
                 AddFilter(Term.TrackingNo, $"id = :p1", "");
-                AddFilter(Term.SearchTerm, $"(description LIKE :p1) OR (reference_no LIKE :p1) OR (comment LIKE :p1)", "");
+                AddFilter(Term.SearchTerm, $"(description LIKE :p1) OR (reference_no LIKE :p1) OR (releases.comment LIKE :p1)", "");
                 AddFilter(Term.Program, $"(SELECT COUNT(*) FROM release_programs WHERE (release_programs.release_id = releases.id) AND (release_programs.program_no LIKE :p1)) > 0", "SELECT programs.no AS KeyField, programs.no AS ListField FROM programs WHERE (programs.group_no = 1) AND (programs.status = 1) ORDER BY programs.no;");
                 AddFilter(Term.Supplier, "supplier_no = :p1", "SELECT companies.no AS KeyField, companies.name AS ListField FROM companies INNER JOIN releases ON companies.no = releases.supplier_no GROUP BY no, name ORDER BY companies.name;");
                 AddFilter(Term.ItemNo, "(SELECT COUNT(*) FROM release_parts WHERE (release_parts.release_id = releases.id) AND ((release_parts.part_no LIKE :p1) OR (release_parts.ext_part_no LIKE :p1))) > 0", "");
-                AddFilter(Term.Category, "category_id = :p1", $"Bemusterung=0{Environment.NewLine}Requalifizierung=1", null, DX_DisplayFormat.Memo);
+                AddFilter(Term.Category, "category_id = :p1", $"Bemusterung=0{Environment.NewLine}Requalifizierung=1", null, DX_DisplayFormat.dfText);
             }
             
             CategoryBox.Items.Clear();
@@ -908,7 +903,7 @@ namespace DalreTec.Releases
             
             for (TreeGridNode child = DataGrid.GetFirst(); child != null; child = child.NextSibling)
             {
-                if ((child.States & TreeGridNodeStates.Checked) == 0 || child == parent)
+                if ((child.States & TreeGridNodeStates.nsChecked) == 0 || child == parent)
                     continue;
                 
                 var childData = child.GetData() as ReleaseData;
@@ -927,7 +922,7 @@ namespace DalreTec.Releases
             
             for (TreeGridNode node = DataGrid.GetFirst(); node != null; node = node.NextSibling)
             {
-                if ((node.States & TreeGridNodeStates.Checked) == 0)
+                if ((node.States & TreeGridNodeStates.nsChecked) == 0)
                     continue;
 
                 var data = node.GetData() as ReleaseData;
@@ -1063,7 +1058,7 @@ namespace DalreTec.Releases
             this.ArticleGrid.SetBounds(8, 8, 908, 186);
             this.ArticleGrid.Dock = DockStyle.Fill;
             this.ArticleGrid.ColumnHeadersVisible = true;
-            this.ArticleGrid.Font = new System.Drawing.Font(this.Font.FontFamily, Term.UnitMultiplier() * 9f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
+            this.ArticleGrid.Font = new System.Drawing.Font(this.Font.FontFamily, 9f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
             this.ArticleGrid.TabIndex = 0;
             var ArticleGrid_Margin = new DPanel {Name = "ArticleGrid_Margin", Dock = DockStyle.Fill, Padding = new System.Windows.Forms.Padding(8, 8, 8, 8), Bordered = false};
             ArticleGrid_Margin.Width = 924;
@@ -1214,7 +1209,7 @@ namespace DalreTec.Releases
                 Name = "CategoryBox"
             };
             this.CategoryBox.SetBounds(18, 208, 160, 23);
-            this.CategoryBox.ItemKind = ItemKind.Vertical;
+            this.CategoryBox.ItemKind = ItemKind.ikNameValue;
             this.CategoryBox.DataField = "category_id";
             this.CategoryBox.AccessibleDescription = "EditorSource";
             this.CategoryBox.TabIndex = 8;
@@ -1243,7 +1238,7 @@ namespace DalreTec.Releases
                 Name = "SupplierReleaseStatusBox"
             };
             this.SupplierReleaseStatusBox.SetBounds(194, 207, 170, 23);
-            this.SupplierReleaseStatusBox.ItemKind = ItemKind.Vertical;
+            this.SupplierReleaseStatusBox.ItemKind = ItemKind.ikNameValue;
             this.SupplierReleaseStatusBox.Items.AddRange(new object[] {
             "Offen=0",
             "Temporär=1",
@@ -1258,7 +1253,7 @@ namespace DalreTec.Releases
                 Name = "CustomerReleaseStatusBox"
             };
             this.CustomerReleaseStatusBox.SetBounds(384, 207, 163, 23);
-            this.CustomerReleaseStatusBox.ItemKind = ItemKind.Vertical;
+            this.CustomerReleaseStatusBox.ItemKind = ItemKind.ikNameValue;
             this.CustomerReleaseStatusBox.Items.AddRange(new object[] {
             "Offen=0",
             "Temporär=1",
@@ -1341,7 +1336,7 @@ namespace DalreTec.Releases
             };
             this.ObjectFrame_.SetBounds(0, 0, 352, 113);
             this.ObjectFrame_.Dock = DockStyle.Fill;
-            this.ObjectFrame_.Font = new System.Drawing.Font(this.Font.FontFamily, Term.UnitMultiplier() * 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
+            this.ObjectFrame_.Font = new System.Drawing.Font(this.Font.FontFamily, 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
             this.ObjectFrame_.TabIndex = 0;
             this.ImageList = ImageLists.Load("dalretec.releases.main.ImageList");
             this.ObjectPage.Controls.Add(this.ObjectFrame_);
@@ -1356,7 +1351,7 @@ namespace DalreTec.Releases
             };
             this.HistoryFrame_.SetBounds(0, 0, 352, 113);
             this.HistoryFrame_.Dock = DockStyle.Fill;
-            this.HistoryFrame_.Font = new System.Drawing.Font(this.Font.FontFamily, Term.UnitMultiplier() * 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
+            this.HistoryFrame_.Font = new System.Drawing.Font(this.Font.FontFamily, 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
             this.HistoryFrame_.TabIndex = 0;
             this.HistoryPage.Controls.Add(this.HistoryFrame_);
             this.MediaPage = new AcTabPage
@@ -1370,7 +1365,7 @@ namespace DalreTec.Releases
             };
             this.MediaFrame_.SetBounds(0, 0, 352, 113);
             this.MediaFrame_.Dock = DockStyle.Fill;
-            this.MediaFrame_.Font = new System.Drawing.Font(this.Font.FontFamily, Term.UnitMultiplier() * 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
+            this.MediaFrame_.Font = new System.Drawing.Font(this.Font.FontFamily, 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
             this.MediaFrame_.TabIndex = 0;
             this.MediaPage.Controls.Add(this.MediaFrame_);
             this.ReportPage = new AcTabPage
@@ -1445,7 +1440,7 @@ namespace DalreTec.Releases
             this.Title.SetBounds(46, 9, 77, 25);
             this.Title.AutoSize = false;
             this.Title.Dock = DockStyle.Fill;
-            this.Title.Font = new System.Drawing.Font(this.Font.FontFamily, Term.UnitMultiplier() * 12f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
+            this.Title.Font = new System.Drawing.Font(this.Font.FontFamily, 12f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
             this.Title.Text = Term.Releases;
             this.ViewBox = new AcComboBox
             {
