@@ -997,7 +997,7 @@ public class TreeGrid : Control
 		int value = FVScroll.Value;
 		if (top < value) value = top;
 		else if (top + height > value + page) value = top + height - page;
-		FVScroll.Value = Math.Max(0, Math.Min(value, Math.Max(0, FContentHeight - page)));
+		FVScroll.Value = Math.Max(0, Math.Min(value, Math.Max(0, FContentHeight - FVScroll.LargeChange)));
 	}
 	#endregion
 
