@@ -113,6 +113,9 @@ namespace Zentevik.Controls {
                 }
                 FTable = value;
                 FBinding.DataSource = FTable;
+                // Monos CurrencyManager beginnt beim Binden eine Bearbeitung des ersten Datensatzes: verwerfen.
+                if (Current is { IsEdit: true, IsNew: false } cur)
+                    cur.CancelEdit();
                 if (FTable != null) {
                     FTable.ColumnChanged += TableColumnChanged;
                     FTable.RowChanged += TableRowChanged;
