@@ -162,7 +162,7 @@ public class AcDBGrid : DataGridView
         if (FDataSource == null) return;
         if (!FDataSource.AutoEdit && FDataSource.State != AcDataState.dsEdit) return;
         var AField = FDataSource.FieldByName(AColumn.FieldName);
-        if (AColumn.ReadOnly || AField == null || !AField.CanModify) return;
+        if (FColumns[AColumn.Index].FOptions.HasFlag(AcControlOptions.coReadOnly) || AField == null || !AField.CanModify) return;
         if (FDataSource.State != AcDataState.dsEdit) FDataSource.Edit();
         if (AField.DataType == AcFieldType.ftBoolean)
             AField.AsBoolean = !AField.AsBoolean;
