@@ -1,0 +1,81 @@
+using Zentevik.Controls;
+
+namespace DalreTec.Tests;
+
+[Collection("WinForms")]
+public class AcComboBoxTests
+{
+	private sealed class Combo : AcComboBox
+	{
+		/// <summary>Tippt wie die Tastatur: KeyPress, dann fügt das Textfeld das Zeichen ein; die gepostete Auswertung läuft in DoEvents.</summary>
+		public void Type(string keys)
+		{
+			foreach (char key in keys)
+			{
+				var e = new KeyPressEventArgs(key);
+				OnKeyPress(e);
+				if (!e.Handled && !ReadOnly)
+				{
+					SelectedText = key.ToString();
+					SelectionStart = Text.Length;
+				}
+				Application.DoEvents();
+			}
+		}
+
+		public ListBox List => Ui.Child<ListBox>(FPopup);
+	}
+
+	private static Combo NameValueCombo()
+	{
+		var combo = new Combo { ItemKind = ItemKind.ikNameValue, InputEnabled = true };
+		combo.Items.Add("Alpha=A");
+		combo.Items.Add("Beta=B");
+		combo.Items.Add("Berta=C");
+		return combo;
+	}
+
+	[Fact]
+	public void Typing_completes_a_name_and_selects_its_value()
+	{
+		var combo = NameValueCombo();
+		using var form = Ui.Host(combo, fill: false);
+		combo.Focus();
+
+		combo.Type("b");
+		Assert.Equal(1, combo.ItemIndex);
+		Assert.Equal("Beta", combo.Text);
+		Assert.Equal("B", combo.ComboText);
+		Assert.Equal("eta", combo.SelectedText);
+		combo.Type("er");
+		Assert.Equal("Berta", combo.Text);
+		Assert.Equal("C", combo.ComboText);
+		combo.Type("x");
+		Assert.Equal(-1, combo.ItemIndex);
+		Assert.Equal(("", "Berx"), (combo.ComboText, combo.Text));
+	}
+
+	[Fact]
+	public void The_list_picks_an_item_and_a_value_selects_its_name()
+	{
+		var combo = NameValueCombo();
+		using var form = Ui.Host(combo, fill: false);
+		int committed = 0;
+		combo.SelectionChangeCommitted += (_, _) => committed++;
+
+		combo.ComboText = "C";
+		Assert.Equal("Berta", combo.Text);
+		combo.DropDown();
+		Assert.True(combo.DroppedDown);
+		combo.List.SelectedIndex = 0;
+		combo.CloseUp(false);
+		Assert.Equal("C", combo.ComboText);
+		combo.DropDown();
+		combo.List.SelectedIndex = 0;
+		combo.CloseUp(true);
+		Assert.Equal(("Alpha", "A", 1), (combo.Text, combo.ComboText, committed));
+
+		combo.ComboText = "Z";
+		Assert.Equal((-1, "Z"), (combo.ItemIndex, combo.Text));
+	}
+}
