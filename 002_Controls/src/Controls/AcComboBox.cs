@@ -11,6 +11,16 @@ internal class AcComboList : ListBox {
 
   internal AcComboBox? Owner { get; set; }
 
+  // Mono's list box sends no LB_* messages: clearing the items reports the change itself
+  // (the refill follows before the posted notice runs).
+  protected override ObjectCollection CreateItemCollection() { return new ComboItems(this); }
+
+  private class ComboItems : ObjectCollection {
+    private readonly AcComboList FList;
+    public ComboItems(AcComboList list) : base(list) { FList = list; }
+    public override void Clear() { base.Clear(); FList.Owner?.ItemsChanged(); }
+  }
+
   protected override void WndProc(ref Message m) {
     base.WndProc(ref m);
     switch (m.Msg) {

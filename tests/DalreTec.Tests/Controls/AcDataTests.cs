@@ -54,6 +54,19 @@ public class AcDataTests
 	}
 
 	[Fact]
+	public void DBComboBox_shows_the_name_of_its_value_when_the_list_is_filled_after_the_record()
+	{
+		var box = new AcDBComboBox { ItemKind = ItemKind.ikNameValue, DataSource = Parts(), DataField = "qty" };
+		using var form = Ui.Host(box, fill: false);
+		box.Items.Clear();
+		box.Items.Add("fünf=5");
+		box.Items.Add("sieben=7");
+		Application.DoEvents();
+
+		Assert.Equal("fünf", box.Text);
+	}
+
+	[Fact]
 	public void DBEdit_is_read_only_until_typing_starts_an_edit_and_Post_writes_the_change()
 	{
 		var writer = new Writer();
