@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using DalreTec.Disciplines;
 using DalreTec.Module;
 using DalreTec.Reports;
@@ -45,16 +45,16 @@ public class IssueModule : GridView
         BuildControls();
         WireGridView();
 
-        DataGrid.Options = TreeGridOptions.Full | TreeGridOptions.ShowImages;
-        DataGrid.AddColumn("", 16, DX_DisplayFormat.Status);
+        DataGrid.Options = TreeGridOptions.toHeader | TreeGridOptions.toRowSelect;
+        DataGrid.AddColumn("", 16, DX_DisplayFormat.dfStatusWGS);
         DataGrid.AddColumn("Nr.", 144);
         DataGrid.AddColumn(Term.ReferenceNo, 190);
-        DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.DateTime);
-        DataGrid.AddColumn(Term.Title, 288, DX_DisplayFormat.String, AcControlOptions.MouseDown);
-        DataGrid.AddColumn(Term.Champion, 88, DX_DisplayFormat.String, AcControlOptions.MouseDown);
-        DataGrid.AddColumn(Term.Recipient, 280, DX_DisplayFormat.String, AcControlOptions.MouseDown);
+        DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.dfDate);
+        DataGrid.AddColumn(Term.Title, 288, DX_DisplayFormat.dfText, AcControlOptions.None);
+        DataGrid.AddColumn(Term.Champion, 88, DX_DisplayFormat.dfText, AcControlOptions.None);
+        DataGrid.AddColumn(Term.Recipient, 280, DX_DisplayFormat.dfText, AcControlOptions.None);
         DataGrid.SortColumn = 3;
-        DataGrid.SortDirection = TreeSortDirection.Descending;
+        DataGrid.SortDirection = TreeSortDirection.sdDescending;
         DataGrid.OnGetValue += DataGridGetValue;
         DataGrid.OnGetImageIndex += DataGridGetImageIndex;
         DataGrid.OnChange += (_, _) => DataGridChange();
@@ -63,14 +63,14 @@ public class IssueModule : GridView
         ProgramGrid.ColumnHeadersVisible = false;
         ProgramGrid.RowHeadersVisible = false;
         ProgramGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
-        ProgramGrid.AddColumn(Term.Program, "program_no", 132, "", System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.AlwaysReadOnly).
+        ProgramGrid.AddColumn(Term.Program, "program_no", 132, "", System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.coReadOnly).
             AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 
         ArticleGrid.DataSource = _partsSource;
-        ArticleGrid.AddColumn(Term.PartNo, "part_no", 150, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.AlwaysReadOnly);
-        ArticleGrid.AddColumn(Term.Description2, "part_name", 320, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.AlwaysReadOnly);
-        ArticleGrid.AddColumn(Term.ErrorNo, "error_no", 110, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.AlwaysReadOnly);
-        ArticleGrid.AddColumn(Term.Error, "error_name", 320, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.AlwaysReadOnly);
+        ArticleGrid.AddColumn(Term.PartNo, "part_no", 150, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.coReadOnly);
+        ArticleGrid.AddColumn(Term.Description2, "part_name", 320, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.coReadOnly);
+        ArticleGrid.AddColumn(Term.ErrorNo, "error_no", 110, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.coReadOnly);
+        ArticleGrid.AddColumn(Term.Error, "error_name", 320, "",    System.Windows.Forms.HorizontalAlignment.Left, AcControlOptions.coReadOnly);
         ArticleGrid.AddColumn(Term.Found, "detected", 110, "",    System.Windows.Forms.HorizontalAlignment.Right, AcControlOptions.None);
         ArticleGrid.AddColumn(Term.Blocked, "rejected", 110, "",    System.Windows.Forms.HorizontalAlignment.Right, AcControlOptions.None);
         ArticleGrid.AddColumn(Term.Comment, "comment", 160, "",    System.Windows.Forms.HorizontalAlignment.Right, AcControlOptions.None);
@@ -172,15 +172,15 @@ public class IssueModule : GridView
         if (!_filtersAdded)
         {
             _filtersAdded = true;
-            AddFilter(Term.SearchTerm, "(no LIKE :p1) OR (reference_no LIKE :p1) OR (description LIKE :p1) OR (title LIKE :p1)", "", null, DX_DisplayFormat.String);
-            AddFilter(Term.Priority, "priority >= :p1", "", null, DX_DisplayFormat.Integer);
+            AddFilter(Term.SearchTerm, "(no LIKE :p1) OR (reference_no LIKE :p1) OR (description LIKE :p1) OR (title LIKE :p1)", "", null, DX_DisplayFormat.dfText);
+            AddFilter(Term.Priority, "priority >= :p1", "", null, DX_DisplayFormat.dfInteger);
             AddFilter(Term.Company, "company_no = :p1",
                       "SELECT companies.no AS KeyField, companies.name AS ListField FROM companies " +
                       "INNER JOIN issues ON companies.no = issues.company_no " +
-                      "GROUP BY companies.no, companies.name ORDER BY companies.name;", null, DX_DisplayFormat.String);
-            AddFilter(Term.Item, "(SELECT COUNT(*) FROM issue_parts WHERE (issue_parts.issue_no = issues.no) AND (issue_parts.part_no LIKE :p1)) > 0", "", null, DX_DisplayFormat.String);
-            AddFilter(Term.DateFrom, "date >= :p1", "", DateTime.MinValue, DX_DisplayFormat.DateTime);
-            AddFilter(Term.DateTo,   "date <= :p1", "", DateTime.MinValue, DX_DisplayFormat.DateTime);
+                      "GROUP BY companies.no, companies.name ORDER BY companies.name;", null, DX_DisplayFormat.dfText);
+            AddFilter(Term.Item, "(SELECT COUNT(*) FROM issue_parts WHERE (issue_parts.issue_no = issues.no) AND (issue_parts.part_no LIKE :p1)) > 0", "", null, DX_DisplayFormat.dfText);
+            AddFilter(Term.DateFrom, "date >= :p1", "", DateTime.MinValue, DX_DisplayFormat.dfDate);
+            AddFilter(Term.DateTo,   "date <= :p1", "", DateTime.MinValue, DX_DisplayFormat.dfDate);
         }
 
         _programDialog ??= new SelectProgramDialog { Connector = connector };
@@ -336,7 +336,7 @@ public class IssueModule : GridView
         if (Connector == null || _rSet == null || _rSet.Rows.Count == 0) return false;
         var q = Connector.VarToSql(_rSet.Rows[0]["no"]);
         var status = (DataStatus)System.Convert.ToInt32(_rSet.Rows[0]["status"]);
-        if (status == DataStatus.dsNone)
+        if (status == DataStatus.dsCreated)
             status = DataStatus.dsOpened;
         
         var issueDate = IssueDateBox.Date == DateTime.MinValue ? DateTime.Today : IssueDateBox.Date;
@@ -621,7 +621,7 @@ public class IssueModule : GridView
         if (!Editing || Connector == null || _rSet == null || _rSet.Rows.Count == 0)
             return;
 
-        _quarantineRemove ??= new IssueQuarantineDialog();
+        _quarantineRemove ??= new IssueQuarantineDialog { Connector = Connector };
 
         if (!_quarantineRemove.Execute(System.Convert.ToString(_rSet.Rows[0]["no"]) ?? "", System.Convert.ToString(_rSet.Rows[0]["company_no"]) ?? ""))
             return;
@@ -893,7 +893,7 @@ public class IssueModule : GridView
         TitleBox.AccessibleDescription = "EditorSource";
         TitleBox.TabIndex = 2;
 
-        DBEdit1 = new AcDBDatePicker { Name = "DBEdit1", Format = AcPickFormat.Long };
+        DBEdit1 = new AcDBDatePicker { Name = "DBEdit1", Format = AcPickFormat.pfDate };
         DBEdit1.SetBounds(14, 147, 163, 23);
         DBEdit1.DataField = "reported_at";
         DBEdit1.AccessibleDescription = "EditorSource";
@@ -946,7 +946,7 @@ public class IssueModule : GridView
 
         PriortyBox = new AcDBComboBox { Name = "PriortyBox" };
         PriortyBox.SetBounds(192, 207, 161, 23);
-        PriortyBox.ItemKind = ItemKind.StringAndValue;
+        PriortyBox.ItemKind = ItemKind.ikNameValue;
         PriortyBox.Items.AddRange([
             "Keine=0",
             "Niedrig=1",

@@ -1,7 +1,8 @@
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
+using Message = DalreTec.Base.Res.Message;
 using System;
 using System.Data;
 using System.Drawing;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using System.Data;
 using System.Windows.Forms;
 using Message = DalreTec.Base.Res.Message;
@@ -15,14 +15,14 @@ public class ReleaseImportDialog : BaseDialog
     // This call is required by the designer.
     BuildControls();
 
-    DataGrid.Options = TreeGridOptions.Edit | TreeGridOptions.Entry | TreeGridOptions.RowLines| TreeGridOptions.ColumnHeader| TreeGridOptions.CheckBoxes| TreeGridOptions.ColumnLines;
-    DataGrid.AddColumn(Term.InternalNo,160,DX_DisplayFormat.String,0);
-    DataGrid.AddColumn(Term.InternalRev,80,DX_DisplayFormat.String,0);
-    DataGrid.AddColumn(Term.Name,240,DX_DisplayFormat.String,AcControlOptions.Edit);
-    DataGrid.AddColumn(Term.CustomerNo2,160,DX_DisplayFormat.String,0);
-    DataGrid.AddColumn(Term.CustomerRev,80,DX_DisplayFormat.String,0);
-    DataGrid.AddColumn(Term.Replaces,160,DX_DisplayFormat.String,0);
-    DataGrid.AddColumn(Term.Info,160,DX_DisplayFormat.String,0);
+    DataGrid.Options = TreeGridOptions.toEdit | TreeGridOptions.toGridLines| TreeGridOptions.toHeader| TreeGridOptions.toCheckBox;
+    DataGrid.AddColumn(Term.InternalNo,160,DX_DisplayFormat.dfText,0);
+    DataGrid.AddColumn(Term.InternalRev,80,DX_DisplayFormat.dfText,0);
+    DataGrid.AddColumn(Term.Name,240,DX_DisplayFormat.dfText,AcControlOptions.coEdit);
+    DataGrid.AddColumn(Term.CustomerNo2,160,DX_DisplayFormat.dfText,0);
+    DataGrid.AddColumn(Term.CustomerRev,80,DX_DisplayFormat.dfText,0);
+    DataGrid.AddColumn(Term.Replaces,160,DX_DisplayFormat.dfText,0);
+    DataGrid.AddColumn(Term.Info,160,DX_DisplayFormat.dfText,0);
     DataGrid.OnGetValue += DataGridGetValue;
     DataGrid.OnSetValue += DataGridSetValue;
     DataGrid.OnGetImageIndex += DataGridGetImageIndex;

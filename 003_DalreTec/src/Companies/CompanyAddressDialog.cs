@@ -2,7 +2,8 @@ using System.Data;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
+using Message = DalreTec.Base.Res.Message;
 
 namespace DalreTec.Companies;
 
@@ -215,8 +216,8 @@ public class CompanyAddressDialog : BaseDialog
         AddressCaption = new AcLabel { Text = "Adresse", Left = 12, Top = 228, AutoSize = true };
         AddressBox = new AcMemo { Left = 12, Top = 248, Width = 616, Height = 110 };
         NewButton = new AcButton { Text = "Neu", Left = 12, Top = 372, Width = 140, Height = 32 };
-        SaveButton = new AcButton { Text = Term.Save, Left = 160, Top = 372, Width = 140, Height = 32 };
-        DeleteButton = new AcButton { Text = Term.Delete, Left = 308, Top = 372, Width = 140, Height = 32 };
+        SaveButton = new AcButton { Text = Command.Save, Left = 160, Top = 372, Width = 140, Height = 32 };
+        DeleteButton = new AcButton { Text = Command.Delete, Left = 308, Top = 372, Width = 140, Height = 32 };
         DefaultButton = new AcButton { Text = "Als Standard", Left = 488, Top = 372, Width = 140, Height = 32 };
         Controls.Add(AddressGrid);
         Controls.Add(LabelCaption);

@@ -1,5 +1,5 @@
 using Zentevik.Controls;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Companies;
 

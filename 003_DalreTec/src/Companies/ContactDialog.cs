@@ -33,7 +33,7 @@ public class ContactDialog : BaseDialog
     public object? ContactId => _contactId;
     public bool IsNew { get; private set; }
 
-    public bool Execute(string companyNo, object? contactId)
+    public bool Execute(string companyNo, object? contactId = null)
     {
         _companyNo = companyNo;
         _contactId = contactId;
@@ -261,7 +261,7 @@ public class ContactDialog : BaseDialog
         }
 
         Lbl("Anrede", 16, 12);
-        PrefixBox = new AcComboBox { Name = "PrefixBox", ItemKind = ItemKind.NameValue };
+        PrefixBox = new AcComboBox { Name = "PrefixBox", ItemKind = ItemKind.ikNameValue };
         PrefixBox.Items.AddRange(new object[] { " =0", "Frau=1", "Herr=2" });
         PrefixBox.SetBounds(16, 32, 78, 23);
         body.Controls.Add(PrefixBox);

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Zentevik.Controls;
 using Zentevik.Connector;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using DalreTec.Module;
 
 namespace DalreTec.Invoices
@@ -40,37 +40,32 @@ namespace DalreTec.Invoices
             // --- Grid ------------------------------------------------------
         
             WireGridView();
-            DataGrid.Options = TreeGridOptions.GlobalSelection |
-                               TreeGridOptions.ShowFooter |
-                               TreeGridOptions.ShowHScroll |
-                               TreeGridOptions.ShowVScroll |
-                               TreeGridOptions.ColumnMove |
-                               TreeGridOptions.ColumnResize |
-                               TreeGridOptions.NodeVisible2;
-            DataGrid.AddColumn("", 16, DX_DisplayFormat.dfNone, AcControlOptions.Visible);
+            DataGrid.Options = TreeGridOptions.toMultiSelect |
+                               TreeGridOptions.toHeader;
+            DataGrid.AddColumn("", 16, DX_DisplayFormat.dfText, AcControlOptions.coVisible);
         
-            DataGrid.AddColumn("ID", 120, DX_DisplayFormat.dfText, AcControlOptions.Visible);
+            DataGrid.AddColumn("ID", 120, DX_DisplayFormat.dfText, AcControlOptions.coVisible);
             DataGrid.AddColumn(Term.ReferenceNo, 140, DX_DisplayFormat.dfText,
-                               AcControlOptions.Visible | AcControlOptions.Searchable);
-            DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.dfDate, AcControlOptions.Visible);
+                               AcControlOptions.coVisible | AcControlOptions.coColFilter);
+            DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.dfDate, AcControlOptions.coVisible);
             DataGrid.AddColumn(Term.Description2, 220, DX_DisplayFormat.dfText,
-                               AcControlOptions.Visible | AcControlOptions.Searchable);
+                               AcControlOptions.coVisible | AcControlOptions.coColFilter);
             DataGrid.AddColumn(Term.Supplier, 220, DX_DisplayFormat.dfText,
-                               AcControlOptions.Visible | AcControlOptions.Searchable);
-            DataGrid.AddColumn(Term.Amount, 90, DX_DisplayFormat.dfCurrency, AcControlOptions.Visible);
+                               AcControlOptions.coVisible | AcControlOptions.coColFilter);
+            DataGrid.AddColumn(Term.Amount, 90, DX_DisplayFormat.dfFloat2, AcControlOptions.coVisible);
         
             DataGrid.OnGetValue += DataGridGetValue;
             DataGrid.OnChange += (_, _) => DataGridChange();
 
             // --- Sheets ----------------------------------------------------
             DetailGrid.DataSource = _detailSource;
-            DetailGrid.ControlOptions = AcControlOptions.Locked;
-            DetailGrid.AddColumn(Term.ReferenceNo, "reference_no", 160, "", HorizontalAlignment.Left, AcControlOptions.Visible);
-            DetailGrid.AddColumn(Term.PartNo, "part_no", 160, "", HorizontalAlignment.Left, AcControlOptions.Visible);
-            DetailGrid.AddColumn(Term.Description2, "description", 240, "", HorizontalAlignment.Left, AcControlOptions.Visible);
-            DetailGrid.AddColumn(Term.Quantity4, "quantity", 90, "0.00", HorizontalAlignment.Right, AcControlOptions.Entry);
-            DetailGrid.AddColumn(Term.UnitPrice, "value", 90, "0.00", HorizontalAlignment.Right, AcControlOptions.Entry);
-            DetailGrid.AddColumn(Term.Category, "category_name", 160, "", HorizontalAlignment.Left, AcControlOptions.Visible);
+            DetailGrid.ControlOptions = AcControlOptions.coReadOnly;
+            DetailGrid.AddColumn(Term.ReferenceNo, "reference_no", 160, "", HorizontalAlignment.Left, AcControlOptions.coVisible);
+            DetailGrid.AddColumn(Term.PartNo, "part_no", 160, "", HorizontalAlignment.Left, AcControlOptions.coVisible);
+            DetailGrid.AddColumn(Term.Description2, "description", 240, "", HorizontalAlignment.Left, AcControlOptions.coVisible);
+            DetailGrid.AddColumn(Term.Quantity4, "quantity", 90, "0.00", HorizontalAlignment.Right, AcControlOptions.coEdit);
+            DetailGrid.AddColumn(Term.UnitPrice, "value", 90, "0.00", HorizontalAlignment.Right, AcControlOptions.coEdit);
+            DetailGrid.AddColumn(Term.Category, "category_name", 160, "", HorizontalAlignment.Left, AcControlOptions.coVisible);
             _detailSource.Written += (_, _) => RefreshTotals();
 
             ProgramGrid.DataSource = _programSource;
@@ -78,7 +73,7 @@ namespace DalreTec.Invoices
             ProgramGrid.RowHeadersVisible = false;
             ProgramGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
             var programColumn = ProgramGrid.AddColumn(Term.Program, "program_no", 132, "",
-                                                      HorizontalAlignment.Left, AcControlOptions.Visible);
+                                                      HorizontalAlignment.Left, AcControlOptions.coVisible);
             programColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 
             InvoiceNoBox.ReadOnly = true;

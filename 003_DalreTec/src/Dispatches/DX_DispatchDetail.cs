@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
+using Zentevik.Connector;
 
 namespace DalreTec.Dispatches;
 

@@ -21,12 +21,9 @@ namespace DalreTec.Module {
    BuildControls();
    FilterPopup.Items.Add(ResetItem);
    FilterGrid.ContextMenuStrip = FilterPopup;
-   FilterGrid.Options = TreeGridOptions.NodeHandle | TreeGridOptions.NodeMove
-       | TreeGridOptions.UseInsert | TreeGridOptions.UseDelete
-       | TreeGridOptions.UseBands | TreeGridOptions.UseImages
-       | TreeGridOptions.AllowEdit | TreeGridOptions.AllowInsert;
-   FilterGrid.AddColumn(Base.Res.Term.Filter2, 120, DX_DisplayFormat.Default, 0 | AcControlOptions.ReadOnly);
-   FilterGrid.AddColumn(Base.Res.Term.Value2, 120, DX_DisplayFormat.Default, 0 | AcControlOptions.Normal);
+   FilterGrid.Options = TreeGridOptions.toEdit;
+   FilterGrid.AddColumn(Base.Res.Term.Filter2, 120, DX_DisplayFormat.dfText, 0 | AcControlOptions.coReadOnly);
+   FilterGrid.AddColumn(Base.Res.Term.Value2, 120, DX_DisplayFormat.dfText, 0 | AcControlOptions.None);
    FilterGrid.OnEdited += Edited;
    FilterGrid.OnInspectNode += InspectNode;
    FilterGrid.OnGetComboItems += GetComboItems;
@@ -53,7 +50,7 @@ namespace DalreTec.Module {
      OldValue = defaultValue
     };
     var node = FilterGrid.AddChild(null, field);
-    if(readOnly) node.States |= TreeGridNodeStates.ReadOnly;
+    if(readOnly) node.States |= TreeGridNodeStates.nsDisabled;
     return field;
    } finally {
     FilterGrid.EndUpdate();
@@ -77,14 +74,14 @@ namespace DalreTec.Module {
     field.Value = field.Default;
     field.OldValue = field.Default;
    }
-   Invalidate();
+   FilterGrid.Invalidate();
    NotifyOwner();
   }
 
   public void UpdateList(FilterField field) {
    field.List.Clear();
    if(field.ListSql.TrimStart().StartsWith("SELECT", StringComparison.OrdinalIgnoreCase)) {
-    foreach(DataRow row in Zentevik.Connector.Connector.OpenQuery(field.ListSql).Rows) {
+    foreach(DataRow row in Connector.OpenQuery(field.ListSql).Rows) {
      field.List.Add(new FilterListItem{
       Id = Convert.ToString(row[0]) ?? "",
       Name = Convert.ToString(row[1]) ?? ""
@@ -103,7 +100,7 @@ namespace DalreTec.Module {
    _filter = "";
    foreach(var field in Fields()) {
     if(field.Value is null or DBNull) continue;
-    if(field.Format == DX_DisplayFormat.Date && IsNullDate(field.Value)) continue;
+    if(field.Format == DX_DisplayFormat.dfDate && IsNullDate(field.Value)) continue;
     var text = field.Sql.Replace(":p1", Zentevik.Connector.Connector.VarToSql(field.Value), StringComparison.OrdinalIgnoreCase);
     if(_filter != "") _filter += " AND ";
     _filter += "(";
@@ -146,7 +143,7 @@ namespace DalreTec.Module {
   private void FilterGridGetText(TreeGrid sender, TreeGridNode node, int column, ref string cellText) {
    if(node.GetData() is not FilterField field) return;
    if(field.Value is null or DBNull) {cellText = ""; return;}
-   if(field.Format == DX_DisplayFormat.Date) {
+   if(field.Format == DX_DisplayFormat.dfDate) {
     cellText = IsNullDate(field.Value) ? "" : Convert.ToDateTime(field.Value).ToShortDateString();
     return;
    }
@@ -196,7 +193,7 @@ namespace DalreTec.Module {
    FilterGrid = new TreeGrid{Name = "FilterGrid"};
    FilterGrid.SetBounds(0, 0, 358, 383);
    FilterGrid.Dock = DockStyle.Fill;
-   FilterGrid.GridType = AcGridType.PropertyGrid;
+   FilterGrid.GridType = AcGridType.gtInspector;
    FilterGrid.TabIndex = 0;
    Controls.Add(FilterGrid);
    ResumeLayout(false);

@@ -26,12 +26,40 @@ public abstract partial class GridView : BaseModule
 	protected abstract void InsertRecord();
 	protected abstract void ViewBoxChanged();
 
+	// Die Module bauen in ihrem eigenen BuildControls einen vollständigen Satz der Felder auf
+	// und rufen danach WireGridView(); GridView baut daher hier keinen eigenen Satz.
 	protected GridView()
 	{
-		BuildControls();
-
 		FormClosed += OnModuleClosed;
-		Load += OnModuleLoad;
+	}
+
+	// Verdrahtet die Kopfzeile, das Datengrid und die Zusatzseiten des Moduls
+	protected void WireGridView()
+	{
+		if (ClientPanel == null)
+			BuildControls();
+
+		ViewBox.SelectedIndexChanged += ViewBoxChange;
+		LayoutButton.Click += LayoutButtonClick;
+		EditButton.Click += OnEditButtonClick;
+		RefreshButton.Click += RefreshButtonClick;
+		// Doppelklick auf einen Datensatz bearbeitet ihn; Knoten mit Kindern klappt das Grid selbst auf und zu
+		DataGrid.DoubleClick += (sender, e) => { if (DataGrid.FocusedNode is { ChildCount: 0 }) OnEditCommand(sender, e); };
+		DataGrid.OnChange += OnDataGridNodeChanged;
+		ExtraPage.SelectedIndexChanged += OnExtraPageChanged;
+
+		WireReports();
+		SetupEditorView();
+
+		Title.Text = GetInfo(ModuleInfo.miModuleCaption)?.ToString() ?? Title.Text;
+		Icon.Image ??= ImageLists.LoadPicture("dalretec.module.gridview.Icon");
+	}
+
+	// BaseModule.Load(string) verdeckt das Load-Ereignis
+	protected override void OnLoad(EventArgs e)
+	{
+		base.OnLoad(e);
+		OnModuleLoad(this, e);
 	}
 
 	public GridViewLayout LayoutType
@@ -450,7 +478,7 @@ public abstract partial class GridView : BaseModule
 		ExtraPage.SelectedIndex = ObjectPage.TabIndex;
 	}
 	#endregion
-	protected FilterField? AddFilter(string caption, string sql, string listSql, object? defaultValue, DX_DisplayFormat format)
+	protected FilterField? AddFilter(string caption, string sql, string listSql = "", object? defaultValue = null, DX_DisplayFormat format = DX_DisplayFormat.dfText)
 	{
 		var field = FilterFrame_.AddField(caption, format, defaultValue, false);
 		if (field == null) return null;

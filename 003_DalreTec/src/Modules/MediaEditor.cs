@@ -6,7 +6,8 @@ using System.Runtime.CompilerServices;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
+using Message = DalreTec.Base.Res.Message;
 
 namespace DalreTec.Module;
 
@@ -132,7 +133,7 @@ public class MediaEditor : BaseDialog
             {
                 Connector.DoSql($"INSERT INTO media (parent_id, parent_type, file_name, keywords, date, user_name) SELECT {Zentevik.Connector.Connector.VarToSql(parentId)} AS parent_id, parent_type, file_name, keywords, date, user_name FROM media WHERE (media.id = {Zentevik.Connector.Connector.VarToSql(imageId)});");
                 var newMediaId = Connector.GetLastAutoIncValue();
-                Connector.DoUpdate("process_steps", ["media_id"], [newMediaId], "id = " + Zentevik.Connector.Connector.VarToSql(parentId), ignoringDisabled: false);
+                Connector.DoUpdate("process_steps", ["media_id"], [newMediaId], "id = " + Zentevik.Connector.Connector.VarToSql(parentId), ignoreNulls: false);
                 
                 string fileName = Path.Combine(SettingsFile.MediaPath, imageId + ".jpg");
                 string newFileName = Path.Combine(SettingsFile.MediaPath, newMediaId + ".jpg");

@@ -10,7 +10,7 @@ namespace DalreTec.Parts {
         public string Category = "";
         public string Vendor = "";
         public int ImageId = 0;
-        public DataStatus State = DataStatus.Neutral;
+        public DataStatus State = DataStatus.dsCreated;
         public double Stock = 0,
             Quantity = 0,
             Other = 0;

@@ -1,8 +1,5 @@
 namespace DalreTec.Parts;
 
-public enum ImporterStatus { NoPart, NoStocking, PartOk, UpdatePart, MakePart }
-public enum ImporterVendorStatus { NoVendor, OtherVendor, SameVendor, DefaultVendor, Unknown }
-
 public sealed class ImporterRow
 {
     public string PartNo = "";

@@ -11,6 +11,7 @@ namespace DalreTec.Ratings
         // Constants
 
         private const int IssueTypeSupplier = 0;
+        private const int IssueTypeLogistics = 1;
 
         // Helper Methods: Queries
 
@@ -49,6 +50,9 @@ namespace DalreTec.Ratings
                 case EvaluationField.ecSMRs:
                     sql = Q("COUNT(DISTINCT issues.no) AS X", "LEFT JOIN issues ON rating_details.supplier_no = issues.company_no ", "(issues.status BETWEEN 1 AND 2) AND (issues.type = " + Zentevik.Connector.Connector.VarToSql(IssueTypeSupplier) + ") AND (" + IssueDateWhere + ") AND " + DetailCustomerWhere);
                     break;
+                case EvaluationField.ecDMRs:
+                    sql = Q("COUNT(DISTINCT issues.no) AS X", "LEFT JOIN issues ON rating_details.supplier_no = issues.company_no ", "(issues.status BETWEEN 1 AND 2) AND (issues.type = " + Zentevik.Connector.Connector.VarToSql(IssueTypeLogistics) + ") AND (" + IssueDateWhere + ") AND " + DetailCustomerWhere);
+                    break;
                 case EvaluationField.ecMiss8Ds:
                     string D4Miss = String.Format("(disciplines.D4_expected <= %s) AND ((disciplines.D4_completed IS NULL) OR (disciplines.D4_completed > %s))".Replace("%s", "{0}"), Zentevik.Connector.Connector.VarToSql(dateTo), Zentevik.Connector.Connector.VarToSql(dateTo));
                     string D8Miss = String.Format("(disciplines.D8_expected <= %s) AND ((disciplines.D8_completed IS NULL) OR (disciplines.D8_completed > %s))".Replace("%s", "{0}"), Zentevik.Connector.Connector.VarToSql(dateTo), Zentevik.Connector.Connector.VarToSql(dateTo));
@@ -58,6 +62,9 @@ namespace DalreTec.Ratings
                     string D4Del = String.Format("(disciplines.D4_expected BETWEEN {0} AND {1}) AND ((disciplines.D4_completed IS NULL) OR (disciplines.D4_completed > disciplines.D4_expected))", Zentevik.Connector.Connector.VarToSql(dateFrom), Zentevik.Connector.Connector.VarToSql(dateTo));
                     string D8Del = String.Format("(disciplines.D8_expected BETWEEN {0} AND {1}) AND ((disciplines.D8_completed IS NULL) OR (disciplines.D8_completed > disciplines.D8_expected))", Zentevik.Connector.Connector.VarToSql(dateFrom), Zentevik.Connector.Connector.VarToSql(dateTo));
                     sql = Q("COUNT(DISTINCT issues.no) AS X", "LEFT JOIN issues ON rating_details.supplier_no = issues.company_no LEFT JOIN disciplines ON issues.no = disciplines.issue_no ", "(issues.status BETWEEN 1 AND 2) AND (issues.type < 2) AND ((" + D4Del + ") OR (" + D8Del + ")) AND " + DetailCustomerWhere);
+                    break;
+                case EvaluationField.ec8Dperf:
+                    sql = Q("AVG(disciplines.performance) AS X", "LEFT JOIN issues ON rating_details.supplier_no = issues.company_no LEFT JOIN disciplines ON issues.no = disciplines.issue_no ", "(issues.status BETWEEN 1 AND 2) AND (issues.type < 2) AND (disciplines.D8_completed BETWEEN " + Zentevik.Connector.Connector.VarToSql(dateFrom) + " AND " + Zentevik.Connector.Connector.VarToSql(dateTo) + ") AND (disciplines.performance > 0) AND " + DetailCustomerWhere);
                     break;
                 case EvaluationField.ecHours:
                     sql = Q("AVG(DISTINCT issues.hours_sorted) AS X", "LEFT JOIN issues ON rating_details.supplier_no = issues.company_no LEFT JOIN issue_programs ON issues.no = issue_programs.issue_no LEFT JOIN disciplines ON issues.no = disciplines.issue_no LEFT JOIN programs ON issue_programs.program_no = programs.no ", "(issues.status BETWEEN 1 AND 2) AND (issues.type < 2) AND (programs.corporation_id = ratings.corporation_id) AND (disciplines.D8_completed BETWEEN " + Zentevik.Connector.Connector.VarToSql(dateFrom) + " AND " + Zentevik.Connector.Connector.VarToSql(dateTo) + ") AND (disciplines.performance > 0) ");

@@ -160,7 +160,7 @@ public sealed class DalretecReport
 		{
 			ReportParameter p = document.Parameters( i );
 			if( !string.Equals( p.Name, name, StringComparison.OrdinalIgnoreCase ) ) continue;
-			p.Value = empty ? "" : p.Kind == ParameterKind.Date
+			p.Value = empty ? "" : p.Kind == ParameterKind.pkDate
 				? date.ToString( "yyyy-MM-dd" )
 				: date.ToString( "dd.MM.yyyy" );
 		}
@@ -267,7 +267,7 @@ public sealed class DalretecReport
 	/// or sends it directly when it is not to be shown.
 	/// If Outlook COM is not available/denied, the fallback writes the message to a temp .eml file and opens it via the file
 	/// association – the default e-mail client can import, review, and send it directly.
-	private static bool SendMailOutlook( string subject, List<string> to, List<string> cc, string body, string[] attachments, bool show )
+	internal static bool SendMailOutlook( string subject, List<string> to, List<string> cc, string body, string[] attachments, bool show )
 	{
 		try
 		{

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using Message = DalreTec.Base.Res.Message;
 
 namespace DalreTec.Setup;

@@ -101,9 +101,9 @@ public class DisciplineEditor : BaseForm
                     Title = Convert.ToString(row["title"]) ?? "",
                     Company = Convert.ToString(row["company_name"]) ?? "",
                     D4Expected = D(row, "D4_expected"),
-                    D4Completed = D(row, "D4_expected"),
+                    D4Completed = D(row, "D4_completed"),
                     D8Expected = D(row, "D8_expected"),
-                    D8Completed = D(row, "D8_expected")
+                    D8Completed = D(row, "D8_completed")
                 });
             }
         }

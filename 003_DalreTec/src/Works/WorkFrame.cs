@@ -1,7 +1,7 @@
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -25,11 +25,8 @@ public class WorkFrame : BaseFrame {
       ProcessGrid.Clear();
       ProcessGrid.Columns.Clear();
       if (connector == null) return;
-      ProcessGrid.Options = TreeGridOptions.ShowGrid
-                          | TreeGridOptions.ShowTitle
-                          | TreeGridOptions.ShowFilter
-                          | TreeGridOptions.ShowFilterMenu
-                          | TreeGridOptions.UseFilter;
+      ProcessGrid.Options = TreeGridOptions.toGridLines
+                          | TreeGridOptions.toHeader;
       ProcessGrid.AddColumn(Term.Description2, 480);
       ProcessGrid.AddColumn(Term.Revision, 80);
       Load();
@@ -85,7 +82,7 @@ public class WorkFrame : BaseFrame {
          foreach (TreeGridNode area in areaMap.Values) {
             WorkData data = DataOf(area);
             if (data.ParentId == 0 || !areaMap.TryGetValue(data.ParentId, out TreeGridNode parent)) continue;
-            ProcessGrid.MoveTo(area, parent, TreeGridAttachMode.Add);
+            ProcessGrid.MoveTo(area, parent, TreeGridAttachMode.amLastChild);
          }
 
          if (ShowStations) {
@@ -99,7 +96,7 @@ public class WorkFrame : BaseFrame {
                   TreeGridNode parent = areaMap.TryGetValue(Pv.Int(dr["node_id"]), out TreeGridNode area2) ? area2 : null;
                   var id = Pv.Int(dr["id"]);
                   var pid = Pv.Int(dr["parent_id"]);
-                  var nodeType = pid == 0 ? StationNodeType.ntStation : StationNodeType.ntRecipe;
+                  var nodeType = pid == 0 ? StationNodeType.ntStation : StationNodeType.ntRevision;
                   stationMap[id] = InsertData(parent, nodeType, id, pid,
                      (DataStatus)Pv.Int(dr["status"]), Pv.Str(dr["no"]), Pv.Str(dr["revision"]), Pv.Str(dr["name"]), false);
                }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
+using DalreTec.Base;
 
 namespace DalreTec.Works; 
 
@@ -109,21 +110,20 @@ public class WorkModule : Module.GridView {
 
             // control initialization
             DataGrid.Options =
-                TreeGridOptions.toLinesRoot | TreeGridOptions.toLinesFull | TreeGridOptions.toButtons |
-                TreeGridOptions.toProducingUpdates | TreeGridOptions.toEditable | TreeGridOptions.toHotTrack |
-                TreeGridOptions.toImages;
-            DataGrid.AddColumn(Base.Res.Term.Description2, 480, default, AcControlOptions.coOwnerDraw);
+                TreeGridOptions.toShowRoot | TreeGridOptions.toTreeLines | TreeGridOptions.toButtons |
+                TreeGridOptions.toHotTrack;
+            DataGrid.AddColumn(Base.Res.Term.Description2, 480, default, AcControlOptions.None);
             DataGrid.AddColumn(Base.Res.Term.Revision, 80);
 
             // setup grids
             Base.DbBinding.SingleColumn(ProgramGrid, "program_no", 132);
             ProgramGrid.DataSource = ProgramSource;
 
-            StepGrid.ControlOptions |=  AcControlOptions.coColumnResize;
+            StepGrid.ControlOptions |=  AcControlOptions.coResize;
             StepGrid.AddColumn("Nr.", "no", 90);
             StepGrid.AddColumn(Base.Res.Term.Description2, "name", 480);
-            StepGrid.AddColumn(Base.Res.Term.Photo, "show_photo", 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckable);
-            StepGrid.AddColumn("Cs", "class_count", 60, "", HorizontalAlignment.Right, AcControlOptions.coCheckable);
+            StepGrid.AddColumn(Base.Res.Term.Photo, "show_photo", 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox);
+            StepGrid.AddColumn("Cs", "class_count", 60, "", HorizontalAlignment.Right, AcControlOptions.coCheckBox);
             _defaultStepCols = StepGrid.Columns.Count;
             StepGrid.DataSource = StepSource;
             StepGrid.ContextMenuStrip = _stepMenu;
@@ -257,7 +257,7 @@ public class WorkModule : Module.GridView {
             _searchFilterName = "Suchbegriff";
             AddFilter(_searchFilterName, "(name LIKE :p1)");
             _typeFilterName = "Dokument-Typ";
-            AddFilter(_typeFilterName, "type = :p1", TypeListSql(), null, DX_DisplayFormat.dtInteger);
+            AddFilter(_typeFilterName, "type = :p1", TypeListSql(), null, DX_DisplayFormat.dfInteger);
         }
 
         private static string TypeListSql() {
@@ -309,7 +309,7 @@ public class WorkModule : Module.GridView {
             foreach (TreeGridNode child in areaNodes.Values) {
                 WorkData childData = DataOf(child)!;
                 if (childData.ParentId != 0 && areaNodes.TryGetValue(childData.ParentId, out TreeGridNode? parentArea)) {
-                    DataGrid.MoveTo(child, parentArea, TreeGridAttachMode.tgaAdd);
+                    DataGrid.MoveTo(child, parentArea, TreeGridAttachMode.amLastChild);
                 }
             }
 
@@ -332,7 +332,7 @@ public class WorkModule : Module.GridView {
             foreach (TreeGridNode child in stationNodes.Values) {
                 WorkData stationData = DataOf(child)!;
                 if (stationData.ParentId != 0 && stationNodes.TryGetValue(stationData.ParentId, out TreeGridNode? baseStation)) {
-                    DataGrid.MoveTo(child, baseStation, TreeGridAttachMode.tgaAdd);
+                    DataGrid.MoveTo(child, baseStation, TreeGridAttachMode.amLastChild);
                     WorkData baseData = DataOf(baseStation)!;
                     if (stationData.State == DataStatus.dsCreated) {
                         baseData.HasEditableChild = true;
@@ -733,7 +733,7 @@ public class WorkModule : Module.GridView {
             DataTable programSet = Connector.OpenQuery("SELECT * FROM process_programs WHERE process_id = " + Connector.VarToSql(Pv.Int(_msSet.Rows[0]["id"])));
             foreach (DataRow program in programSet.Rows) {
                 string programNo = Pv.Str(program["program_no"]);
-                StepGrid.AddColumn(programNo, programNo, 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckable);
+                StepGrid.AddColumn(programNo, programNo, 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox);
             }
         }
 
@@ -1012,7 +1012,7 @@ public class WorkModule : Module.GridView {
         }
 
         private void DeleteStationFromDB(int stationId, bool onlySubRecords) {
-            string id = Connector!.VarToSql(stationId);
+            string id = Zentevik.Connector.Connector.VarToSql(stationId);
             Connector.DoSql("DELETE process_step_controls FROM process_step_controls INNER JOIN process_steps ON process_step_controls.step_id = process_steps.id WHERE (process_steps.process_id=" + id + ");");
             Connector.DoSql("DELETE process_step_programs FROM process_step_programs INNER JOIN process_steps ON process_step_programs.step_id = process_steps.id WHERE (process_steps.process_id = " + id + ");");
             Connector.DoSql("DELETE FROM process_steps WHERE (process_steps.process_id = " + id + ");");
@@ -1449,7 +1449,7 @@ public class WorkModule : Module.GridView {
                     DataGrid.BeginUpdate();
                     try {
                         data.ParentId = dialog.StationId;
-                        DataGrid.MoveTo(DataGrid.FocusedNode!, area, TreeGridAttachMode.tgaAdd);
+                        DataGrid.MoveTo(DataGrid.FocusedNode!, area, TreeGridAttachMode.amLastChild);
                     } finally {
                         DataGrid.EndUpdate();
                     }
@@ -1479,7 +1479,7 @@ public class WorkModule : Module.GridView {
                 DataGrid.BeginUpdate();
                 try {
                     data.ParentId = dialog.StationId;
-                    DataGrid.MoveTo(DataGrid.FocusedNode!, parent, TreeGridAttachMode.tgaReplace);
+                    DataGrid.MoveTo(DataGrid.FocusedNode!, parent, TreeGridAttachMode.amLastChild);
                 } finally {
                     DataGrid.EndUpdate();
                 }
@@ -1882,7 +1882,7 @@ public class WorkModule : Module.GridView {
             
             TypeBox = new AcDBComboBox { Name = "TypeBox" };
             TypeBox.SetBounds(14, 144, 331, 23);
-            TypeBox.ItemKind = ItemKind.ikAssigned;
+            TypeBox.ItemKind = ItemKind.ikNameValue;
             TypeBox.Items.AddRange(["Regelanweisung=1", "Sonderanweisung=2"]);
             TypeBox.DataField = "type";
             TypeBox.AccessibleDescription = "EditorSource";

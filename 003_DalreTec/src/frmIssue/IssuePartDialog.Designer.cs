@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Globalization;
 
 namespace DalreTec.Issues
 {

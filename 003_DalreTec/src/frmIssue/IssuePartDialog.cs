@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Globalization;
 
 using DalreTec.Module;
 

@@ -25,7 +25,7 @@ public class ProgramEditor : BaseDialog
 
 		ModalButtons.Wire(this, YesButton, NoButton, CancelButton);
 
-		CorporationBox.ItemKind = ItemKind.ikFreeText;
+		CorporationBox.ItemKind = ItemKind.ikNameValue;
 
 		NumberBox.Leave += (_, _) => Validate();
 	}

@@ -33,8 +33,8 @@ public class DalretecProgramFrame : BaseFrame
 		BuildControls();
 
 		// Activate checkbox column
-		ProgramGrid.Options |= TreeGridOptions.goCheckBoxes;
-		ProgramGrid.AddColumn(Term.Program, 320, DX_DisplayFormat.dfNone, AcControlOptions.coReadOnly);
+		ProgramGrid.Options |= TreeGridOptions.toCheckBox;
+		ProgramGrid.AddColumn(Term.Program, 320, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
 		ProgramGrid.OnGetValue += ProgramGridGetValue;
 		ProgramGrid.OnGetImageIndex += ProgramGridGetImageIndex;
 

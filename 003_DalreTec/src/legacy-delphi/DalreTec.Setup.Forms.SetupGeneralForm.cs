@@ -97,7 +97,7 @@ public class SetupGeneralForm : SetupForm
 
 		ThemeBox.ItemIndex = ThemeBox.Items.IndexOf(SettingsFile.StyleName);
 
-		LanguageBox.ItemKind = ItemKind.ikFreeText;
+		LanguageBox.ItemKind = ItemKind.ikNameValue;
 		LanguageBox.Items.Clear();
 
 		// Name = "Value"

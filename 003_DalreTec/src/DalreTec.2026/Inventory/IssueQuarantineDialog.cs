@@ -6,7 +6,8 @@ using System.Windows.Forms;
 using Zentevik.Controls;
 using Zentevik.Connector;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
+using Message = DalreTec.Base.Res.Message;
 
 namespace DalreTec.Issues
 {
@@ -32,15 +33,15 @@ namespace DalreTec.Issues
             BuildControls();
 
             // Configure the grid columns
-            DataGrid.Options = TreeGridOptions.ShowGridLines | TreeGridOptions.ShowCaptions | 
-                               TreeGridOptions.RowSelect | TreeGridOptions.AcInlineEdit;
+            DataGrid.Options = TreeGridOptions.toGridLines | TreeGridOptions.toHeader | 
+                               TreeGridOptions.toRowSelect | TreeGridOptions.toEdit;
 
-            DataGrid.AddColumn(Term.PartNo, 160, DX_DisplayFormat.None, AcControlOptions.ReadOnly);
-            DataGrid.AddColumn(Term.PartDescription, 240, DX_DisplayFormat.None, AcControlOptions.ReadOnly | AcControlOptions.ShowGridFilter);
-            DataGrid.AddColumn(Term.ErrorNo, 80, DX_DisplayFormat.None, AcControlOptions.ReadOnly);
-            DataGrid.AddColumn(Term.ErrorDescription, 224, DX_DisplayFormat.None, AcControlOptions.ReadOnly | AcControlOptions.ShowGridFilter);
-            DataGrid.AddColumn(Term.Available, 80, DX_DisplayFormat.Number, AcControlOptions.ReadOnly);
-            DataGrid.AddColumn(Command.Accept, 80, DX_DisplayFormat.Number, AcControlOptions.None);
+            DataGrid.AddColumn(Term.PartNo, 160, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+            DataGrid.AddColumn(Term.PartDescription, 240, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly | AcControlOptions.coColFilter);
+            DataGrid.AddColumn(Term.ErrorNo, 80, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+            DataGrid.AddColumn(Term.ErrorDescription, 224, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly | AcControlOptions.coColFilter);
+            DataGrid.AddColumn(Term.Available, 80, DX_DisplayFormat.dfInteger, AcControlOptions.coReadOnly);
+            DataGrid.AddColumn(Command.Accept, 80, DX_DisplayFormat.dfInteger, AcControlOptions.None);
 
             // Events
             DataGrid.OnGetValue += DataGridGetValue;

@@ -71,7 +71,7 @@ public static class EvaluationMath
         p += Weighted(10.0, 1.0, 5.0, d.CountDMR);
         p += Weighted(15.0, 1.0, 3.0, d.MissingDocs);
         p += Weighted(5.0, 1.0, 3.0, d.DelayedDocs);
-        p += Weighted(10.0, 75.0, 1.0, 75);
+        p += Weighted(10.0, 75.0, 1.0, d.DocsContent);
         p += Weighted(10.0, 6.0, 25.0, d.HoursSorted);
         return (int)Math.Round(100.0 - p, MidpointRounding.ToEven);
     }

@@ -1,7 +1,7 @@
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Ratings;
 
@@ -40,15 +40,15 @@ public partial class EvaluationsDetail : BaseDialog
     {
         BuildControls();
 
-        DataGrid.Options = TreeGridOptions.ShowColumnIndicator | TreeGridOptions.ShowColumnHeader |
-            TreeGridOptions.ShowGrid | TreeGridOptions.ShowColumnButtons | TreeGridOptions.ShowRowIndicator | TreeGridOptions.WrapColumns;
-        DataGrid.AddColumn(Term.ComplaintNo2, 140, DX_DisplayFormat.None, AcControlOptions.ReadOnly);
-        DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.Date, AcControlOptions.ReadOnly);
-        DataGrid.AddColumn(Term.ReferenceNo, 160, DX_DisplayFormat.None, AcControlOptions.ReadOnly);
-        DataGrid.AddColumn(Term.Description2, 240, DX_DisplayFormat.None, AcControlOptions.ReadOnly);
-        DataGrid.AddColumn(Term.RTV, 90, DX_DisplayFormat.Int, AcControlOptions.ReadOnly);
-        DataGrid.AddColumn(Term.NOK2, 90, DX_DisplayFormat.Int, AcControlOptions.ReadOnly);
-        DataGrid.AddColumn(Term.REP, 90, DX_DisplayFormat.Int, AcControlOptions.None);
+        DataGrid.Options = TreeGridOptions.toHeader |
+            TreeGridOptions.toGridLines | TreeGridOptions.toRowSelect;
+        DataGrid.AddColumn(Term.ComplaintNo2, 140, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+        DataGrid.AddColumn(Term.Date, 90, DX_DisplayFormat.dfDate, AcControlOptions.coReadOnly);
+        DataGrid.AddColumn(Term.ReferenceNo, 160, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+        DataGrid.AddColumn(Term.Description2, 240, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+        DataGrid.AddColumn(Term.RTV, 90, DX_DisplayFormat.dfInteger, AcControlOptions.coReadOnly);
+        DataGrid.AddColumn(Term.NOK2, 90, DX_DisplayFormat.dfInteger, AcControlOptions.coReadOnly);
+        DataGrid.AddColumn(Term.REP, 90, DX_DisplayFormat.dfInteger, AcControlOptions.coEdit);
 
         DataGrid.OnGetValue += DataGridGetValue;
         DataGrid.OnSetValue += DataGridSetValue;
@@ -138,7 +138,7 @@ public partial class EvaluationsDetail : BaseDialog
     private void SetReadOnly(bool readOnly)
     {
         if (readOnly == _readOnly) return;
-        QuantityBox.ReadOnly = true;
+        QuantityBox.ReadOnly = readOnly;
         DataGrid.Enabled = !readOnly;
         _readOnly = readOnly;
     }

@@ -20,9 +20,9 @@ namespace DalreTec.Invoices
         {
             BuildControls();
             ListView.Options = (TreeGridOptions)4279;
-            ListView.AddColumn("Nr.", 140, DX_DisplayFormat.None);
-            ListView.AddColumn(Base.Res.Term.Date, 100, DX_DisplayFormat.ShortDate);
-            ListView.AddColumn(Base.Res.Term.Title, 240, DX_DisplayFormat.None);
+            ListView.AddColumn("Nr.", 140, DX_DisplayFormat.dfText);
+            ListView.AddColumn(Base.Res.Term.Date, 100, DX_DisplayFormat.dfDate);
+            ListView.AddColumn(Base.Res.Term.Title, 240, DX_DisplayFormat.dfText);
             ListView.AddColumn(Base.Res.Term.Invoices, 90, (DX_DisplayFormat)2);
             ListView.OnGetValue += ListViewGetValue;
             btVendorSelect.Click += (_, _) => VendorSelectClick();
@@ -295,7 +295,7 @@ namespace DalreTec.Invoices
                 Name = "btQuantity",
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 4, 0, 4),
-                Orientation = AcUpDownOrientation.Vertical,
+                Orientation = AcUpDownOrientation.udVertical,
                 Min = 0,
                 Max = 99999,
                 Position = 500,

@@ -68,6 +68,7 @@ namespace DalreTec.Issues
         public string GetCategoryCode() => GetCategoryIndex() switch
         {
             IssueType.itSupplier => "SMR",
+            IssueType.itLogistics => "DMR",
             IssueType.itCustomer => "CMR",
             IssueType.itInternal => "IMR",
             _ => "",

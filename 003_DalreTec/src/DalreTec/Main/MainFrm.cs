@@ -205,7 +205,7 @@ public class MainFrm : BaseForm
 
     private void SetupButtonClick(object? sender, EventArgs e)
     {
-        if (_settingsDialog == null)
+        if (_settingsDialog == null || _settingsDialog.IsDisposed)
         {
             _settingsDialog = new SettingsDialog { SettingsFile = SettingsFile, Connector = Connector! };
         }
@@ -371,7 +371,7 @@ public class MainFrm : BaseForm
             return;
         }
         MenuGridData? data;
-        if (MenuFrame_!.GetNodeType(node) == MenuNodeType.mntMainMenu)
+        if (MenuFrame_!.GetNodeType(node) == MenuNodeType.ntModule)
         {
             data = MenuFrame_.GetMenuDataByNode(node);
             if (data == null || Connector == null)

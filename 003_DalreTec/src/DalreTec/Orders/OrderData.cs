@@ -40,7 +40,7 @@ namespace DalreTec.Orders
     public int Light 
     {
       get {
-        if (this.State >= DataStatus.Deleted) return OrderState.None;
+        if (this.State >= DataStatus.dsDeleted) return OrderState.None;
         if (this.LateLines > 0) return OrderState.Late;
         if (this.DueLines > 0) return OrderState.Due;
         if (this.Lines > 0 && this.OpenLines == 0) return OrderState.Done;

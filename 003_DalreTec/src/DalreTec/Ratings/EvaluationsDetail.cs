@@ -3,9 +3,6 @@ namespace DalreTec.Ratings;
 using System;
 using System.Windows.Forms;
 using DalreTec.Base;
-using DalreTec.Base.Model;
-using Zentevik.Globals;
-using Zentevik.Extensions;
 
 public sealed class EvaluationsDetailData
 {

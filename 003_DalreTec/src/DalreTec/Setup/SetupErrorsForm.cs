@@ -46,7 +46,7 @@ public class SetupErrorsForm : SetupForm
     // ErrorFrame_
     var grid = ErrorFrame_.ErrorGrid;
     grid.ContextMenuStrip = _errorMenu;
-    grid.Options |= TreeGridOptions.ShowRootLines;
+    grid.Options |= TreeGridOptions.toShowRoot;
     grid.AllowDrop = true;
     grid.DragDrop += ErrorFrameErrorGridDragDrop;
     grid.MouseUp += ErrorFrameErrorGridMouseUp;
@@ -305,6 +305,19 @@ public class SetupErrorsForm : SetupForm
     if (data == null)
       return;
 
+    // Ordner haben keinen Fehlercode: nur umbenennen
+    if (data.NodeType == DalreTec.Module.ErrorNodeType.ntFolder)
+    {
+      var name = data.Name;
+      if (!InputQuery(Res.Command.Edit2, "Geben Sie einen Namen ein", ref name) || name.Length < 2)
+        return;
+
+      data.Name = name;
+      UpdateData(ErrorFrame_.ErrorGrid.FocusedNode);
+      ErrorFrame_.ErrorGrid.InvalidateNode(ErrorFrame_.ErrorGrid.FocusedNode);
+      return;
+    }
+
     if (!Editor.Execute(data))
       return;
 
@@ -313,6 +326,7 @@ public class SetupErrorsForm : SetupForm
     data.NameInt = Editor.ErrorNameInt;
 
     UpdateData(ErrorFrame_.ErrorGrid.FocusedNode);
+    ErrorFrame_.ErrorGrid.InvalidateNode(ErrorFrame_.ErrorGrid.FocusedNode);
   }
 
   /// <summary>
@@ -402,7 +416,7 @@ public class SetupErrorsForm : SetupForm
       }
     }
 
-    var position = grid.DropMode == TreeGridAttachMode.Before ? TreeGridAttachMode.Before : TreeGridAttachMode.Last;
+    var position = grid.DropMode == TreeGridAttachMode.amBefore ? TreeGridAttachMode.amBefore : TreeGridAttachMode.amLastChild;
     if (Dialogs.DX_ShowConfirmation(Res.Message.DoYouWantToMove) != DialogResult.Yes)
       return;
 
@@ -422,15 +436,12 @@ public class SetupErrorsForm : SetupForm
 
   private void ErrorMenuPopup(object sender, System.ComponentModel.CancelEventArgs e)
   {
+    // Ohne gewählten Eintrag kann nur auf oberster Ebene angelegt werden
     var data = ErrorFrame_.Data;
-    if (data == null)
-    {
-      e.Cancel = true;
-      return;
-    }
-
-    _disableItem.Enabled = data.Active;
-    _enableItem.Enabled = !data.Active;
+    _deleteItem.Enabled = data != null;
+    _editItem.Enabled = data != null;
+    _disableItem.Enabled = data != null && data.Active;
+    _enableItem.Enabled = data != null && !data.Active;
   }
 
   private TreeGridNode AddData(TreeGridNode parentNode, DalreTec.Module.ErrorNodeType nodeType, string code, string desc, string descInt)
@@ -462,7 +473,7 @@ public class SetupErrorsForm : SetupForm
 
     var grid = ErrorFrame_.ErrorGrid;
     var data = ((DalreTec.Module.ErrorData)grid.GetNodeData(node));
-    var parentNode = data.NodeType == DalreTec.Module.ErrorNodeType.ntNode ? node.Parent : node;
+    var parentNode = node.Parent;
     uint parentId = parentNode == null || parentNode == grid.RootNode ? 0 : ((DalreTec.Module.ErrorData)grid.GetNodeData(parentNode)).Id;
 
     Connector.DoUpdate("errors", new[] {"parent_id", "no", "name", "name_intl", "active" }, new object[] { parentId, data.No, data.Name, data.NameInt, data.Active }, $"id = {Connector.VarToSql(data.Id)}");

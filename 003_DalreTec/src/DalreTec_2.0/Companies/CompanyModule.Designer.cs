@@ -110,7 +110,7 @@ public partial class CompanyModule : DalreTec.Module.GridView
         CompanyTypeLabel.Text = global::DalreTec.Base.Res.Term.Relation;
         QualityStatusBox = new global::Zentevik.Controls.AcDBComboBox { Name = "QualityStatusBox" };
         QualityStatusBox.SetBounds(20, 32, 184, 23);
-        QualityStatusBox.ItemKind = Zentevik.Controls.ItemKind.Key;
+        QualityStatusBox.ItemKind = Zentevik.Controls.ItemKind.ikNameValue;
         QualityStatusBox.DataField = "quality_status";
         QualityStatusBox.AccessibleDescription = "EditorSource";
         QualityStatusBox.TabIndex = 0;
@@ -126,7 +126,7 @@ public partial class CompanyModule : DalreTec.Module.GridView
         CompanyWebBox.TabIndex = 2;
         InterCompanyBox = new global::Zentevik.Controls.AcDBComboBox { Name = "InterCompanyBox" };
         InterCompanyBox.SetBounds(20, 85, 184, 23);
-        InterCompanyBox.ItemKind = Zentevik.Controls.ItemKind.Key;
+        InterCompanyBox.ItemKind = Zentevik.Controls.ItemKind.ikNameValue;
         InterCompanyBox.Items.AddRange(new object[] {
             "Extern=0",
             "Intercompany=1"});
@@ -201,7 +201,7 @@ public partial class CompanyModule : DalreTec.Module.GridView
         CompanyFaxBox.TabIndex = 4;
         CoreDBComboBox1 = new global::Zentevik.Controls.AcDBComboBox { Name = "CoreDBComboBox1" };
         CoreDBComboBox1.SetBounds(587, 30, 365, 23);
-        CoreDBComboBox1.ItemKind = Zentevik.Controls.ItemKind.Key;
+        CoreDBComboBox1.ItemKind = Zentevik.Controls.ItemKind.ikNameValue;
         CoreDBComboBox1.Items.AddRange(new object[] {
             "Belgien=BEL",
             "Bosnien=BIH",

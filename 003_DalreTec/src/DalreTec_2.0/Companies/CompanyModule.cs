@@ -1,7 +1,7 @@
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using DalreTec.Module;
 using DalreTec.Reports;
 using System.Data;
@@ -23,12 +23,12 @@ public partial class CompanyModule : Module.GridView
 	    BuildControls();
 	    WireGridView();
 
-	    NiceGrid.Options = TreeGridOptions.OptLines | TreeGridOptions.OptImages | TreeGridOptions.OptHotDraws | TreeGridOptions.OptHotSort | TreeGridOptions.OptCol4 | TreeGridOptions.OptFullSpace | TreeGridOptions.OptGrowList;
+	    NiceGrid.Options = TreeGridOptions.toGridLines | TreeGridOptions.toHotTrack | TreeGridOptions.toHeader | TreeGridOptions.toSorting;
 	    NiceGrid.AddColumn("Nr.", 140);
-	    NiceGrid.AddColumn(Term.Name, 360, options: AcControlOptions.CoAutoSpring);
+	    NiceGrid.AddColumn(Term.Name, 360);
 	    NiceGrid.AddColumn(Term.Phone, 180);
 	    NiceGrid.AddColumn(Term.CountryCode, 90);
-	    NiceGrid.AddColumn(Term.ActiveItems, 90, DX_DisplayFormat.DdNumber);
+	    NiceGrid.AddColumn(Term.ActiveItems, 90, DX_DisplayFormat.dfInteger);
 	    NiceGrid.OnGetValue += DataGridGetValue;
 	    NiceGrid.OnGetImageIndex = (TreeGrid _, TreeGridNode node, int column, ref int imageIndex) =>
 	    {
@@ -39,10 +39,10 @@ public partial class CompanyModule : Module.GridView
 	    NiceGrid.OnChange += (_, _) => DataGridChange();
 
 	    ContactsGrid.DataSource = _contactSource;
-	    ContactsGrid.AddColumn(Term.Name2, "name", 240, options: AcControlOptions.CoDefColumnWidth);
-	    ContactsGrid.AddColumn(Term.Item2, "position", 160, options: AcControlOptions.CoDefColumnWidth);
-	    ContactsGrid.AddColumn(Term.Phone, "phone", 160, options: AcControlOptions.CoDefColumnWidth);
-	    ContactsGrid.AddColumn(Term.EMail, "mail", 360, options: AcControlOptions.CoDefColumnWidth);
+	    ContactsGrid.AddColumn(Term.Name2, "name", 240);
+	    ContactsGrid.AddColumn(Term.Item2, "position", 160);
+	    ContactsGrid.AddColumn(Term.Phone, "phone", 160);
+	    ContactsGrid.AddColumn(Term.EMail, "mail", 360);
 	    WireContacts();
 
 	    var menu = new AcContextMenu();
@@ -73,7 +73,7 @@ public partial class CompanyModule : Module.GridView
 
 	private void WireContacts()
 	{
-	    ContactsGrid.AddColumn(Term.Projects, "programs", 260, options: AcControlOptions.CoDefColumnWidth);
+	    ContactsGrid.AddColumn(Term.Projects, "programs", 260);
 	    ContactsGrid.CellDoubleClick += (_, e) => { if (e.RowIndex >= 0) EditContactClick(); };
 
 	    var menu = new AcContextMenu();

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using DalreTec.Module;
 
 namespace DalreTec.Releases
@@ -75,7 +75,7 @@ namespace DalreTec.Releases
 
         private void VendorInternButtonClick()
         {
-            SupplierNoBox.Text = Term.ZENVERIA;
+            SupplierNoBox.Text = "ZENVERIA";
             VendorAddressBox.Text = Convert.ToString(Connector.Lookup("address", "companies",
                                         "no = " + Connector.VarToSql(SupplierNoBox.Text))) ?? "";
             Validate();

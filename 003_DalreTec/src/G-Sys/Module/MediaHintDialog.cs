@@ -2,7 +2,7 @@ namespace DalreTec.Module
 {
     using System.Windows.Forms;
     using DalreTec.Base;
-    using DalreTec.Base.Res;
+    using static DalreTec.Base.Res;
 
     public class MediaHintDialog : BaseForm
     {

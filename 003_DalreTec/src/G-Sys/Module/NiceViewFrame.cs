@@ -7,7 +7,8 @@ namespace DalreTec.Module
     using System.Windows.Forms;
     using Zentevik.Controls;
     using DalreTec.Base;
-    using DalreTec.Base.Res;
+    using static DalreTec.Base.Res;
+    using Message = DalreTec.Base.Res.Message;
 
     public class NiceViewData
     {
@@ -58,7 +59,7 @@ namespace DalreTec.Module
             defaultDraw = false;
             NiceViewData nodeData = node.GetData() as NiceViewData;
 
-            bool selected = (node.States & TreeGridNodeStates.Selected) != 0;
+            bool selected = (node.States & TreeGridNodeStates.nsSelected) != 0;
             canvas.FillRectangle(selected ? SystemBrushes.Highlight : SystemBrushes.Window, itemRect);
 
             if (nodeData != null)

@@ -28,7 +28,7 @@ namespace DalreTec.Inspections
         {
             var upDown = new AcUpDown
             {
-                Orientation = AcUpDownOrientation.Horizontal,
+                Orientation = AcUpDownOrientation.udHorizontal,
                 Min = 0,
                 Max = 9999999,
                 Left = left,

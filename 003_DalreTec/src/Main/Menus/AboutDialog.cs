@@ -14,7 +14,7 @@ public partial class AboutDialog : BaseDialog
         Inf_OK.Click += (_, _) => Close();
         Shown += FormShow;
         AcceptButton = Inf_OK;
-        CancelButton = Inf_OK;
+        ((Form)this).CancelButton = Inf_OK;
     }
 
     private void FormShow(object? sender, EventArgs e)

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Reflection;
 using System.Text;
 using System.Web;
 using Zentevik.Connector;
@@ -12,12 +13,16 @@ namespace DalreTec.Main;
 /// Shared logbook dialog. Renders the log list as HTML into an embedded
 /// <see cref="WebBrowser"/> control: browser-based content view on the right,
 /// calendar filter on the left, [+] add button in the header.
+/// Where the browser has no engine (Mono without gluezilla, e.g. Debian) the same
+/// entries are shown as labels and links in a plain panel instead.
 /// </summary>
 public partial class Logbook : BaseDialog
 {
     private LogDialog? _logDialog;
     private readonly WebBrowser _browser = new WebBrowser();
     private readonly StringBuilder _html = new StringBuilder();
+    private readonly FlowLayoutPanel? _plainView;
+    private readonly Dictionary<(int, bool), Font> _plainFonts = new();
     private const string LinkPrefix = "about:LinkTo=";
 
     public Logbook()
@@ -36,11 +41,20 @@ public partial class Logbook : BaseDialog
         PlaceInGrid("bxArea_Margin", 0, 1);
         PlaceInGrid("pnBrowser_Margin", 1, 0, 2);
 
-        _browser.Dock = DockStyle.Fill;
-        _browser.IsWebBrowserContextMenuEnabled = false;
-        _browser.ScriptErrorsSuppressed = true;
-        _browser.Navigating += BrowserNavigating;
-        pnBrowser.Controls.Add(_browser);
+        if (BrowserCanRender(_browser))
+        {
+            _browser.Dock = DockStyle.Fill;
+            _browser.IsWebBrowserContextMenuEnabled = false;
+            _browser.ScriptErrorsSuppressed = true;
+            _browser.Navigating += BrowserNavigating;
+            pnBrowser.Controls.Add(_browser);
+        }
+        else
+        {
+            _plainView = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, WrapContents = true, BackColor = Color.White };
+            _plainView.Resize += (_, _) => FitPlainLabels();
+            pnBrowser.Controls.Add(_plainView);
+        }
 
         bxAddLog.Click += BxAddLogClick;
         bxDate.DateSelected += (_, _) => Load();
@@ -98,8 +112,22 @@ public partial class Logbook : BaseDialog
         BrowserDisplay();
     }
 
+    // Monos WebBrowser ohne Engine (Mono.NullBrowser) zeigt nichts an und meldet keinen Fehler
+    private static bool BrowserCanRender(WebBrowser browser)
+    {
+        var host = typeof(WebBrowserBase).GetField("webHost", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(browser);
+        return host == null || host.GetType().FullName != "Mono.NullBrowser.WebBrowser";
+    }
+
     private void BrowserClear()
     {
+        if (_plainView != null)
+        {
+            _plainView.SuspendLayout();
+            var old = _plainView.Controls.Cast<Control>().ToList();
+            _plainView.Controls.Clear();
+            old.ForEach(c => c.Dispose());
+        }
         _html.Clear();
         _html.AppendLine("<html>");
         _html.AppendLine("<head>");
@@ -112,6 +140,11 @@ public partial class Logbook : BaseDialog
     {
         _html.AppendLine("</body>");
         _html.AppendLine("</html>");
+        if (_plainView != null)
+        {
+            _plainView.ResumeLayout(true);
+            return;
+        }
         _browser.DocumentText = _html.ToString();
     }
 
@@ -122,11 +155,46 @@ public partial class Logbook : BaseDialog
         if (lineBreak) str += "</br>";
         _html.AppendLine("<span style=\"color:#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2") +
                          "; font-size:" + (size + 3).ToString() + "\">" + str + "</span>");
+        if (_plainView == null) return;
+        var label = new Label
+        {
+            Text = text,
+            ForeColor = color,
+            Font = PlainFont(size, bold),
+            AutoSize = true,
+            UseMnemonic = false,
+            Margin = new Padding(2, 1, 0, 1),
+            MaximumSize = new Size(PlainWidth(), 0)
+        };
+        _plainView.Controls.Add(label);
+        _plainView.SetFlowBreak(label, lineBreak);
     }
 
     private void AddLink(string caption, string link)
     {
         _html.AppendLine("<a href=\"" + LinkPrefix + HttpUtility.HtmlAttributeEncode(link) + "\">" + caption + "</a></br>");
+        if (_plainView == null) return;
+        var linkLabel = new LinkLabel { Text = caption, AutoSize = true, Margin = new Padding(2, 1, 0, 1), Font = PlainFont(9, false) };
+        linkLabel.LinkClicked += (_, _) => BeginInvoke(new Action(() => LinkClicked(link)));
+        _plainView.Controls.Add(linkLabel);
+        _plainView.SetFlowBreak(linkLabel, true);
+    }
+
+    private Font PlainFont(int size, bool bold)
+    {
+        if (!_plainFonts.TryGetValue((size, bold), out var font))
+            _plainFonts[(size, bold)] = font = new Font("Arial", size, bold ? FontStyle.Bold : FontStyle.Regular);
+        return font;
+    }
+
+    private int PlainWidth() => Math.Max(100, (_plainView?.ClientSize.Width ?? 0) - SystemInformation.VerticalScrollBarWidth - 8);
+
+    // Lange Kommentare umbrechen in der Breite der Anzeige
+    private void FitPlainLabels()
+    {
+        if (_plainView == null) return;
+        foreach (Control c in _plainView.Controls)
+            c.MaximumSize = new Size(PlainWidth(), 0);
     }
 
     private void BrowserNavigating(object? sender, WebBrowserNavigatingEventArgs e)

@@ -4,7 +4,7 @@ namespace DalreTec.Parts
     using System.Windows.Forms;
     using Zentevik.Controls;
     using DalreTec.Base;
-    using DalreTec.Base.Res;
+    using static DalreTec.Base.Res;
     using DalreTec.Module;
 
     partial class PartModule
@@ -237,13 +237,13 @@ namespace DalreTec.Parts
             this.DateSignedBox.TabIndex = 4;
             this.CompanyStatusBox = new AcDBComboBox { Name = "CompanyStatusBox" };
             this.CompanyStatusBox.SetBounds(8, 136, 168, 23);
-            this.CompanyStatusBox.ItemKind = ItemKind.Generics;
+            this.CompanyStatusBox.ItemKind = ItemKind.ikNameValue;
             this.CompanyStatusBox.DataField = "status";
             this.CompanyStatusBox.AccessibleDescription = "CompanySource";
             this.CompanyStatusBox.TabIndex = 5;
             this.CompanyTypeBox = new AcDBComboBox { Name = "CompanyTypeBox" };
             this.CompanyTypeBox.SetBounds(8, 192, 168, 23);
-            this.CompanyTypeBox.ItemKind = ItemKind.Generics;
+            this.CompanyTypeBox.ItemKind = ItemKind.ikNameValue;
             this.CompanyTypeBox.DataField = "relation";
             this.CompanyTypeBox.AccessibleDescription = "CompanySource";
             this.CompanyTypeBox.TabIndex = 6;
@@ -345,13 +345,13 @@ namespace DalreTec.Parts
             this.RevisionBox.TabIndex = 2;
             this.CategoryBox = new AcDBComboBox { Name = "CategoryBox" };
             this.CategoryBox.SetBounds(194, 90, 168, 23);
-            this.CategoryBox.ItemKind = ItemKind.Generics;
+            this.CategoryBox.ItemKind = ItemKind.ikNameValue;
             this.CategoryBox.DataField = "category";
             this.CategoryBox.AccessibleDescription = "EditorSource";
             this.CategoryBox.TabIndex = 3;
             this.GroupBox = new AcDBComboBox { Name = "GroupBox" };
             this.GroupBox.SetBounds(378, 90, 167, 23);
-            this.GroupBox.ItemKind = ItemKind.Generics;
+            this.GroupBox.ItemKind = ItemKind.ikNameValue;
             this.GroupBox.DataField = "group_no";
             this.GroupBox.AccessibleDescription = "EditorSource";
             this.GroupBox.TabIndex = 4;

@@ -7,7 +7,7 @@ namespace DalreTec.Parts
     using Zentevik.Connector;
     using Zentevik.Controls;
     using DalreTec.Base;
-    using DalreTec.Base.Res;
+    using static DalreTec.Base.Res;
     using DalreTec.Module;
     using Microsoft.VisualBasic;
     using Message = DalreTec.Base.Res.Message;
@@ -156,13 +156,13 @@ namespace DalreTec.Parts
             this.NiceGrid.OnGetValue += DataGridGetValue;
 
             // Begin definition der Datengitterspalten
-            this.NiceGrid.Options = TreeGridOptions.goColumnSizing | TreeGridOptions.goRowSizing | TreeGridOptions.goColLines | TreeGridOptions.goRowLines | TreeGridOptions.goDrawFocusSelected | TreeGridOptions.goRowSelect;
+            this.NiceGrid.Options = TreeGridOptions.toHeader | TreeGridOptions.toGridLines | TreeGridOptions.toRowSelect;
             this.NiceGrid.AddColumn("Nr.", 160); // Spalte 1
             this.NiceGrid.AddColumn(Term.Revision, 64); // 2
             this.NiceGrid.AddColumn(Term.CustomerNo, 160); // 3
-            this.NiceGrid.AddColumn(Term.Description2, 320, DX_DisplayFormat.dfNone, AcControlOptions.coControl | AcControlOptions.coReadOnly); // 4
+            this.NiceGrid.AddColumn(Term.Description2, 320, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly); // 4
             this.NiceGrid.AddColumn(Term.Category, 120); // 5
-            this.NiceGrid.AddColumn(Term.Supplier, 240, DX_DisplayFormat.dfNone, AcControlOptions.coControl | AcControlOptions.coReadOnly); // 6
+            this.NiceGrid.AddColumn(Term.Supplier, 240, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly); // 6
             this.NiceGrid.AddColumn("ST", 70, DX_DisplayFormat.dfInteger); // 7
             this.NiceGrid.AddColumn("QC", 70, DX_DisplayFormat.dfInteger); // 8
             this.NiceGrid.AddColumn(Term.OTH, 70, DX_DisplayFormat.dfInteger); // 9
@@ -174,7 +174,7 @@ namespace DalreTec.Parts
             this.HistoryGrid.DataSource = this.HistorySource;
             this.CompanyGrid.AddColumn(Term.Company, "company_name", 320).AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             DbBinding.SingleColumn(this.ProgramGrid, "program_no", 132);
-            this.HistoryGrid.ControlOptions = AcControlOptions.coControl | AcControlOptions.coVertScroll;
+            this.HistoryGrid.ControlOptions = AcControlOptions.None;
             this.HistoryGrid.AddColumn("Nr.", "release_id", 90, "", HorizontalAlignment.Right);
             this.HistoryGrid.AddColumn(Term.Date, "date");
             this.HistoryGrid.AddColumn(Term.Reason, "description", 320);
@@ -644,7 +644,7 @@ namespace DalreTec.Parts
 
             var node = this.NiceGrid.AddChild(null, new PartData { Id = no, State = DataStatus.dsCreated, Name = name });
             this.NiceGrid.FocusedNode = node;
-            node.States |= TreeGridNodeStates.nsIsNew;
+            node.States |= TreeGridNodeStates.nsSelected;
 
             this.AddUpdate(DataStatus.dsCreated, "");
             this.Editing = true;

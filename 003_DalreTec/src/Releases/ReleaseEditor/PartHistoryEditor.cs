@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Zentevik.Connector;
 using DalreTec.Base;
-using DalreTec.Globals;
 using DalreTec.Module;
 
 namespace DalreTec.Releases

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using static DalreTec.Base.Res.Term;
 using static DalreTec.Base.Res.Message;
 using static DalreTec.Base.Res.Command;
@@ -229,7 +229,7 @@ namespace DalreTec.Main
         private void BuildControls()
         {
             BuildFooter();
-            SetButtons(LogIn, Cancel, "");
+            SetButtons(LogIn, Command.Cancel, "");
             NoModalResult.Add(YesButton);
 
             SuspendLayout();
@@ -247,7 +247,7 @@ namespace DalreTec.Main
             };
             NoButton.SetBounds(11, 4, 172, 32);
             NoButton.Dock = DockStyle.Left;
-            NoButton.Text = No;
+            NoButton.Text = Command.No;
             NoButton.TabIndex = 2;
             var NoButtonMargin = new DPanel()
             {

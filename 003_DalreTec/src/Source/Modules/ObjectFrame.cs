@@ -1,8 +1,7 @@
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Dialogs;
-using DalreTec.Contract;
+using static DalreTec.Base.Dialogs;
 using Microsoft.VisualBasic;
 using System;
 using System.Collections.Generic;
@@ -65,8 +64,8 @@ namespace DalreTec.Module
             });
 
             ObjectGrid.ContextMenuStrip = ObjectMenu;
-            ObjectGrid.Options |= TreeGridOptions.AlwaysShowIcons;
-            ObjectGrid.AddColumn("", 360, DX_DisplayFormat.Text, AcControlOptions.ReadOnly);
+            ObjectGrid.Options |= TreeGridOptions.None;
+            ObjectGrid.AddColumn("", 360, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
             ObjectGrid.AutoSizeColumn = 0;
 
             ObjectGrid.DoubleClick += (_, _) => { OpenAttachment(); };

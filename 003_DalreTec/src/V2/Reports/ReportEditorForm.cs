@@ -7,7 +7,6 @@ using Zentevik.Connector;
 using Zentevik.Controls;
 using Zentevik.Report;
 using DalreTec.Base;
-using DalreTec.Base.Controls;
 
 namespace DalreTec.Reports
 {

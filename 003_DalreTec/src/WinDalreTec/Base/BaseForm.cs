@@ -63,7 +63,7 @@ public class BaseForm : AcForm
     }
 
     // Historie-Eintrag für beliebige Tabelle schreiben
-    protected void AddUpdate(object recordId, ModuleId moduleId, DataStatus status, string comment)
+    protected void AddUpdate(object recordId, ModuleId moduleId, DataStatus status, string comment = "")
     {
         if (Connector == null)
             throw new InvalidOperationException("Keine Verbindung gesetzt.");

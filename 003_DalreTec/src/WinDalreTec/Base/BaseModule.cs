@@ -49,7 +49,7 @@ public abstract class BaseModule : BaseForm
         set => SetEditing(value);
     }
 
-    protected void AddUpdate(DataStatus status, string comment)
+    protected void AddUpdate(DataStatus status, string comment = "")
     {
         AddUpdate(RecordId, ModuleId, status, comment);
     }
@@ -180,7 +180,7 @@ public abstract class BaseModule : BaseForm
         if (Connector.GetAdminLevel(Connector.UserName) > 0)
             return true;
 
-        if (rights < ModuleRights.mrView)
+        if (rights < ModuleRights.mrVisitor)
             return false;
 
         return Connector.UserHasRights(ModuleId, rights, showErrorMsg);

@@ -73,7 +73,7 @@ public class VideoCompressorDialog : BaseDialog
                 var startInfo = new ProcessStartInfo();
                 startInfo.FileName = FfmpegLocator.Find();
                 startInfo.Arguments = "-i \"" + sourceInputPath + "\" -pix_fmt yuv420p -b:v " + videoQuality + "K -b:a " + audioQuality + "K -c:v libx264 -y \"" + destinationOutputPath + "\"";
-                startInfo.UseShellExecute = true;
+                startInfo.UseShellExecute = false;
                 startInfo.WindowStyle = ProcessWindowStyle.Normal;
                 Process.Start(startInfo);
             }

@@ -4,9 +4,7 @@ using System.Windows.Forms;
 using Zentevik.Controls;
 using DalreTec.Base;
 using Zentevik.Connector;
-using DalreTec.Base.Res;
-using DalreTec.Report;
-using Zentevik.Application;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module
 {

@@ -4,8 +4,7 @@ using System.Windows.Forms;
 using Zentevik.Controls;
 using Zentevik.Connector;
 using DalreTec.Base;
-using DalreTec.Base.Res;
-using DalreTec.Report;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module
 {

@@ -1,8 +1,7 @@
 using Zentevik.Controls;
 using Zentevik.Connector;
 using DalreTec.Base;
-using DalreTec.Base.Res;
-using DalreTec.Report;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module
 {
@@ -19,8 +18,8 @@ namespace DalreTec.Module
 
         protected override void Initialize()
         {
-            ResultsGrid.AddColumn("Nr.", 160, DX_DisplayFormat.None, 0);
-            ResultsGrid.AddColumn(Term.Name, 360, DX_DisplayFormat.None, 0);
+            ResultsGrid.AddColumn("Nr.", 160, DX_DisplayFormat.dfText, 0);
+            ResultsGrid.AddColumn(Term.Name, 360, DX_DisplayFormat.dfText, 0);
         }
 
         protected override object? GetColumnValue(int column, FilterResult data) => column switch
@@ -40,7 +39,7 @@ namespace DalreTec.Module
             AddFilter(Term.Selection, "no = :p1",
                 "SELECT no AS KeyField, name AS ListField FROM companies WHERE " +
                 "(status = " + Connector.VarToSql(1) + ") ORDER BY name");
-            AddFilter(Term.Relation, "relation = :p1", "", null, DX_DisplayFormat.None, true);
+            AddFilter(Term.Relation, "relation = :p1", "", null, DX_DisplayFormat.dfText, true);
 
             Open("");
         }

@@ -1,9 +1,8 @@
 using System.Windows.Forms;
-using Zentevik.Application;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module
 {

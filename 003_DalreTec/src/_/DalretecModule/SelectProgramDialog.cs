@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 using DalreTec.Setup;
 
 namespace DalreTec.Module

@@ -1,4 +1,3 @@
-using DalreTec.Properties;
 using System.Collections.Generic;
 
 namespace DalreTec.Base;

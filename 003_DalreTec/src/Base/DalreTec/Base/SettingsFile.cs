@@ -1,5 +1,5 @@
-using DalreTec.Properties;
 using Zentevik.Core;
+using Zentevik.Connector;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -121,9 +121,10 @@ public sealed class SettingsFile : IDisposable
 
 	public string LanguagePath => _languagePath;
 
-	public string MediaPath => _networkPath + "\\media\\";
+	// Ordner mit abschließendem Trennzeichen (Aufrufer hängen Dateinamen direkt an); ohne Netzwerkpfad ""
+	public string MediaPath => SubFolder("media");
 
-	public string ObjectPath => _networkPath + "\\objects\\";
+	public string ObjectPath => SubFolder("objects");
 
 	public string NetworkPath
 	{
@@ -344,7 +345,7 @@ public sealed class SettingsFile : IDisposable
 				}
 			}
 		}
-		_iconPath = _applicationPath + "\\icons\\";
+		_iconPath = Path.Combine(_applicationPath, "icons") + Path.DirectorySeparatorChar;
 	}
 	public void Save(SettingsSaveMode saveModes)
 	{
@@ -416,6 +417,23 @@ public sealed class SettingsFile : IDisposable
 			using RegistryKey regKey = Registry.CurrentUser.CreateSubKey("Software\\DALRETEC Automotive\\" + key);
 			regKey.SetValue(name, value, RegistryValueKind.DWord);
 		}
+	}
+
+	private string SubFolder(string name)
+	{
+		if (_networkPath == "")
+		{
+			return "";
+		}
+		return Path.Combine(_networkPath, name) + Path.DirectorySeparatorChar;
+	}
+
+	// Öffnet die Datenbankverbindung mit den gespeicherten Zugangsdaten
+	public Connector OpenConnector()
+	{
+		Connector connector = Connector.Open(_server, _port, _databaseName, _root, _dbPassword);
+		connector.PathToApp = _applicationPath;
+		return connector;
 	}
 
 	private void SetNetworkPath(string value)

@@ -1,4 +1,3 @@
-using DalreTec.Properties;
 using System;
 using System.IO;
 using System.Text;

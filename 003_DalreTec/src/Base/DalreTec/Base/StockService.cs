@@ -1,5 +1,4 @@
 using Zentevik.Connector;
-using DalreTec.Properties;
 using System;
 
 namespace DalreTec.Base;

@@ -119,28 +119,28 @@ namespace DalreTec.Parts
 						_returnItem = v;
 						_summaryMenu = new AcContextMenu();
 						BuildControls();
-						PartGrid.Options = TreeGridOptions.ClearSelectOnLostFocus | TreeGridOptions.ExpandOnDblClick | TreeGridOptions.CheckBoxes | TreeGridOptions.FullRowSelect | TreeGridOptions.CopyOnCtrlC;
+						PartGrid.Options = TreeGridOptions.toCheckBox | TreeGridOptions.toRowSelect;
 						PartGrid.AddColumn(Res.Term.Code, 160);
 						PartGrid.AddColumn(Res.Term.Error, 360);
-						ErrorGrid.Options = TreeGridOptions.ClearSelectOnLostFocus | TreeGridOptions.ExpandOnDblClick | TreeGridOptions.CheckBoxes | TreeGridOptions.FullRowSelect | TreeGridOptions.CopyOnCtrlC;
+						ErrorGrid.Options = TreeGridOptions.toCheckBox | TreeGridOptions.toRowSelect;
 						ErrorGrid.AddColumn(Res.Term.Code, 80);
 						ErrorGrid.AddColumn(Res.Term.Error, 490);
-						SummaryGrid.Options = TreeGridOptions.ClearSelectOnLostFocus | TreeGridOptions.ExpandOnDblClick | TreeGridOptions.CheckBoxes | TreeGridOptions.FullRowSelect | TreeGridOptions.CopyOnCtrlC | TreeGridOptions.NoThemes | TreeGridOptions.ColumnHeaders;
-						SummaryGrid.AddColumn(Res.Term.Code, 96, DX_DisplayFormat.DateTime);
+						SummaryGrid.Options = TreeGridOptions.toCheckBox | TreeGridOptions.toRowSelect | TreeGridOptions.toHeader;
+						SummaryGrid.AddColumn(Res.Term.Code, 96, DX_DisplayFormat.dfText);
 						SummaryGrid.AddColumn(Res.Term.Error, 320);
-						SummaryGrid.AddColumn(Res.Term.Quantity4, 64, DX_DisplayFormat.DateTime);
-						QuarantineGrid.Options = TreeGridOptions.ClearSelectOnLostFocus | TreeGridOptions.ExpandOnDblClick | TreeGridOptions.CheckBoxes | TreeGridOptions.Images | TreeGridOptions.FullRowSelect | TreeGridOptions.CopyOnCtrlC | TreeGridOptions.NoThemes | TreeGridOptions.ColumnHeaders;
-						QuarantineGrid.AddColumn(Res.Term.Date, 180, DX_DisplayFormat.DateTime2);
+						SummaryGrid.AddColumn(Res.Term.Quantity4, 64, DX_DisplayFormat.dfInteger);
+						QuarantineGrid.Options = TreeGridOptions.toCheckBox | TreeGridOptions.toRowSelect | TreeGridOptions.toHeader;
+						QuarantineGrid.AddColumn(Res.Term.Date, 180, DX_DisplayFormat.dfDate);
 						QuarantineGrid.AddColumn(Res.Term.Creator, 80);
-						QuarantineGrid.AddColumn(Res.Term.Quantity4, 64, DX_DisplayFormat.DateTime);
+						QuarantineGrid.AddColumn(Res.Term.Quantity4, 64, DX_DisplayFormat.dfInteger);
 						QuarantineGrid.AddColumn(Res.Term.Error, 240);
 						QuarantineGrid.AddColumn(Res.Term.Origin, 64);
 						QuarantineGrid.AddColumn(Res.Term.Comment, 160);
 						QuarantineGrid.AddColumn(Res.Term.Reference, 160);
 						SummaryGrid.SortColumn = 0;
-						SummaryGrid.SortDirection = TreeSortDirection.Ascending;
+						SummaryGrid.SortDirection = TreeSortDirection.sdAscending;
 						QuarantineGrid.SortColumn = 0;
-						QuarantineGrid.SortDirection = TreeSortDirection.Descending;
+						QuarantineGrid.SortDirection = TreeSortDirection.sdDescending;
 						QuarantineGrid.Images = ImageList;
 						QuarantineGrid.OnGetImageIndex += delegate(TreeGrid _, TreeGridNode node, int column, ref int imageIndex)
 						{
@@ -158,7 +158,7 @@ namespace DalreTec.Parts
 						ErrorGrid.OnUpdated += GridStateChange;
 						SummaryGrid.OnUpdated += GridStateChange;
 						AcUpDown acUpDown = new AcUpDown();
-						acUpDown.Orientation = AcUpDownOrientation.Vertical;
+						acUpDown.Orientation = AcUpDownOrientation.udVertical;
 						acUpDown.Min = 0;
 						acUpDown.Max = 99999;
 						acUpDown.Dock = DockStyle.Right;
@@ -890,7 +890,7 @@ namespace DalreTec.Parts
 								return;
 						}
 						DateTime now = DateTime.Now;
-						string arg = ((partClearDialog.Action == QuarantineAction.Release) ? ("quantity = quantity + " + Connector.VarToSql(partClearDialog.Quantity)) : ("quantity = quantity - " + Connector.VarToSql(partClearDialog.Quantity)));
+						string arg = "quantity = quantity - " + Connector.VarToSql(partClearDialog.Quantity);
 						base.Connector.DoSql("UPDATE quarantines SET " + arg + " WHERE part_no = " + Connector.VarToSql(PartNo) + " AND error_no = " + Connector.VarToSql(quarantineSummaryData.ErrorNo) + " AND supplier_no = " + Connector.VarToSql(SupplierNo) + ";");
 						base.Connector.DoInsert("quarantine_details", new string[10]
 						{

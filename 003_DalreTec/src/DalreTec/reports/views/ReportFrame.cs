@@ -53,7 +53,7 @@ public class ReportFrame : BaseFrame
 	{
 		BuildControls();
 		EnsureIcons();
-		ReportGrid.AddColumn("", 360, DX_DisplayFormat.Undefined, AcControlOptions.Enabled);
+		ReportGrid.AddColumn("", 360, DX_DisplayFormat.dfText, AcControlOptions.None);
 		ReportGrid.AutoSizeColumn = 0;
         ReportGrid.OnGetValue += (TreeGrid grid, int column, object nodeData, ref object value) =>
 			{
@@ -96,7 +96,7 @@ public class ReportFrame : BaseFrame
 			if (_grouped != value)
 			{
 				_grouped = value;
-				ReportGrid.Options = (_grouped ? (TreeGridOptions.Enabled | TreeGridOptions.Undefined | TreeGridOptions.Static | TreeGridOptions.Data | TreeGridOptions.ShowIndicatorImages | TreeGridOptions.Undefined) : (TreeGridOptions.Enabled | TreeGridOptions.Static | TreeGridOptions.Data | TreeGridOptions.HideSizing));
+				ReportGrid.Options = (_grouped ? TreeGridOptions.toButtons : TreeGridOptions.None);
 				Rebuild();
 			}
 		}
@@ -404,7 +404,7 @@ public class ReportFrame : BaseFrame
         ReportGrid.SetBounds(0, 0, 356, 476);
         ReportGrid.Dock = DockStyle.Fill;
         ReportGrid.Images = ImageLst;
-        ReportGrid.GridType = AcGridType.Standard;
+        ReportGrid.GridType = AcGridType.gtTreeGrid;
         ReportGrid.TabIndex = 0;
         Controls.Add(ReportGrid);
         ResumeLayout(false);

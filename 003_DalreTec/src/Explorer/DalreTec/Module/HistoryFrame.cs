@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module;
 
@@ -24,9 +24,9 @@ public class HistoryFrame : BaseFrame
 
         HistoryGrid.DataSource = HistorySource;
 
-        HistoryGrid.AddColumn(Term.Date, "date", 157, "", HorizontalAlignment.Left, AcControlOptions.ReadOnly);
-        HistoryGrid.AddColumn(Term.Action, "action_text", 110, "", HorizontalAlignment.Left, AcControlOptions.ReadOnly);
-        HistoryGrid.AddColumn(Term.User2, "user_name", 154, "", HorizontalAlignment.Left, AcControlOptions.ReadOnly);
+        HistoryGrid.AddColumn(Term.Date, "date", 157, "", HorizontalAlignment.Left, AcControlOptions.coReadOnly);
+        HistoryGrid.AddColumn(Term.Action, "action_text", 110, "", HorizontalAlignment.Left, AcControlOptions.coReadOnly);
+        HistoryGrid.AddColumn(Term.User2, "user_name", 154, "", HorizontalAlignment.Left, AcControlOptions.coReadOnly);
 
         Resize += (_, _) => UpdateColumnWidths();
 
@@ -38,7 +38,14 @@ public class HistoryFrame : BaseFrame
 
         HistoryGrid.CurrentCellChanged += (_, _) => ShowCurrent();
         HistoryGrid.DataBindingComplete += (_, _) => ShowCurrent();
+        HistoryCommentBox.Enter += (_, _) => ApplyReadOnly();
         HistoryCommentBox.Leave += (_, _) => SaveCorrection();
+    }
+
+    // Das ungebundene AcDBMemo schaltet sein Eingabefeld selbst auf schreibgeschützt; Korrekturen brauchen es offen
+    private void ApplyReadOnly()
+    {
+        ((TextBoxBase)HistoryCommentBox).ReadOnly = HistoryCommentBox.ReadOnly;
     }
 
     private DataRow CurrentRow()
@@ -66,6 +73,7 @@ public class HistoryFrame : BaseFrame
 
         HistoryCommentBox.Text = _shown != null && _shown["comment"] is not DBNull ? Convert.ToString(_shown["comment"]) ?? "" : "";
         HistoryCommentBox.ReadOnly = _shown == null || !CanCorrect(_shown);
+        ApplyReadOnly();
     }
 
     private void SaveCorrection()
@@ -97,7 +105,7 @@ public class HistoryFrame : BaseFrame
     {
         if (HistoryGrid.Columns.Count < 3) return;
 
-        var width = (HistoryGrid.ClientSize.Width - HistoryGrid.Columns[0].Width) / 2 - 2;
+        var width = Math.Max((HistoryGrid.ClientSize.Width - HistoryGrid.Columns[0].Width) / 2 - 2, HistoryGrid.Columns[1].MinimumWidth);
         HistoryGrid.Columns[1].Width = width;
         HistoryGrid.Columns[2].Width = width;
     }

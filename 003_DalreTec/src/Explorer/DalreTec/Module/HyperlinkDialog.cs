@@ -4,7 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module;
 
@@ -34,7 +34,7 @@ public class HyperlinkDialog : BaseDialog
         if (parent != null && parent.Name == "NoButton_Margin") parent.Visible = false;
 
         AcceptButton = YesButton;
-        CancelButton = CancelButton;
+        ((Form)this).CancelButton = CancelButton;
     }
 
     public bool Execute()
@@ -72,7 +72,7 @@ public class HyperlinkDialog : BaseDialog
         {
             if (dialog.ShowDialog() != DialogResult.OK) return;
 
-            NameBox.Text = Path.GetFileName(dialog.SelectedPath.TrimEnd('\\'));
+            NameBox.Text = Path.GetFileName(dialog.SelectedPath.TrimEnd('\\', '/'));
             AddressBox.Text = dialog.SelectedPath;
         }
     }

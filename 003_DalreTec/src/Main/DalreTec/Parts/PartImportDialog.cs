@@ -22,15 +22,15 @@ namespace DalreTec.Parts
         public PartImportDialog() : base()
         {
             BuildControls();
-            DataGrid.Options = Zentevik.Controls.TreeGridOptions.ColomnReorder | Zentevik.Controls.TreeGridOptions.ColumnSort | Zentevik.Controls.TreeGridOptions.RealSelection | Zentevik.Controls.TreeGridOptions.Default;
+            DataGrid.Options = Zentevik.Controls.TreeGridOptions.toHeader | Zentevik.Controls.TreeGridOptions.toSorting | Zentevik.Controls.TreeGridOptions.toRowSelect;
             DataGrid.AddColumn(DalreTec.Base.Res.Term.PartNo, 160);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.PartName, 240);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.Revision, 60);
-            DataGrid.AddColumn(DalreTec.Base.Res.Term.Weight, 80, Zentevik.Controls.DX_DisplayFormat.Numeric3Decimals);
+            DataGrid.AddColumn(DalreTec.Base.Res.Term.Weight, 80, Zentevik.Controls.DX_DisplayFormat.dfFloat);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.Category, 90);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.SupplierNo, 120);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.PartNoSupplier, 160);
-            DataGrid.AddColumn(DalreTec.Base.Res.Term.Price, 80, Zentevik.Controls.DX_DisplayFormat.Numeric2Decimals);
+            DataGrid.AddColumn(DalreTec.Base.Res.Term.Price, 80, Zentevik.Controls.DX_DisplayFormat.dfFloat2);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.Program, 80);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.PurchaseNo, 90);
             DataGrid.AddColumn(DalreTec.Base.Res.Term.Status, 360);
@@ -38,9 +38,9 @@ namespace DalreTec.Parts
             ctxMenu.Items.Add(DalreTec.Base.Res.Command.Paste, null, (_, _) => PasteItemClick());
             ctxMenu.Items.Add(DalreTec.Base.Res.Term.Copy, null, (_, _) => DataGrid.CopyToClipboard());
             this.DataGrid.ContextMenuStrip = ctxMenu;
-            DataGrid.OnGetValue += this.DataGridGetValue;
-            DataGrid.OnSetValue += this.DataGridSetValue;
-            DataGrid.OnGetImageIndex += this.DataGridGetImageIndex;
+            DataGrid.OnGetValue += DataGridGetValue;
+            DataGrid.OnSetValue += DataGridSetValue;
+            DataGrid.OnGetImageIndex += DataGridGetImageIndex;
             ExecuteButton.Click += (_, _) => ExecuteButtonClick();
             CloseButton.Click += (_, _) => Close();
             CheckButton.Click += (_, _) => CheckButtonClick();

@@ -6,13 +6,9 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DalreTec;
-using SC = DalreTec.Base.SConv;
-using static DalreTec.Base.Extensions;
-using static DalreTec.Base.Common;
 using static DalreTec.Base.Res;
 using static DalreTec.Base.Res.Term;
 using static DalreTec.Base.Res.Command;
-using static DalreTec.Base.Res.Caption;
 using DalreTec.Base;
 using Zentevik.Controls;
 using System.Windows.Forms;
@@ -23,7 +19,7 @@ namespace DalreTec.Snapcam;
 public class SnapCamDialog: BaseForm
 {
 	private bool _activated;
-	private IVideoSource _video = new FfmpegVideoSource();
+	private IVideoSource _video = File.Exists(Main.FfmpegLocator.Find()) ? new FfmpegVideoSource() : new NoVideoSource();
 
 	#region Properties
 
@@ -442,7 +438,7 @@ public class SnapCamDialog: BaseForm
 		OkButton = new Zentevik.Controls.AcButton { Name = "OkButton" };
 		OkButton.SetBounds(570, 5, 159, 41);
 		OkButton.Dock = DockStyle.Fill;
-		OkButton.Text = OK;
+		OkButton.Text = Command.OK;
 		OkButton.Glyph = ImageLists.LoadGlyph("dalretec.snapcam.main.OkButton", 2);
 		OkButton.GlyphFrames = 2;
 		OkButton.TabIndex = 0;
@@ -450,7 +446,7 @@ public class SnapCamDialog: BaseForm
 		BitBtn1 = new Zentevik.Controls.AcButton { Name = "BitBtn1" };
 		BitBtn1.SetBounds(434, 5, 128, 41);
 		BitBtn1.Dock = DockStyle.Fill;
-		BitBtn1.Text = Cancel;
+		BitBtn1.Text = Command.Cancel;
 		BitBtn1.Glyph = ImageLists.LoadGlyph("dalretec.snapcam.main.BitBtn1", 2);
 		BitBtn1.GlyphFrames = 2;
 		BitBtn1.TabIndex = 1;

@@ -1,4 +1,3 @@
-using Zentevik.Structs;
 using Zentevik.Controls;
 using Drawing = System.Drawing;
 using Windows = System.Windows;

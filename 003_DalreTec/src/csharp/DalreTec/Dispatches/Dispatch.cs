@@ -2,7 +2,6 @@ using System;
 using Zentevik;
 using Zentevik.Connector;
 using Zentevik.Controls;
-using Zentevik.Structs;
 using DalreTec.Base;
 using DalreTec.Module;
 using Windows = System.Windows;
@@ -30,19 +29,14 @@ namespace DalreTec.Dispatches
         {
             BuildControls();
             WireGridView();
-            DataGrid.Options = TreeGridOptions.tgRowSelect
-                | TreeGridOptions.tgRowMultiSelect
-                | TreeGridOptions.tgTextSelect
-                | TreeGridOptions.tgQuickSelect
-                | TreeGridOptions.tgColumnResize
-                | TreeGridOptions.tgColumnMove
-                | TreeGridOptions.tgAutoHintColumn
-                | TreeGridOptions.tgHeaderHints;
+            DataGrid.Options = TreeGridOptions.toRowSelect
+                | TreeGridOptions.toMultiSelect
+                | TreeGridOptions.toHeader;
 
-            DataGrid.AddColumn("", 16, DX_DisplayFormat.dxStatusFmt, AcControlOptions.coReadOnly);
-            DataGrid.AddColumn("ID", 160, DX_DisplayFormat.dxTextFmt, AcControlOptions.coReadOnly);
-            DataGrid.AddColumn(Base.Res.Term.Date, 160, DX_DisplayFormat.dxTextTimeFmt, AcControlOptions.coReadOnly);
-            DataGrid.AddColumn(Base.Res.Term.Supplier, 320, DX_DisplayFormat.dxTextFmt, AcControlOptions.coAllowSorting | AcControlOptions.coReadOnly);
+            DataGrid.AddColumn("", 16, DX_DisplayFormat.dfStatusWGS, AcControlOptions.coReadOnly);
+            DataGrid.AddColumn("ID", 160, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
+            DataGrid.AddColumn(Base.Res.Term.Date, 160, DX_DisplayFormat.dfDate, AcControlOptions.coReadOnly);
+            DataGrid.AddColumn(Base.Res.Term.Supplier, 320, DX_DisplayFormat.dfText, AcControlOptions.coSorting | AcControlOptions.coReadOnly);
             DataGrid.SortColumn = 1;
             DataGrid.OnGetValue += DataGridGetValue;
             DataGrid.OnChange += (_, _) => DataGridChange();
@@ -51,7 +45,7 @@ namespace DalreTec.Dispatches
             ContainerGrid.ControlOptions = default;
             ContainerGrid.AddColumn("", "name", 128, "", Windows.Forms.HorizontalAlignment.Left, default);
             ContainerGrid.AddColumn("", "quantity", 64, "", Windows.Forms.HorizontalAlignment.Right, default);
-            DetailGrid.ControlOptions = AcControlOptions.coForceBrackets | AcControlOptions.coAllowAdd;
+            DetailGrid.ControlOptions = AcControlOptions.None;
             DetailGrid.AddColumn(Base.Res.Term.ItemNo, "part_no", 160, "", Windows.Forms.HorizontalAlignment.Left, AcControlOptions.coReadOnly);
             DetailGrid.AddColumn(Base.Res.Term.ItemName, "part_name", 320, "", Windows.Forms.HorizontalAlignment.Left, AcControlOptions.coReadOnly);
             DetailGrid.AddColumn(Base.Res.Term.Quantity4, "quantity", 90, "", Windows.Forms.HorizontalAlignment.Right, default);
@@ -146,10 +140,10 @@ namespace DalreTec.Dispatches
             UseWriter(_containerSource, "dispatch_containers", new[] { "dispatch_no", "name" });
             if (connector is null || _filtersAdded) return;
             _filtersAdded = true;
-            AddFilter(Base.Res.Term.SearchText, "(no LIKE :p1) OR (booking_no LIKE :p1)", "", null, DX_DisplayFormat.dxTextFmt);
-            AddFilter(Base.Res.Term.Company, "company_no = :p1", "SELECT no AS KeyField, name AS ListField FROM companies WHERE (status = " + Connector.VarToSql(1) + ") ORDER BY name", null, DX_DisplayFormat.dxTextFmt);
-            AddFilter(Base.Res.Term.ComplaintNo, "(SELECT COUNT(*) FROM dispatch_details INNER JOIN issues ON dispatch_details.reference_no = issues.no WHERE (dispatch_details.dispatch_no = dispatches.no) AND (issues.no LIKE :p1 OR issues.reference_no LIKE :p1)) > 0", "", null, DX_DisplayFormat.dxTextFmt);
-            AddFilter(Base.Res.Term.Item, "(SELECT COUNT(*) FROM dispatch_details WHERE (dispatch_details.part_no LIKE :p1) AND (dispatch_details.dispatch_no = dispatches.no)) > 0", "", null, DX_DisplayFormat.dxTextFmt);
+            AddFilter(Base.Res.Term.SearchText, "(no LIKE :p1) OR (booking_no LIKE :p1)", "", null, DX_DisplayFormat.dfText);
+            AddFilter(Base.Res.Term.Company, "company_no = :p1", "SELECT no AS KeyField, name AS ListField FROM companies WHERE (status = " + Connector.VarToSql(1) + ") ORDER BY name", null, DX_DisplayFormat.dfText);
+            AddFilter(Base.Res.Term.ComplaintNo, "(SELECT COUNT(*) FROM dispatch_details INNER JOIN issues ON dispatch_details.reference_no = issues.no WHERE (dispatch_details.dispatch_no = dispatches.no) AND (issues.no LIKE :p1 OR issues.reference_no LIKE :p1)) > 0", "", null, DX_DisplayFormat.dfText);
+            AddFilter(Base.Res.Term.Item, "(SELECT COUNT(*) FROM dispatch_details WHERE (dispatch_details.part_no LIKE :p1) AND (dispatch_details.dispatch_no = dispatches.no)) > 0", "", null, DX_DisplayFormat.dfText);
         }
         private static void DataGridGetValue(TreeGrid sender, int column, object nodeData, ref object value)
         {

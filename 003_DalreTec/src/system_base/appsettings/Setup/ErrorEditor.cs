@@ -27,6 +27,8 @@ namespace DalreTec.Setup
             SaveBtn.Click += (_, _) => DialogResult = DialogResult.Yes;
             CancelBtn.Click += (_, _) => DialogResult = DialogResult.Cancel;
             CodeBox.TextChanged += (_, _) => CodeBoxChange();
+            DescBox.TextChanged += (_, _) => Validate();
+            DescEngBox.TextChanged += (_, _) => Validate();
         }
 
         public string ErrorNo => CodeBox.Text;
@@ -57,6 +59,7 @@ namespace DalreTec.Setup
             CodeBox.Text = "";
             DescBox.Text = "";
             DescEngBox.Text = "";
+            CodeBoxChange();
             return Accepted(ShowDialog());
         }
 
@@ -66,6 +69,7 @@ namespace DalreTec.Setup
             CodeBox.Text = data.No;
             DescBox.Text = data.Name;
             DescEngBox.Text = data.NameInt;
+            CodeBoxChange();
             return Accepted(ShowDialog());
         }
 

@@ -1,7 +1,7 @@
 using System.Data;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module;
 
@@ -34,8 +34,8 @@ public abstract class FilterDialog : BaseDialog
     {
 		FilterFrame_.OnFilterChange += (_, _) => ShowResults();
 
-        ResultsGrid.Options = TreeGridOptions.ToolTip | TreeGridOptions.Sorting |
-            TreeGridOptions.MultiSelect | TreeGridOptions.Alternate;
+        ResultsGrid.Options = TreeGridOptions.toSorting |
+            TreeGridOptions.toMultiSelect | TreeGridOptions.toOddRows;
         ResultsGrid.OnGetValue += ResultsGridGetValue;
 		ResultsGrid.OnUpdated += _ => ResultsGridStateChange();
         ResultsGrid.OnChange += (_, node) => {
@@ -77,7 +77,7 @@ public abstract class FilterDialog : BaseDialog
 	}
 
 	/// <summary>選択された N 行目のキー/// </summary>
-    public string KeyValue(int index) =>	
+    public string KeyValue(int index = 0) =>	
 		(index < ItemCount) ? _list[index].Id : "";
 
 	/// <summary>選択された N 行目の表示名/// </summary>
@@ -92,8 +92,8 @@ public abstract class FilterDialog : BaseDialog
 	public string GetFilter() => FilterFrame_.Filter;
 
 	/// <summary>フィルタ欄を追加する/// </summary>
-	protected FilterField? AddFilter(string caption, string sql, string listSql, object? defaultValue,
-        DX_DisplayFormat format, bool readOnly = false)
+	protected FilterField? AddFilter(string caption, string sql, string listSql = "", object? defaultValue = null,
+        DX_DisplayFormat format = DX_DisplayFormat.dfText, bool readOnly = false)
     {
         var filterField = FilterFrame_.AddField(caption, format, defaultValue, readOnly);
         if (filterField == null) {
@@ -177,7 +177,7 @@ public abstract class FilterDialog : BaseDialog
 	        return;
 	    }
 		ResultsGrid.FocusedNode = node;
-        node.States |= TreeGridNodeStates.Selected;
+        node.States |= TreeGridNodeStates.nsSelected;
         Locked = false;
 	}
 
@@ -198,7 +198,7 @@ public abstract class FilterDialog : BaseDialog
 		var node = ResultsGrid.GetFirst();
 		while (node != null)
 		{
-			if ((node.States & TreeGridNodeStates.Selected) != 0)
+			if ((node.States & TreeGridNodeStates.nsSelected) != 0)
 			{
 				if (node.GetData() is FilterResult data)
 				{

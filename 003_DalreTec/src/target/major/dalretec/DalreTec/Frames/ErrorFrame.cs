@@ -3,7 +3,7 @@ using System.Drawing;
 using Zentevik.Connector;
 using Zentevik.Controls;
 using DalreTec.Base;
-using DalreTec.Base.Res;
+using static DalreTec.Base.Res;
 
 namespace DalreTec.Module;
 
@@ -133,7 +133,7 @@ public class ErrorFrame: BaseFrame
 			        NameInt = Convert.ToString(row["name_intl"]) ?? "",
 			        Active = Convert.ToInt32(row["active"]) > 0,
 			        NodeType = Convert.ToInt32(row["node_type"]) == (int)ErrorNodeType.ntNode ?
-				        ErrorNodeType.ntNode : ErrorNodeType.ntError
+				        ErrorNodeType.ntNode : ErrorNodeType.ntFolder
 		        };
 		        var node = ErrorGrid.AddChild(parentNode, data);
 		        if (Convert.ToInt32(row["N"]) > 0) {
