@@ -1,0 +1,120 @@
+using System.Globalization;
+using Zentevik.Report;
+
+namespace DalreTec.Tests;
+
+public class ReportPrepareTests
+{
+	/// <summary>Lagerliste auf 100 x 80 mm: Gruppe je Firma mit Summe, Gesamtsumme, Seitenzahlen; ADataSet ist die Datenquelle "Lager".</summary>
+	internal static Report Stock(string ADataSet)
+	{
+		var report = new Report();
+		report.LoadFromText($$"""
+			{"type": "Report", "version": 2, "data": [{{ADataSet}}], "pages": [{"type": "Page", "name": "Page1",
+			  "paper": "Frei", "paperWidth": 100, "paperHeight": 80, "bands": [
+			  {"type": "Band", "name": "Kopf", "kind": "header", "height": 8, "group": "[Firma]",
+			    "items": [{"type": "Text", "name": "FirmaText", "text": "Firma [Firma]", "width": 60, "height": 6}]},
+			  {"type": "Band", "name": "Zeile", "kind": "data", "height": 8, "dataSet": "Lager",
+			    "items": [{"type": "Text", "name": "NrText", "text": "[Nr]", "width": 20, "height": 6},
+			      {"type": "Text", "name": "MengeText", "text": "[Menge]", "left": 30, "width": 20, "height": 6}]},
+			  {"type": "Band", "name": "Fuss", "kind": "footer", "height": 8, "group": "[Firma]",
+			    "items": [{"type": "Text", "name": "SummeText", "text": "Summe [Sum(Menge)]", "width": 60, "height": 6}]},
+			  {"type": "Band", "name": "Ende", "kind": "reportFooter", "height": 8,
+			    "items": [{"type": "Text", "name": "GesamtText", "text": "Gesamt [Sum(Menge)]", "width": 60, "height": 6}]},
+			  {"type": "Band", "name": "Seitenfuss", "kind": "pageFooter", "height": 8,
+			    "items": [{"type": "Text", "name": "SeiteText", "text": "Seite <Page> von <Pages>", "width": 60, "height": 6}]}]}]}
+			""");
+		return report;
+	}
+
+	internal const string STOCK_MEMORY = """
+		{"type": "Memory", "name": "Lager", "fields": "Firma: Text, Nr: Text, Menge: Zahl", "rows": ["A;1;2", "A;2;3", "B;3;4", "B;4;5"]}
+		""";
+
+	internal static string[][] Texts(List<PreparedPage> APages) =>
+		APages.Select(P => P.Items.Select(I => I.Text).ToArray()).ToArray();
+
+	[Fact]
+	public void Prepare_fills_groups_totals_and_page_numbers_from_a_memory_table()
+	{
+		Report report = Stock(STOCK_MEMORY);
+
+		List<PreparedPage> pages = ReportEngine.Prepare(report);
+
+		// Seite 2 wiederholt den Kopf der offenen Gruppe
+		string[][] expected =
+		{
+			new[] { "Firma A", "1", "2", "2", "3", "Summe 5", "Firma B", "3", "4", "Seite 1 von 2" },
+			new[] { "Firma B", "4", "5", "Summe 9", "Gesamt 14", "Seite 2 von 2" },
+		};
+		Assert.Equal(expected, Texts(pages));
+		Assert.Equal((100.0, 80.0), (pages[0].Width, pages[0].Height));
+		Assert.Equal(new[] { 10.0, 18.0, 18.0 }, pages[1].Items.Take(3).Select(I => I.Top).ToArray());
+		Assert.Equal(expected, Texts(ReportEngine.Prepare(report)));
+	}
+
+	[Fact]
+	public void Prepare_runs_a_query_with_a_parameter_on_the_connection()
+	{
+		using var c = TestDb.Open();
+		string t = TestDb.NewTable(c, "firma VARCHAR(10), nr VARCHAR(10), menge INT");
+		c.DoSql($"INSERT INTO {t} VALUES ('A', '1', 2), ('A', '2', 3), ('B', '3', 4), ('B', '4', 5)");
+		Report report = Stock($$"""
+			{"type": "Query", "name": "Lager", "sql": "SELECT firma AS Firma, nr AS Nr, menge AS Menge FROM {{t}} WHERE menge >= :MinMenge ORDER BY firma, nr"}
+			""");
+		report.Data.Connection = c.Connection;
+
+		ReportParameter minimum = Assert.Single(Enumerable.Range(0, report.ParameterCount).Select(report.Parameters));
+		Assert.Equal(("MinMenge", ParameterUse.puQuery), (minimum.Name, minimum.Use));
+		minimum.Value = "3";
+		List<PreparedPage> pages = ReportEngine.Prepare(report);
+
+		Assert.Equal(new[]
+		{
+			new[] { "Firma A", "2", "3", "Summe 3", "Firma B", "3", "4", "4", "5", "Seite 1 von 2" },
+			new[] { "Summe 9", "Gesamt 12", "Seite 2 von 2" },
+		}, Texts(pages));
+		c.DoSql($"DROP TABLE {t}");
+	}
+
+	[Fact]
+	public void Texts_resolve_fields_expressions_and_system_values_and_apply_their_formats()
+	{
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			var report = new Report();
+			ReportMemory memory = report.AddMemory();
+			memory.Fields = "Nr: Text, Menge: Zahl, Datum: Datum, Ok: Ja/Nein, Leer: Zahl";
+			memory.Rows = "A;1234,5;2026-03-04;ja;";
+			ReportBand band = report[0].AddBand(BandType.btData);
+			band.DataSet = memory;
+			void Add(string AText, ReportFormat AKind = ReportFormat.fmText, string AFormat = "")
+			{
+				var text = (ReportText)band.AddItem(typeof(ReportText));
+				text.Text = AText;
+				text.FormatKind = AKind;
+				text.Format = AFormat;
+			}
+			Add("[Menge]", ReportFormat.fmNumber);                // Vorgabe #,##0.00
+			Add("[Menge]", ReportFormat.fmNumber, "#,##0.0");
+			Add("[Nr]", ReportFormat.fmNumber);                   // keine Zahl: Text bleibt
+			Add("[Leer]", ReportFormat.fmNumber);                 // ohne Wert: leer
+			Add("[Datum]", ReportFormat.fmDate);                  // Vorgabe d
+			Add("[Datum]", ReportFormat.fmDate, "dd.MM.yy");
+			Add("[Ok]", ReportFormat.fmBool);                     // Vorgabe Nein,Ja
+			Add("[Ok]", ReportFormat.fmBool, "-,erledigt");
+			Add("[Menge * 2] [Fehlt] [Memory1.Nr] <Page>/<Unbekannt>");
+			Add("<Date>", ReportFormat.fmDate, "yyyy-MM-dd");
+
+			List<PreparedPage> pages = ReportEngine.Prepare(report);
+
+			Assert.Equal(new[] { "1.234,50", "1.234,5", "A", "", "04.03.2026", "04.03.26", "Ja", "erledigt",
+				"2469,0 [Fehlt] A 1/<Unbekannt>", DateTime.Today.ToString("yyyy-MM-dd") }, Texts(pages).Single());
+			memory.Open();
+			Assert.Equal(DateTime.Today.ToString("dd.MM.yyyy") + " A [Fehlt]", report.ResolveBand(band, "<Date> [nr] [Fehlt]"));
+		}
+		finally { Thread.CurrentThread.CurrentCulture = culture; }
+	}
+}
