@@ -97,6 +97,18 @@ public class ReportTemplateTests
 		Assert.Equal(new[] { "def MasterData1OnBeforePrint(sender):", "    if Issues.status == 2:", "        MemoTitle.Color = \"red\"",
 			"    else:", "        MemoTitle.Color = \"black\"" }, ReportUtils.Lines(report.Code));
 		Assert.Empty(ReportCodeCheck.Find(report, report.Code));
+
+		// Der übernommene Bericht läuft, hier über eine Speichertabelle statt der Abfrage
+		string json = report.SaveToText();
+		report.LoadFromText(json.Substring(0, json.IndexOf("\"data\": [")) + """
+			"data": [{"type": "Memory", "name": "Issues", "fields": "no: Text, date: Datum, title: Text, company_no: Text, status: Zahl",
+			  "rows": ["R1;2026-01-02;Kratzer;K1;1", "R2;2026-01-05;Riss;K1;2", "R3;2026-02-01;Delle;K2;0"]}]}
+			""");
+		PreparedPage prepared = Assert.Single(ReportEngine.Prepare(report));
+		Assert.Equal(new[] { "", "Reklamationsliste", "Nr.", "Datum", "Titel", "Firma K1", "R1", "02.01.2026", "Kratzer", "R2", "05.01.2026", "Riss",
+			"Firma K2", "R3", "01.02.2026", "Delle", "Seite 1 von 1" }, prepared.Items.Select(I => I.Text).ToArray());
+		Assert.Equal(new[] { "Riss" }, prepared.Items.Where(I => I.Item is ReportText { Font.Color: var color } && color.ToArgb() == Color.Red.ToArgb())
+			.Select(I => I.Text).ToArray());
 	}
 
 	[Fact]
