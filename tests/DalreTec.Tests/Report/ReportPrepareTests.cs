@@ -78,6 +78,38 @@ public class ReportPrepareTests
 	}
 
 	[Fact]
+	public void Detail_queries_and_memory_tables_follow_the_row_of_their_master()
+	{
+		using var c = TestDb.Open();
+		string firms = TestDb.NewTable(c, "firma VARCHAR(10)");
+		string stock = TestDb.NewTable(c, "firma VARCHAR(10), nr VARCHAR(10), menge INT");
+		c.DoSql($"INSERT INTO {firms} VALUES ('A'), ('B'), ('C')");
+		c.DoSql($"INSERT INTO {stock} VALUES ('A', '1', 2), ('A', '2', 3), ('B', '3', 4), ('B', '4', 5)");
+		var report = new Report();
+		report.LoadFromText($$"""
+			{"type": "Report", "version": 2, "data": [
+			  {"type": "Query", "name": "Firmen", "sql": "SELECT firma FROM {{firms}} ORDER BY firma"},
+			  {"type": "Query", "name": "Posten", "master": "Firmen", "sql": "SELECT nr, menge FROM {{stock}} WHERE firma = :firma ORDER BY nr"},
+			  {"type": "Memory", "name": "Notiz", "master": "Firmen", "masterFields": "firma=firma", "fields": "firma: Text, text: Text",
+			    "rows": ["A;eins", "C;drei", "A;zwei"]}],
+			  "pages": [{"type": "Page", "name": "Page1", "bands": [
+			  {"type": "Band", "name": "Kopf", "kind": "data", "height": 8, "dataSet": "Firmen", "items": [{"type": "Text", "text": "Firma [firma]"}]},
+			  {"type": "Band", "name": "Zeile", "kind": "child", "height": 8, "dataSet": "Posten", "items": [{"type": "Text", "text": "[nr]:[menge]"}]},
+			  {"type": "Band", "name": "Fuss", "kind": "footer", "height": 8, "dataSet": "Posten", "items": [{"type": "Text", "text": "Summe [Sum(menge)]"}]},
+			  {"type": "Band", "name": "Notizen", "kind": "child", "height": 8, "dataSet": "Notiz", "items": [{"type": "Text", "text": "[text]"}]},
+			  {"type": "Band", "name": "Ende", "kind": "reportFooter", "height": 8,
+			    "items": [{"type": "Text", "text": "Gesamt [Sum(Posten.menge)] [Count(Firmen)]"}]}]}]}
+			""");
+		report.Data.Connection = c.Connection;
+
+		Assert.Equal(0, report.ParameterCount);   // :firma kommt aus dem Master
+		Assert.Equal(new[] { "Firma A", "1:2", "2:3", "Summe 5", "eins", "zwei", "Firma B", "3:4", "4:5", "Summe 9", "Firma C", "drei", "Gesamt 14 3" },
+			Texts(ReportEngine.Prepare(report)).Single());
+		c.DoSql($"DROP TABLE {firms}");
+		c.DoSql($"DROP TABLE {stock}");
+	}
+
+	[Fact]
 	public void Texts_resolve_fields_expressions_and_system_values_and_apply_their_formats()
 	{
 		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
