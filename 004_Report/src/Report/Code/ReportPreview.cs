@@ -309,7 +309,7 @@ namespace Zentevik.Report
 		}
 
 		if (ABreak && !FSource.EndlessHeight &&
-				FY + ABand.Height > FSource.PaperHeight - FSource.MarginBottom -
+				FY + GrownHeight(ABand) > FSource.PaperHeight - FSource.MarginBottom -
 				FooterHeight() + 0.001 &&
 				FY > FBodyTop + 0.001)
 		{
@@ -400,6 +400,22 @@ namespace Zentevik.Report
 		FY += IHeight;
 		Event(ABand, ReportEvent.evAfterPrint);
 		FHost.Done(ABand);
+	}
+
+	/// <summary>
+	/// The height of a band with its growing texts, so that it breaks the page before it runs into the footer.
+	/// </summary>
+	private double GrownHeight(ReportBand ABand)
+	{
+		double IResult = ABand.Height;
+		for (int I = 0; I < ABand.ItemCount; I++)
+		{
+			if (FHost.ItemOf(ABand.Items(I)) is ReportText { CanGrow: true, Visible: true } IText)
+			{
+				IResult = Math.Max(IResult, IText.Top + ReportTextLayout.Height(FReport.ResolveFor(IText, IText.Text), IText));
+			}
+		}
+		return IResult;
 	}
 
 	private double FooterHeight()
