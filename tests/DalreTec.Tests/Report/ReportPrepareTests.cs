@@ -110,6 +110,28 @@ public class ReportPrepareTests
 	}
 
 	[Fact]
+	public void A_band_that_grows_with_its_text_moves_to_the_next_page_before_the_page_footer()
+	{
+		var report = new Report();
+		report.LoadFromText("""
+			{"type": "Report", "version": 2, "data": [{"type": "Memory", "name": "Notiz", "fields": "text: Text",
+			  "rows": ["eins zwei drei vier fünf sechs sieben acht neun zehn elf zwölf dreizehn", "vierzehn fünfzehn sechzehn siebzehn achtzehn neunzehn zwanzig"]}],
+			  "pages": [{"type": "Page", "name": "Page1", "paper": "Frei", "paperWidth": 100, "paperHeight": 80, "bands": [
+			  {"type": "Band", "name": "Zeile", "kind": "data", "height": 8, "dataSet": "Notiz",
+			    "items": [{"type": "Text", "text": "[text] [text]", "width": 40, "canGrow": true}]},
+			  {"type": "Band", "name": "Seitenfuss", "kind": "pageFooter", "height": 8, "items": [{"type": "Text", "text": "Seite <Page>"}]}]}]}
+			""");
+
+		List<PreparedPage> pages = ReportEngine.Prepare(report);
+
+		Assert.Equal(new[] { "Seite 1", "Seite 2" }, pages.Select(P => P.Items.Last().Text).ToArray());
+		Assert.Equal(10.0, pages[1].Items[0].Top);
+		// Druckbereich 10 bis 70 mm, darunter der Seitenfuß ab 62 mm
+		Assert.All(pages.SelectMany(P => P.Items).Where(I => I.Item is ReportText { CanGrow: true }),
+			I => Assert.InRange(I.Top + Math.Max(I.Height, I.Item.Height), 10, 62.001));
+	}
+
+	[Fact]
 	public void Texts_resolve_fields_expressions_and_system_values_and_apply_their_formats()
 	{
 		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
