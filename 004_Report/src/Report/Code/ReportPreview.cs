@@ -43,6 +43,15 @@ namespace Zentevik.Report
 		bool ILast = AReport.Preparing;
 		AReport.Preparing = true;
 
+		// Queries read anew on every preparation, with the current parameters.
+		for (int I = 0; I < AReport.Data.Count; I++)
+		{
+			if (AReport.Data[I] is ReportQuery)
+			{
+				AReport.Data[I].Close();
+			}
+		}
+
 		for (int I = 0; I < AReport.PageCount; I++)
 		{
 			AReport[I].FTree = new ReportBandTree(AReport[I]);
