@@ -54,26 +54,31 @@ public class ReportPrepareTests
 	}
 
 	[Fact]
-	public void Prepare_runs_a_query_with_a_parameter_on_the_connection()
+	public void Prepare_runs_a_query_with_its_parameters_on_the_connection()
 	{
 		using var c = TestDb.Open();
 		string t = TestDb.NewTable(c, "firma VARCHAR(10), nr VARCHAR(10), menge INT");
-		c.DoSql($"INSERT INTO {t} VALUES ('A', '1', 2), ('A', '2', 3), ('B', '3', 4), ('B', '4', 5)");
+		c.DoSql($"INSERT INTO {t} VALUES ('A', '1', 2), ('A', '2', 3), ('B', '3', 4), ('B', '4', 5), ('C', '5', 6)");
 		Report report = Stock($$"""
-			{"type": "Query", "name": "Lager", "sql": "SELECT firma AS Firma, nr AS Nr, menge AS Menge FROM {{t}} WHERE menge >= :MinMenge ORDER BY firma, nr"}
+			{"type": "Query", "name": "Lager", "sql": "SELECT firma AS Firma, nr AS Nr, menge AS Menge FROM {{t}} WHERE menge >= :MinMenge AND firma IN (:Firmen) ORDER BY firma, nr"}
 			""");
 		report.Data.Connection = c.Connection;
 
-		ReportParameter minimum = Assert.Single(Enumerable.Range(0, report.ParameterCount).Select(report.Parameters));
-		Assert.Equal(("MinMenge", ParameterUse.puQuery), (minimum.Name, minimum.Use));
+		// die Parameter entstehen aus dem SQL; Firmen ist eine Liste
+		Assert.Equal(new[] { "MinMenge", "Firmen" }, Enumerable.Range(0, report.ParameterCount).Select(I => report.Parameters(I).Name).ToArray());
+		ReportParameter minimum = report.Parameters(0), firms = report.Parameters(1);
+		Assert.Equal(ParameterUse.puQuery, minimum.Use);
 		minimum.Value = "3";
-		List<PreparedPage> pages = ReportEngine.Prepare(report);
-
+		firms.Kind = ParameterKind.pkList;
+		firms.Value = "A\nB";
 		Assert.Equal(new[]
 		{
 			new[] { "Firma A", "2", "3", "Summe 3", "Firma B", "3", "4", "4", "5", "Seite 1 von 2" },
 			new[] { "Summe 9", "Gesamt 12", "Seite 2 von 2" },
-		}, Texts(pages));
+		}, Texts(ReportEngine.Prepare(report)));
+
+		minimum.Value = "5";   // die nächste Ausgabe liest mit dem neuen Wert
+		Assert.Equal(new[] { new[] { "Firma B", "4", "5", "Summe 5", "Gesamt 5", "Seite 1 von 1" } }, Texts(ReportEngine.Prepare(report)));
 		c.DoSql($"DROP TABLE {t}");
 	}
 
