@@ -120,7 +120,8 @@ public class ReportPrepareTests
 		var report = new Report();
 		report.LoadFromText("""
 			{"type": "Report", "version": 2, "data": [{"type": "Memory", "name": "Notiz", "fields": "text: Text",
-			  "rows": ["eins zwei drei vier fünf sechs sieben acht neun zehn elf zwölf dreizehn", "vierzehn fünfzehn sechzehn siebzehn achtzehn neunzehn zwanzig"]}],
+			  "rows": ["eins zwei drei vier fünf sechs sieben acht neun zehn elf zwölf dreizehn vierzehn fünfzehn sechzehn",
+			    "eins zwei drei vier fünf sechs sieben acht neun zehn elf zwölf dreizehn vierzehn fünfzehn sechzehn"]}],
 			  "pages": [{"type": "Page", "name": "Page1", "paper": "Frei", "paperWidth": 100, "paperHeight": 80, "bands": [
 			  {"type": "Band", "name": "Zeile", "kind": "data", "height": 8, "dataSet": "Notiz",
 			    "items": [{"type": "Text", "text": "[text] [text]", "width": 40, "canGrow": true}]},
