@@ -412,6 +412,7 @@ CREATE TABLE IF NOT EXISTS ratings (
 	corporation_id  INT UNSIGNED NOT NULL,
 	date_from       DATE         NOT NULL,
 	date_to         DATE         NOT NULL,
+	status          INT          NOT NULL DEFAULT 1,
 	PRIMARY KEY (id),
 	KEY ix_ratings_period (corporation_id, date_from)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
@@ -423,7 +424,8 @@ CREATE TABLE IF NOT EXISTS rating_details (
 	rejected             INT          NOT NULL DEFAULT 0,
 	detected             INT          NOT NULL DEFAULT 0,
 	reported             INT          NOT NULL DEFAULT 0,
-	issue_count          INT          NOT NULL DEFAULT 0,
+	smr_count            INT          NOT NULL DEFAULT 0,
+	dmr_count            INT          NOT NULL DEFAULT 0,
 	missing_discipline   INT          NOT NULL DEFAULT 0,
 	delayed_discipline   INT          NOT NULL DEFAULT 0,
 	discipline_score     INT          NOT NULL DEFAULT 0,
@@ -432,7 +434,6 @@ CREATE TABLE IF NOT EXISTS rating_details (
 	rppm                 INT          NOT NULL DEFAULT 0,
 	performance          INT          NOT NULL DEFAULT 0,
 	avg_performance      INT          NOT NULL DEFAULT 0,
-	is_rated             INT          NOT NULL DEFAULT 255,
 	PRIMARY KEY (rating_id, supplier_no)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 

@@ -643,7 +643,7 @@ public class MainFrm : BaseForm
                                 var popup = (Form)typeof(AcDropEdit).GetField("FPopup",
                                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(uf.UserList)!;
                                 sbd.AppendLine($"Popup: Visible={popup.Visible} Enabled={popup.Enabled} Owner={popup.Owner?.Name} Modal={_settingsDialog?.Modal}");
-                                sbd.AppendLine($"Popup Enabled(win)={IsWindowEnabled(popup.Handle)} Dialog Enabled(win)={IsWindowEnabled(_settingsDialog!.Handle)}");
+                                sbd.AppendLine($"Popup Enabled(win)={WindowEnabled(popup)} Dialog Enabled(win)={WindowEnabled(_settingsDialog!)}");
                                 list.SelectedIndex = 0;
                                 uf.UserList.CloseUp(true);
                                 sbd.AppendLine($"nach CloseUp: Index={uf.UserList.ItemIndex} Text='{uf.UserList.Text}' Admin.Enabled={uf.AdminBox.Enabled} Delete.Enabled={uf.DeleteButton.Enabled}");
@@ -858,6 +858,19 @@ public class MainFrm : BaseForm
 
     [DllImport("user32.dll")]
     private static extern bool IsWindowEnabled(nint hWnd);
+
+    // Temporär: Fensterzustand laut user32; Mono kennt IsWindowEnabled nicht, dort gilt Enabled
+    private static bool WindowEnabled(Form form)
+    {
+        try
+        {
+            return IsWindowEnabled(form.Handle);
+        }
+        catch (EntryPointNotFoundException)
+        {
+            return form.Enabled;
+        }
+    }
     // Temporär: listet die Steuerelemente mit Position und Dockstil bis 4 Ebenen tief
     private static void ListControls(Control c, int level, ref System.Text.StringBuilder sb)
     {

@@ -305,7 +305,8 @@ namespace DalreTec.Main
             RememberPasswordBox.TabIndex = 3;
             UserNameBox = new AcComboBox
             {
-                Name = "UserNameBox"
+                Name = "UserNameBox",
+                InputEnabled = true
             };
             UserNameBox.SetBounds(15, 35, 275, 23);
             UserNameBox.TabIndex = 0;

@@ -213,7 +213,7 @@ public class ErrorFrame: BaseFrame
         while (node != null)
         {
 			var data = (ErrorData)ErrorGrid.GetNodeData(node)!;
-			if (data.NodeType == ErrorNodeType.ntNode)
+			if (data.NodeType == ErrorNodeType.ntFolder)
 			{
                 data.Counter = 0;
                 CountNodes(node, searchText);
@@ -231,7 +231,7 @@ public class ErrorFrame: BaseFrame
         {
 			var data = (ErrorData)ErrorGrid.GetNodeData(node)!;
             ErrorGrid.SetIsVisible(node, data.Counter > 0);
-            if (data.NodeType == ErrorNodeType.ntNode) {
+            if (data.NodeType == ErrorNodeType.ntFolder) {
                 ToggleNodes(node);
             }
             node = node.NextSibling;
@@ -248,7 +248,7 @@ public class ErrorFrame: BaseFrame
 		while (node != null)
 		{
 			var data = (ErrorData)ErrorGrid.GetNodeData(node)!;
-			if (data.NodeType == ErrorNodeType.ntNode)
+			if (data.NodeType == ErrorNodeType.ntFolder)
 			{
 				data.Counter = 0;
 				CountNodes(node, filter);
@@ -271,7 +271,7 @@ public class ErrorFrame: BaseFrame
 		{
 			var data = (ErrorData)ErrorGrid.GetNodeData(node)!;
             ErrorGrid.SetIsVisible(node, data.Counter > 0);
-			if (data.NodeType == ErrorNodeType.ntNode) {
+			if (data.NodeType == ErrorNodeType.ntFolder) {
                 ToggleNodes(node);
             }
             node = node.NextSibling;
