@@ -45,11 +45,19 @@ public class MenuFrame : BaseFrame
         MenuGrid.AddColumn("", 50, DX_DisplayFormat.dfInteger);
         MenuGrid.AutoSizeColumn = 0;
         MenuGrid.OnGetValue = GetValue;
-        MenuGrid.OnChange = (_, node) => { if (node != null) OnModuleChange?.Invoke(node); };
+        // Ein Klick (oder Enter) auf einen Knoten öffnet; Fokus und Auswahl allein nicht, weil SetViewIndex die Auswahl setzt.
+        MenuGrid.MouseUp += (_, e) => ModuleChange(e.Button == MouseButtons.Left ? MenuGrid.GetNodeAt(e.X, e.Y) : null);
+        MenuGrid.KeyDown += (_, e) => ModuleChange(e.KeyCode == Keys.Enter ? MenuGrid.FocusedNode : null);
         Controls.Add(MenuGrid);
     }
 
     public int ModuleCount => _moduleNodes.Count;
+
+    private void ModuleChange(TreeGridNode? node)
+    {
+        if (node != null)
+            OnModuleChange?.Invoke(node);
+    }
 
     /// <summary>Nimmt ein Modul ins Menü: Kennung, Titel und Ansichten liest ein Probe-Exemplar, das gleich wieder verworfen wird.</summary>
     public void AddModule(Func<BaseModule> factory)
