@@ -66,6 +66,8 @@ public class AcDBGrid : DataGridView
         {
             CellEnter -= MyColEnter;
             CellLeave -= MyColExit;
+            if (FDataSource != null)
+                FDataSource.Binding.DataSourceChanged -= BindingDataSourceChanged;
             // Controls are disposed by the base container
             FRichEdit.Dispose();
         }
@@ -77,9 +79,20 @@ public class AcDBGrid : DataGridView
         get => FDataSource;
         set
         {
+            if (FDataSource != null)
+                FDataSource.Binding.DataSourceChanged -= BindingDataSourceChanged;
             FDataSource = value;
             base.DataSource = FDataSource?.Binding;
+            if (FDataSource != null)
+                FDataSource.Binding.DataSourceChanged += BindingDataSourceChanged;
         }
+    }
+
+    // Monos DataGridView ordnet die Spalten ihren Feldern nur beim Binden zu: eine neue Tabelle der Quelle neu binden
+    private void BindingDataSourceChanged(object? sender, EventArgs e)
+    {
+        base.DataSource = null;
+        base.DataSource = FDataSource?.Binding;
     }
 
     public AcDBGridColumn AddColumn(string ACaption, string AFieldName, int AWidth = 100, string AListSql = "",
