@@ -1,3 +1,6 @@
+// libgdiplus (Mono's GDI+) is not thread-safe: tests that draw or measure text must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DalreTec.Tests;
 
 /// <summary>WinForms-Tests laufen nacheinander: ein Steuerelement gehört dem Thread, der es angelegt hat.</summary>
