@@ -1535,8 +1535,9 @@ public class TreeGrid : Control
 				if (cell.Right < 0 || cell.Left > ClientSize.Width) continue;
 				if (inspector && column == 0 && !selected)
 					using (var name = new SolidBrush(AcStyle.StyleColor(SystemColors.Control))) g.FillRectangle(name, cell);
-				bool cellSelected = selected && (!inspector || column == 0);
-				if (cellSelected && (inspector || (FOptions & TreeGridOptions.toRowSelect) != 0 || column == tree))
+				bool cellSelected = selected && (!inspector || column == 0)
+					&& (inspector || (FOptions & TreeGridOptions.toRowSelect) != 0 || column == tree);
+				if (cellSelected)
 				{
 					int from = column == tree && (FOptions & TreeGridOptions.toRowSelect) == 0 && !inspector
 						? CellContentLeft(node, column, cell) - 2 : cell.Left;
