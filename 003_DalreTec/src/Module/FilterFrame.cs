@@ -99,7 +99,7 @@ namespace DalreTec.Module {
   public void Apply() {
    _filter = "";
    foreach(var field in Fields()) {
-    if(field.Value is null or DBNull) continue;
+    if(field.Value is null or DBNull or "") continue;
     if(field.Format == DX_DisplayFormat.dfDate && IsNullDate(field.Value)) continue;
     var text = field.Sql.Replace(":p1", Zentevik.Connector.Connector.VarToSql(field.Value), StringComparison.OrdinalIgnoreCase);
     if(_filter != "") _filter += " AND ";

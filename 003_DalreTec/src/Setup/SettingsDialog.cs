@@ -74,6 +74,12 @@ public class SettingsDialog : BaseDialog
         return ShowDialog() == DialogResult.Yes;
     }
 
+    protected override void OnShown(EventArgs e)
+    {
+        base.OnShown(e);
+        ShowPage(PageList.SelectedIndex);
+    }
+
     public void SelectPage(int index)
     {
         if (index < 0 || index >= _pages.Length)
@@ -94,6 +100,9 @@ public class SettingsDialog : BaseDialog
             if (i != index)
                 _pages[i].Visible = false;
         }
+        // Monos ShowDialog sperrt alle schon sichtbaren Formulare, auch eingebettete: die Seite erst im gezeigten Dialog zeigen
+        if (!Visible)
+            return;
         _pages[index].Visible = true;
         _pages[index].BringToFront();
     }

@@ -272,7 +272,7 @@ public class WorkModule : Module.GridView {
             DataTable table = Connector!.OpenQuery(TypeListSql());
             foreach (DataRow row in table.Rows) {
                 _typeKeys.Add(Pv.Int(row["KeyField"]));
-                TypeBox.Items.Add(Pv.Str(row["ListField"]));
+                TypeBox.Items.Add(Pv.Str(row["ListField"]) + "=" + Pv.Int(row["KeyField"]));
             }
         }
 

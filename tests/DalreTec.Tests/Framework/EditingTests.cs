@@ -132,4 +132,25 @@ public class EditingTests
 		frame.Reset();
 		Assert.Equal(("(status = '1')", 1), (frame.Filter, changes));
 	}
+
+	[Fact]
+	public void A_filter_value_typed_and_then_cleared_in_the_filter_grid_filters_no_more()
+	{
+		var frame = new FilterFrame();
+		using var form = Ui.Host(frame);
+		FilterField name = frame.AddField("Name", DX_DisplayFormat.dfText, null);
+		name.Sql = "name LIKE :p1";
+		TreeGrid grid = Ui.Child<TreeGrid>(frame);
+		void Type(string text)
+		{
+			Assert.True(grid.EditNode(grid.GetFirst()!, 1));
+			Ui.Child<TextBox>(grid).Text = text;
+			grid.EndEditNode();
+		}
+
+		Type("Zweite%");
+		Assert.Equal("(name LIKE 'Zweite%')", frame.Filter);
+		Type("");
+		Assert.Equal("", frame.Filter);
+	}
 }

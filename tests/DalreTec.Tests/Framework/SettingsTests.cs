@@ -106,4 +106,20 @@ public class SettingsTests
 		Assert.Equal("Term.GibtEsNicht", Res.Get("Term.GibtEsNicht"));
 		Assert.Null(Res.Find("Term.GibtEsNicht"));
 	}
+
+	[Fact]
+	public void The_settings_dialog_shows_its_first_page_enabled_on_the_first_open()
+	{
+		using var c = TestDb.Open();
+		// Wie MainFrm (Dashboard, Einstellungen): ein Dialog, mit Execute modal geöffnet
+		using var dialog = new DalreTec.Setup.SettingsDialog { SettingsFile = new SettingsFile(""), Connector = c };
+		bool enabled = false;
+		using (new Modal(form =>
+		{
+			enabled = Modal.Find<Zentevik.Controls.AcEdit>(form, "PLMAddressBox").Enabled;
+			Modal.Click(form, "CancelButton");
+		}))
+			Assert.False(dialog.Execute());
+		Assert.True(enabled);
+	}
 }

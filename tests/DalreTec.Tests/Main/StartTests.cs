@@ -20,44 +20,29 @@ public class StartTests
 		}.Save(SettingsSaveMode.smDatabase | SettingsSaveMode.smGeneral | SettingsSaveMode.smLogin);
 	}
 
-	[Fact]
-	public void The_program_opens_the_main_window_on_the_database_of_the_settings_with_the_module_menu()
+	/// <summary>
+	/// Program.Main läuft mit Application.Run in einem eigenen Thread; sobald das Hauptfenster steht, bekommt es shown (auf dem
+	/// Thread des Programms), das es prüft und schließt. Gibt den Fehler aus shown oder Main zurück.
+	/// </summary>
+	private static Exception? RunProgram(Action<MainFrm> shown)
 	{
-		SaveSettings("");
 		MethodInfo main = typeof(MainFrm).Assembly.GetType("DalreTec.Program")!.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!;
 		CultureInfo? culture = CultureInfo.DefaultThreadCurrentUICulture;
-		MainFrm? window = null;
-		(ConnectionState, string, bool) connection = default;
-		var menu = new List<(ModuleId, string, int)>();
-		string[] companyViews = Array.Empty<string>();
 		Exception? error = null;
 
-		// Program.Main läuft mit Application.Run in einem eigenen Thread; sobald das Hauptfenster steht, wird es geprüft und geschlossen.
 		void Idle(object? sender, EventArgs e)
 		{
-			window = Application.OpenForms.OfType<MainFrm>().FirstOrDefault(f => !f.InvokeRequired && f.Visible);
+			MainFrm? window = Application.OpenForms.OfType<MainFrm>().FirstOrDefault(f => !f.InvokeRequired && f.Visible);
 			if (window == null)
 				return;
 			Application.Idle -= Idle;
 			try
 			{
-				connection = (window.Connector!.Connection!.State, window.Connector.Database, window.LoggedIn);
-				MenuFrame frame = Modal.Find<MenuFrame>(window, "MenuFrame");
-				for (TreeGridNode? node = frame.MenuGrid.GetFirst(); node != null; node = node.NextSibling)
-				{
-					MenuGridData data = frame.GetMenuDataByNode(node)!;
-					menu.Add((data.ModuleId, data.Caption, node.ChildCount));
-				}
-				var companies = frame.MenuGrid.GetFirst()!.NextSibling!;
-				companyViews = new[] { companies.FirstChild!, companies.FirstChild!.NextSibling! }.Select(n => frame.GetMenuDataByNode(n)!.Caption).ToArray();
-				Assert.Equal(8, frame.ModuleCount);
+				shown(window);
 			}
 			catch (Exception ex)
 			{
 				error = ex;
-			}
-			finally
-			{
 				window.Close();
 			}
 		}
@@ -73,8 +58,41 @@ public class StartTests
 		bool ended = thread.Join(TimeSpan.FromSeconds(60));
 		Application.Idle -= Idle;
 		CultureInfo.DefaultThreadCurrentUICulture = culture;
-
 		Assert.True(ended);
+		return error;
+	}
+
+	[Fact]
+	public void The_program_opens_the_main_window_on_the_database_of_the_settings_with_the_module_menu()
+	{
+		SaveSettings("");
+		MainFrm? window = null;
+		(ConnectionState, string, bool) connection = default;
+		var menu = new List<(ModuleId, string, int)>();
+		string[] companyViews = Array.Empty<string>();
+
+		Exception? error = RunProgram(shown =>
+		{
+			window = shown;
+			try
+			{
+				connection = (window.Connector!.Connection!.State, window.Connector.Database, window.LoggedIn);
+				MenuFrame frame = Modal.Find<MenuFrame>(window, "MenuFrame");
+				for (TreeGridNode? node = frame.MenuGrid.GetFirst(); node != null; node = node.NextSibling)
+				{
+					MenuGridData data = frame.GetMenuDataByNode(node)!;
+					menu.Add((data.ModuleId, data.Caption, node.ChildCount));
+				}
+				var companies = frame.MenuGrid.GetFirst()!.NextSibling!;
+				companyViews = new[] { companies.FirstChild!, companies.FirstChild!.NextSibling! }.Select(n => frame.GetMenuDataByNode(n)!.Caption).ToArray();
+				Assert.Equal(8, frame.ModuleCount);
+			}
+			finally
+			{
+				window.Close();
+			}
+		});
+
 		Assert.Null(error);
 		Assert.Equal((ConnectionState.Open, TestDb.Name, false), connection);
 		Assert.Equal(new[]
@@ -86,5 +104,37 @@ public class StartTests
 		Assert.Equal(new[] { Res.Term.All, Res.Term.Active2 }, companyViews);
 		Assert.True(window!.IsDisposed);
 		Assert.Null(window.Connector);
+	}
+
+	[Fact]
+	public void An_exception_that_a_handler_lets_escape_is_shown_and_the_program_goes_on()
+	{
+		SaveSettings("");
+		var seen = new List<string>();
+		bool open = false;
+
+		Exception? error = RunProgram(window =>
+		{
+			var modal = new Modal(dialog => dialog.DialogResult = DialogResult.Ignore);
+			// So meldet WinForms eine Ausnahme, die ein Handler (ein Klick, ein Menüpunkt) aus der Nachrichtenschleife entlässt
+			window.BeginInvoke(new Action(() => Application.OnThreadException(new InvalidOperationException("Fehler im Handler"))));
+			var check = new System.Windows.Forms.Timer { Interval = 100 };
+			int ticks = 0;
+			check.Tick += (_, _) =>
+			{
+				if (modal.Seen.Count == 0 && ++ticks < 50)
+					return;
+				check.Dispose();
+				modal.Dispose();
+				seen.AddRange(modal.Seen);
+				open = !window.IsDisposed && window.Visible;
+				window.Close();
+			};
+			check.Start();
+		});
+
+		Assert.Null(error);
+		Assert.Equal(new[] { nameof(ThreadExceptionDialog) }, seen);
+		Assert.True(open);
 	}
 }

@@ -324,10 +324,10 @@ namespace DalreTec.Releases
             
             CategoryBox.Items.Clear();
             
-            var genSet = Connector.OpenQuery("SELECT name FROM generics WHERE (table_name = " + Connector.VarToSql("releases") + ") AND (field_name = " + Connector.VarToSql("category_id") + ") ORDER BY no;");
+            var genSet = Connector.OpenQuery("SELECT name, no FROM generics WHERE (table_name = " + Connector.VarToSql("releases") + ") AND (field_name = " + Connector.VarToSql("category_id") + ") ORDER BY no;");
             foreach (DataRow entry in genSet.Rows)
             {
-                CategoryBox.Items.Add(Convert.ToString(entry[0]) ?? "");
+                CategoryBox.Items.Add(Convert.ToString(entry[0]) + "=" + Convert.ToString(entry[1]));
             }   
         }
 
