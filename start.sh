@@ -11,6 +11,8 @@ DB_USER=${DALRETEC_DB_USER:-dalretec}
 DB_PASSWORD=${DALRETEC_DB_PASSWORD:-dalretec}
 NETWORK=${DALRETEC_NETWORK:-$HOME/.local/share/dalretec}
 
+# SnapCam und der Videokompressor rufen ffmpeg auf
+command -v ffmpeg >/dev/null || { apt-get update && apt-get install -y ffmpeg; }
 mysqladmin ping >/dev/null 2>&1 || service mariadb start
 mysql -e "CREATE DATABASE IF NOT EXISTS \`$DB_NAME\` CHARACTER SET utf8mb4;
 	CREATE USER IF NOT EXISTS '$DB_USER'@'127.0.0.1' IDENTIFIED BY '$DB_PASSWORD';
