@@ -28,6 +28,9 @@ cd bin/Debug/net48
 csharp -r:./DalreTec.exe -e "var s = new DalreTec.Base.SettingsFile(\"\"); if (s.Server == \"\") {
 	s.Server = \"$DB_SERVER\"; s.Port = $DB_PORT; s.DatabaseName = \"$DB_NAME\"; s.Root = \"$DB_USER\";
 	s.DBPassword = \"$DB_PASSWORD\"; s.NetworkPath = \"$NETWORK\"; s.Save(DalreTec.Base.SettingsSaveMode.smDatabase); }"
+# Ohne Kamera nimmt SnapCam das Testbild von ffmpeg (README: Camera), solange keine Kamera gewählt ist
+ls /dev/video* >/dev/null 2>&1 || csharp -e 'using (var k = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\DALRETEC Automotive\Settings\User"))
+	if (k.GetValue("SnapCam") == null) k.SetValue("SnapCam", "-re -f lavfi -i testsrc=size=1280x720:rate=25");'
 
 if [ -n "${DISPLAY:-}" ]; then
 	exec mono DalreTec.exe

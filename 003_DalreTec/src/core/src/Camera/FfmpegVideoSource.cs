@@ -144,6 +144,8 @@ public sealed class FfmpegVideoSource : IVideoSource
 	{
 		if(!_inputs.TryGetValue(device, out string? input))
 			input = IsWindows ? "video=\"" + device + "\"" : device;
+		if(input.StartsWith("-"))
+			return input;
 		if(option != "")
 			return option + input;
 		return (IsWindows ? "-f dshow -i " : "-f v4l2 -i ") + input;
@@ -210,6 +212,14 @@ public sealed class FfmpegVideoSource : IVideoSource
 	{
 		_inputs.Clear();
 		List<string> devices = [];
+
+		// Ersatz ohne Kamera: nennt die Einstellung SnapCam ffmpeg-Eingabeargumente (z. B. "-re -f lavfi -i testsrc"), ist sie eine Quelle
+		string saved = SnapCamDialog.GetCamera();
+		if(saved.StartsWith("-"))
+		{
+			_inputs[saved] = saved;
+			devices.Add(saved);
+		}
 
 		if(IsWindows)
 		{

@@ -122,7 +122,7 @@ public class SnapCamDialog: BaseForm
 
 	private const string UserKey = @"Software\DALRETEC Automotive\Settings\User";
 
-	private static string GetCamera()
+	internal static string GetCamera()
 	{
 		try
 		{
