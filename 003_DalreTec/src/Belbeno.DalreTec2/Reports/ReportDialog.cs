@@ -216,8 +216,11 @@ public class ReportDialog : BaseDialog
             {
                 string text = System.IO.File.ReadAllText(reportPath);
                 var report = new Zentevik.Report.Report();
-                report.LoadFromText(text);
-                data = new System.Text.UTF8Encoding(false).GetBytes(text);
+                bool json = text.TrimStart('\uFEFF', ' ', '\t', '\r', '\n').StartsWith("{");
+                // A FastReport template (FRX) is kept as it is: DalretecReport.LoadDocument imports it on load
+                if (json) report.LoadFromText(text);
+                else new Zentevik.Report.FrxImporter().Import(new Zentevik.Report.FrxImporter().Analyze(reportPath), report);
+                data = json ? new System.Text.UTF8Encoding(false).GetBytes(text) : System.IO.File.ReadAllBytes(reportPath);
             }
             catch (System.Exception ex)
             {
@@ -240,7 +243,7 @@ public class ReportDialog : BaseDialog
         if (!ReportBlob.Save(Connector, reportId, data))
             Dialogs.DX_ShowError(Res.Message.TheTemplateCouldNotBe);
 
-        var node = ReportFrame_.AddItem(reportId, 0, name, null);
+        var node = ReportFrame_.AddItem(reportId, (int)_createDialog.ReportModuleId, name, data);
         ReportFrame_.ReportGrid.FocusedNode = node;
         ReportFrame_.ReportGrid.SetSelected(node, true);
     }
