@@ -612,8 +612,8 @@ public class WorkModule : Module.GridView {
             ChemicalsBox.Checked = Pv.Flag(row["hazardous_chemicals"]);
             DeviationReferenceBox.Text = Pv.Str(row["permission_no"]);
             _permissionDateWasNull = row["permission_date"] is DBNull;
-            _permissionDateShown = Pv.Date(row["permission_date"]).Date; // the picker drops the time
-            PermissionDateBox.Date = _permissionDateShown;
+            PermissionDateBox.Date = Pv.Date(row["permission_date"]).Date; // the picker drops the time
+            _permissionDateShown = PermissionDateBox.Date.Date; // outside editing the bound picker keeps its field's value, empty for NULL
             int typeIndex = _typeKeys.IndexOf(Pv.Int(row["type"]));
             TypeBox.ItemIndex = typeIndex;
             // the comment may be plain text or RTF
@@ -640,14 +640,14 @@ public class WorkModule : Module.GridView {
             List<string> fields = [];
             List<object> values = [];
             void AddText(string field, string value) {
-                if (value == Pv.Str(row[field])) {
+                if (value == Pv.Str(row[field, DataRowVersion.Current])) { // the bound controls hold their edits in the proposed version
                     return;
                 }
                 fields.Add(field);
                 values.Add(value);
             }
             void AddFlag(string field, bool value) {
-                if (value == Pv.Flag(row[field])) {
+                if (value == Pv.Flag(row[field, DataRowVersion.Current])) {
                     return;
                 }
                 fields.Add(field);
@@ -662,7 +662,7 @@ public class WorkModule : Module.GridView {
             AddFlag("use_glasses", UseGlassesBox.Checked);
             AddFlag("use_esd_protection", ESDProtectionBox.Checked);
             AddFlag("hazardous_chemicals", ChemicalsBox.Checked);
-            if (TypeBox.ItemIndex >= 0 && TypeBox.ItemIndex < _typeKeys.Count && _typeKeys[TypeBox.ItemIndex] != Pv.Int(row["type"])) {
+            if (TypeBox.ItemIndex >= 0 && TypeBox.ItemIndex < _typeKeys.Count && _typeKeys[TypeBox.ItemIndex] != Pv.Int(row["type", DataRowVersion.Current])) {
                 fields.Add("type");
                 values.Add(_typeKeys[TypeBox.ItemIndex]);
             }

@@ -100,7 +100,11 @@ public class AcDBEdit : AcEdit
 	protected override void OnTextChanged(System.EventArgs e)
 	{
 		if (FDataChanging == 0 && FDataLink.Field != null)
+		{
+			// A text set in code is an edit like a typed one: it switches the field to edit mode too.
+			FDataLink.Edit();
 			FDataLink.Modified();
+		}
 		base.OnTextChanged(e);
 	}
 
