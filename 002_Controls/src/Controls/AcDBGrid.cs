@@ -318,6 +318,17 @@ public class AcDBGrid : DataGridView
             base.OnKeyDown(e);
     }
 
+    // Monos DataGridView verwirft beim Abbrechen (Esc) den Zelleditor samt Fokus: das Grid nimmt ihn zurück,
+    // sonst erreicht keine Taste und kein Tastenkürzel des Formulars es mehr
+    protected override bool ProcessDialogKey(Keys keyData)
+    {
+        bool cancel = keyData == Keys.Escape && IsCurrentCellInEditMode;
+        bool result = base.ProcessDialogKey(keyData);
+        if (cancel && !ContainsFocus)
+            Focus();
+        return result;
+    }
+
     protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
     {
         if (keyData == (Keys.Control | Keys.C) || keyData == (Keys.Control | Keys.Insert))

@@ -119,7 +119,7 @@ public class WorkModule : Module.GridView {
             Base.DbBinding.SingleColumn(ProgramGrid, "program_no", 132);
             ProgramGrid.DataSource = ProgramSource;
 
-            StepGrid.ControlOptions |=  AcControlOptions.coResize;
+            StepGrid.ControlOptions |=  AcControlOptions.coResize | AcControlOptions.coRowSelect | AcControlOptions.coMultiSelect; // Kopieren takes the selected rows
             StepGrid.AddColumn("Nr.", "no", 90);
             StepGrid.AddColumn(Base.Res.Term.Description2, "name", 480);
             StepGrid.AddColumn(Base.Res.Term.Photo, "show_photo", 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox);
@@ -322,7 +322,7 @@ public class WorkModule : Module.GridView {
                     _ = areaNodes.TryGetValue(Pv.Int(row["node_id"]), out area); // zero for revisions
                     StationNodeType nodeType = parentId == 0 ? StationNodeType.ntStation : StationNodeType.ntRevision;
                     stationNodes[id] = InsertData(area, nodeType, (ProcessType)Pv.Int(row["type"]),
-                        id, parentId, (DataStatus)Pv.Int(row["status"]),
+                        id, parentId == 0 ? Pv.Int(row["node_id"]) : parentId, (DataStatus)Pv.Int(row["status"]), // a station's parent is its area, as for a new one
                         Pv.Str(row["no"]), Pv.Str(row["revision"]), Pv.Str(row["name"]));
                 }
             } catch (Exception ex) {
@@ -331,7 +331,7 @@ public class WorkModule : Module.GridView {
 
             foreach (TreeGridNode child in stationNodes.Values) {
                 WorkData stationData = DataOf(child)!;
-                if (stationData.ParentId != 0 && stationNodes.TryGetValue(stationData.ParentId, out TreeGridNode? baseStation)) {
+                if (stationData.NodeType == StationNodeType.ntRevision && stationNodes.TryGetValue(stationData.ParentId, out TreeGridNode? baseStation)) {
                     DataGrid.MoveTo(child, baseStation, TreeGridAttachMode.amLastChild);
                     WorkData baseData = DataOf(baseStation)!;
                     if (stationData.State == DataStatus.dsCreated) {
@@ -415,13 +415,13 @@ public class WorkModule : Module.GridView {
                 focused: true);
         }
 
-        private TreeGridNode? FindNodeById(int id) {
+        private TreeGridNode? FindNodeById(int id, StationNodeType nodeType) {
             if (id <= 0) {
                 return null;
             }
             TreeGridNode? node = DataGrid.GetFirst();
             while (node != null) {
-                if (DataOf(node)?.Id == id) {
+                if (DataOf(node) is { } data && data.Id == id && data.NodeType == nodeType) { // areas and stations count their ids apart
                     return node;
                 }
                 node = DataGrid.GetNext(node);
@@ -1444,7 +1444,7 @@ public class WorkModule : Module.GridView {
                     new[] { "node_id" },
                     new object[] { dialog.StationId },
                     "(node_id = " + Connector.VarToSql(data.ParentId) + ") AND ((id = " + Connector.VarToSql(data.Id) + ") OR (parent_id = " + Connector.VarToSql(data.Id) + "))");
-                TreeGridNode? area = FindNodeById(dialog.StationId);
+                TreeGridNode? area = FindNodeById(dialog.StationId, StationNodeType.ntArea);
                 if (area != null) {
                     DataGrid.BeginUpdate();
                     try {
@@ -1461,7 +1461,7 @@ public class WorkModule : Module.GridView {
             }
             if (data.NodeType == StationNodeType.ntArea) {
                 // select a new area
-                TreeGridNode? parent = FindNodeById(dialog.StationId);
+                TreeGridNode? parent = FindNodeById(dialog.StationId, StationNodeType.ntArea);
                 if (parent == null) {
                     return;
                 }

@@ -78,4 +78,149 @@ public class WorkModuleTests
 			Delete(app.C, new[] { area }, station);
 		}
 	}
+
+	[Fact]
+	public void The_step_editor_saves_frequency_method_characteristic_picture_text_and_show_picture()
+	{
+		using var app = new LoggedIn();
+		var (area, station, module) = Station(app, true, "010 Schrauben");
+		try
+		{
+			using (new Modal(form =>
+			       {
+				       string[] texts = { "jedes Teil", "Drehmoment", "Anzugsmoment", "Schraubbild" };
+				       for (int i = 0; i < 4; i++)
+					       Type(Modal.Find<AcDBEdit>(form, "CoreDBEdit" + (i + 1)), texts[i]);
+				       Space(Modal.Find<AcDBCheckBox>(form, "CoreDBCheckBox1"));
+				       Modal.Click(form, "btOk");
+			       }))
+				StepItem(module, 0).PerformClick();
+
+			DataRow row = app.C.OpenQuery("SELECT * FROM process_steps WHERE process_id = " + station).Rows[0];
+			Assert.Equal(("jedes Teil", "Drehmoment", "Anzugsmoment", "Schraubbild", 255),
+				(row["frequency"], row["method"], row["checks"], row["photo_comment"], Convert.ToInt32(row["show_photo"])));
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
+
+	[Fact]
+	public void A_criterion_edited_in_the_step_editor_is_saved_when_it_closes()
+	{
+		using var app = new LoggedIn();
+		var (area, station, module) = Station(app, true, "010 Schrauben");
+		try
+		{
+			using (new Modal(form =>
+			       {
+				       Modal.Find<AcPageControl>(form, "PageControl1").SelectedIndex = 1; // Merkmale
+				       Modal.Click(form, "AddCriteriaButton");
+				       var grid = Modal.Find<AcDBGrid>(form, "CriteriaGrid");
+				       grid.CurrentCell = grid.Rows[0].Cells[1];
+				       grid.BeginEdit(true);
+				       grid.EditingControl!.Text = "DM-1";
+				       grid.EndEdit(); // die Zelle verlassen, die Zeile bleibt
+				       Modal.Click(form, "btOk");
+			       }))
+				StepItem(module, 0).PerformClick();
+
+			Assert.Equal("DM-1", app.C.GetValue("device", "process_controls", "process_id = " + station));
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
+
+	[Fact]
+	public void Kopieren_copies_the_selected_steps_and_Einfuegen_adds_them_to_another_station()
+	{
+		using var app = new LoggedIn();
+		var (area, station, module) = Station(app, false, "010 Einlegen", "020 Schrauben");
+		int other = Add(app.C, "processes", ("node_id", area), ("no", "YY"), ("revision", "1"), ("name", "Zweite"), ("status", 0));
+		try
+		{
+			var grid = Modal.Find<AcDBGrid>(module, "StepGrid");
+			grid.CurrentCell = grid.Rows[1].Cells[1]; // Klick auf den zweiten Schritt
+			Clipboard.Clear();
+			StepItem(module, 4).PerformClick();
+			Assert.Equal("020\tSchrauben\t\r", Clipboard.GetText());
+
+			grid.Rows[0].Selected = true; // Umschalt-Klick auf den ersten
+			StepItem(module, 4).PerformClick();
+			module.Open();
+			Modal.Find<TreeGrid>(module, "DataGrid").FocusedNode = Node(module, other, StationNodeType.ntStation);
+			Modal.Find<AcButton>(module, "EditButton").PerformClick();
+			StepItem(module, 5).PerformClick();
+			Assert.Equal("010 Einlegen|020 Schrauben", string.Join("|",
+				app.C.OpenQuery("SELECT no, name FROM process_steps WHERE process_id = " + other + " ORDER BY no").Rows.Cast<DataRow>().Select(r => r["no"] + " " + r["name"])));
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station, other);
+		}
+	}
+
+	[Fact]
+	public void A_moved_station_is_written_with_its_new_area_and_hangs_under_it_not_under_a_station_with_the_same_id()
+	{
+		using var app = new LoggedIn();
+		int target = Add(app.C, "process_nodes", ("parent_id", 0), ("name", "zz Ziel"), ("type", 0));
+		int area = Add(app.C, "process_nodes", ("parent_id", 0), ("name", "Halle"), ("type", 0));
+		int twin = Add(app.C, "processes", ("id", target), ("node_id", area), ("no", "XY"), ("revision", "1"), ("name", "Gleiche Id"), ("status", 0));
+		int station = Add(app.C, "processes", ("node_id", area), ("no", "XX"), ("revision", "1"), ("name", "Neue Station"), ("status", 0));
+		try
+		{
+			var module = app.Open<WorkModule>(4);
+			var tree = Modal.Find<TreeGrid>(module, "DataGrid");
+			tree.FocusedNode = Node(module, station, StationNodeType.ntStation);
+			using (new Modal(form =>
+			       {
+				       var grid = Modal.Find<TreeGrid>(form, "ProcessGrid");
+				       for (TreeGridNode? node = grid.GetFirst(); node != null; node = grid.GetNext(node))
+					       if (grid.GetNodeData(node) is WorkData { NodeType: StationNodeType.ntArea } data && data.Id == target)
+						       grid.FocusedNode = node;
+				       Modal.Click(form, "YesButton");
+			       }, Modal.Yes))
+				tree.ContextMenuStrip!.Items.Cast<ToolStripItem>().Single(i => i.Text == Res.Term.Move).PerformClick();
+
+			Assert.Equal(target, Convert.ToInt32(app.C.GetValue("node_id", "processes", "id = " + station)));
+			Assert.Same(Node(module, target, StationNodeType.ntArea), tree.FocusedNode!.Parent);
+		}
+		finally
+		{
+			Delete(app.C, new[] { area, target }, station, twin);
+		}
+	}
+
+	[Fact]
+	public void Ctrl_D_duplicates_the_step_also_after_a_cell_edit_was_cancelled_with_Escape()
+	{
+		using var app = new LoggedIn();
+		var (area, station, module) = Station(app, true, "010 Schrauben");
+		try
+		{
+			app.Window.Activate();
+			Modal.Find<DCategoryGroup>(module, "EditorPage").SelectedPanel = Modal.Find<DCategoryPanel>(module, "StepSheet");
+			var grid = Modal.Find<AcDBGrid>(module, "StepGrid");
+			grid.Focus();
+			grid.CurrentCell = grid.Rows[0].Cells[1];
+			grid.BeginEdit(true);
+			Call(grid, "ProcessDialogKey", Keys.Escape);
+
+			// Ein Tastenkürzel geht an das Steuerelement mit dem Fokus und von dort die Eltern hinauf
+			Control? focused = app.Window;
+			while (focused is { Focused: false })
+				focused = focused.Controls.Cast<Control>().FirstOrDefault(c => c.ContainsFocus);
+			Assert.NotNull(focused);
+			Call(focused!, "ProcessCmdKey", new Message(), Keys.Control | Keys.D);
+			Assert.Equal(2L, Convert.ToInt64(app.C.GetCount("*", "process_steps", "process_id = " + station)));
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
 }

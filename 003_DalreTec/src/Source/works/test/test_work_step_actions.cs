@@ -15,6 +15,7 @@ public partial class WorkStepEditor: Base.BaseDialog
 	public WorkStepEditor()
 	{
 		BuildControls();
+		Base.DbBinding.Attach(this, Base.DbBinding.FindSources(this));
 
 		btOk.Click += (_, _) =>
 		{
@@ -154,6 +155,7 @@ public partial class WorkStepEditor: Base.BaseDialog
 		if (Connector == null || _criteriaSet == null)
 			return;
 
+		CriteriaSource.Post();
 		foreach (System.Data.DataRow row in _criteriaSet.Rows)
 			if (row.RowState == System.Data.DataRowState.Modified)
 			{
