@@ -123,7 +123,7 @@ public class WorkModule : Module.GridView {
             StepGrid.AddColumn("Nr.", "no", 90);
             StepGrid.AddColumn(Base.Res.Term.Description2, "name", 480);
             StepGrid.AddColumn(Base.Res.Term.Photo, "show_photo", 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox);
-            StepGrid.AddColumn("Cs", "class_count", 60, "", HorizontalAlignment.Right, AcControlOptions.coCheckBox);
+            StepGrid.AddColumn("Cs", "class_count", 60, "", HorizontalAlignment.Right, AcControlOptions.coCheckBox | AcControlOptions.coReadOnly); // a count, not a field of process_steps
             _defaultStepCols = StepGrid.Columns.Count;
             StepGrid.DataSource = StepSource;
             StepGrid.ContextMenuStrip = _stepMenu;
@@ -136,6 +136,7 @@ public class WorkModule : Module.GridView {
             DataGrid.MouseUp += (_, e) => DataGridMouseUp(e);
             DataGrid.Resize += (_, _) => DataGridResize();
             StepGrid.CellClick += (_, e) => StepGridCellClick(e);
+            StepGrid.CurrentCellChanged += (_, _) => RefreshExtraPage(); // the media page shows the current step's photo
             StepGrid.DoubleClick += (_, _) => StepGridDblClick();
             ExtendStepPanel.Click += (_, _) => ExtendStepPanelClick();
 
@@ -733,7 +734,7 @@ public class WorkModule : Module.GridView {
             DataTable programSet = Connector.OpenQuery("SELECT * FROM process_programs WHERE process_id = " + Connector.VarToSql(Pv.Int(_msSet.Rows[0]["id"])));
             foreach (DataRow program in programSet.Rows) {
                 string programNo = Pv.Str(program["program_no"]);
-                StepGrid.AddColumn(programNo, programNo, 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox);
+                StepGrid.AddColumn(programNo, programNo, 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox | AcControlOptions.coReadOnly); // StepGridCellClick toggles the assignment
             }
         }
 
@@ -971,7 +972,8 @@ public class WorkModule : Module.GridView {
             }
             if (data.NodeType == StationNodeType.ntArea) {
                 // selected node is a folder
-                long count = Convert.ToInt64(Connector.GetCount("*", "process_nodes", "parent_id = " + Connector.VarToSql(data.Id)) ?? 0);
+                long count = Convert.ToInt64(Connector.GetCount("*", "process_nodes", "parent_id = " + Connector.VarToSql(data.Id)) ?? 0)
+                    + Convert.ToInt64(Connector.GetCount("*", "processes", "node_id = " + Connector.VarToSql(data.Id)) ?? 0); // its stations too
                 if (count > 0) {
                     Base.Dialogs.DX_ShowError(Base.Res.Message.ThisFolderIsNotEmpty);
                     return;
@@ -1081,7 +1083,7 @@ public class WorkModule : Module.GridView {
                 new[] { "node_id", "no", "revision", "name", "status", "created_at", "created_by", "updated_at", "use_shoes", "use_gloves", "use_esd_protection" },
                 new object[] { nodeId, "XX", "1", "Neue Station", 0, DateTime.Today, Connector.UserName, DateTime.Today, 255, 255, 255 });
             int id = (int)Connector.GetLastAutoIncValue();
-            AddUpdate(DataStatus.dsCreated, "");
+            AddUpdate(id, ModuleId, DataStatus.dsCreated, ""); // the new station is not focused yet
             InsertData(area, StationNodeType.ntStation, ProcessType.ptDefault, id, nodeId, DataStatus.dsCreated,
                 "XX", "1", "Neue Station", focused: true);
             Editing = true;

@@ -223,4 +223,87 @@ public class WorkModuleTests
 			Delete(app.C, new[] { area }, station);
 		}
 	}
+	[Fact]
+	public void A_new_station_gets_its_own_history_and_an_area_holding_a_station_is_not_deleted()
+	{
+		using var app = new LoggedIn();
+		int area = Add(app.C, "process_nodes", ("parent_id", 0), ("name", "Halle"), ("type", 0));
+		int station = 0;
+		try
+		{
+			var module = app.Open<WorkModule>(4);
+			var tree = Modal.Find<TreeGrid>(module, "DataGrid");
+			tree.FocusedNode = Node(module, area, StationNodeType.ntArea);
+			((ToolStripMenuItem)tree.ContextMenuStrip!.Items[0]).DropDownItems[1].PerformClick(); // Neu > Station
+			station = Convert.ToInt32(app.C.GetValue("id", "processes", "node_id = " + area));
+			Assert.Equal(1L, Convert.ToInt64(app.C.GetCount("*", "updates", $"parent_type = 9 AND parent_id = {station} AND action = 0")));
+
+			Modal.Find<AcButton>(module, "EditButton").PerformClick();
+			tree.FocusedNode = Node(module, area, StationNodeType.ntArea);
+			using (var modal = new Modal(Modal.Yes))
+			{
+				tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == Res.Command.Delete).PerformClick();
+				Assert.Equal(new[] { Res.Message.ThisFolderIsNotEmpty }, modal.Seen);
+			}
+			Assert.Equal(1L, Convert.ToInt64(app.C.GetCount("*", "process_nodes", "id = " + area)));
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
+
+	[Fact]
+	public void A_click_in_a_program_column_assigns_the_step_and_a_second_click_removes_it_as_the_box_shows()
+	{
+		using var app = new LoggedIn();
+		var (area, station, module) = Station(app, false, "010 Schrauben");
+		try
+		{
+			app.C.DoInsert("process_programs", new[] { "process_id", "program_no" }, new object[] { station, "P-T" });
+			module.Open();
+			Modal.Find<TreeGrid>(module, "DataGrid").FocusedNode = Node(module, station, StationNodeType.ntStation);
+			Modal.Find<AcButton>(module, "EditButton").PerformClick();
+			Modal.Find<DCategoryGroup>(module, "EditorPage").SelectedPanel = Modal.Find<DCategoryPanel>(module, "StepSheet");
+			Application.DoEvents();
+			var grid = Modal.Find<AcDBGrid>(module, "StepGrid");
+			foreach (int assigned in new[] { 1, 0 })
+			{
+				Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns.Count - 1, 0, false);
+				var click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+				Call(grid, "OnMouseDown", click);
+				Call(grid, "OnMouseUp", click);
+				Assert.Equal((assigned, assigned), (Convert.ToInt32(app.C.GetCount("*", "process_step_programs", "program_no = 'P-T'")),
+					Convert.ToInt32(grid.Rows[0].Cells[grid.Columns.Count - 1].Value)));
+			}
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
+
+	[Fact]
+	public void The_media_page_shows_the_photo_of_the_current_step()
+	{
+		using var app = new LoggedIn();
+		var (area, station, module) = Station(app, false, "010 Einlegen", "020 Schrauben");
+		try
+		{
+			app.C.DoSql($"UPDATE process_steps SET media_id = 77 WHERE process_id = {station} AND no = '010'");
+			module.Open();
+			Modal.Find<TreeGrid>(module, "DataGrid").FocusedNode = Node(module, station, StationNodeType.ntStation);
+			Modal.Find<AcPageControl>(module, "ExtraPage").SelectedTab = Modal.Find<AcTabPage>(module, "MediaPage");
+			var grid = Modal.Find<AcDBGrid>(module, "StepGrid");
+			var media = Modal.Find<Module.MediaFrame>(module, "MediaFrame");
+			grid.CurrentCell = grid.Rows[0].Cells[1];
+			Assert.Equal(77, media.MediaId);
+			grid.CurrentCell = grid.Rows[1].Cells[1];
+			Assert.Equal(0, media.MediaId);
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
 }
