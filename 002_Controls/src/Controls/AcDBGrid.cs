@@ -394,6 +394,15 @@ public class AcDBGrid : DataGridView
         GetComboBoxValue();
     }
 
+    // Monos DataGridView nimmt beim Klick den Fokus nicht (etwa nach einem geschlossenen Dialog): ohne ihn erreichen
+    // Tasten und Tastenkürzel des Formulars das Grid nicht
+    protected override void OnMouseDown(MouseEventArgs e)
+    {
+        if (!ContainsFocus)
+            Focus();
+        base.OnMouseDown(e);
+    }
+
     protected override void OnCellMouseUp(DataGridViewCellMouseEventArgs e)
     {
         base.OnCellMouseUp(e);

@@ -196,7 +196,7 @@ public class WorkModuleTests
 	}
 
 	[Fact]
-	public void Ctrl_D_duplicates_the_step_also_after_a_cell_edit_was_cancelled_with_Escape()
+	public void Ctrl_D_duplicates_the_step_after_the_step_editor_was_closed_and_after_Escape_cancelled_a_cell_edit()
 	{
 		using var app = new LoggedIn();
 		var (area, station, module) = Station(app, true, "010 Schrauben");
@@ -204,25 +204,38 @@ public class WorkModuleTests
 		{
 			app.Window.Activate();
 			Modal.Find<DCategoryGroup>(module, "EditorPage").SelectedPanel = Modal.Find<DCategoryPanel>(module, "StepSheet");
+			Application.DoEvents();
 			var grid = Modal.Find<AcDBGrid>(module, "StepGrid");
-			grid.Focus();
-			grid.CurrentCell = grid.Rows[0].Cells[1];
+			// Ein Tastenkürzel geht an das Steuerelement mit dem Fokus und von dort die Eltern hinauf
+			void CtrlD()
+			{
+				Control? focused = app.Window;
+				while (focused is { Focused: false })
+					focused = focused.Controls.Cast<Control>().FirstOrDefault(c => c.ContainsFocus);
+				Assert.NotNull(focused);
+				Call(focused!, "ProcessCmdKey", new Message(), Keys.Control | Keys.D);
+			}
+
+			using (new Modal(form => Modal.Click(form, "btOk")))
+				StepItem(module, 0).PerformClick();
+			Rectangle cell = grid.GetCellDisplayRectangle(1, 0, false);
+			var click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0);
+			Call(grid, "OnMouseDown", click);
+			Call(grid, "OnMouseUp", click);
+			CtrlD();
+			Assert.Equal(2L, Convert.ToInt64(app.C.GetCount("*", "process_steps", "process_id = " + station)));
+
 			grid.BeginEdit(true);
 			Call(grid, "ProcessDialogKey", Keys.Escape);
-
-			// Ein Tastenkürzel geht an das Steuerelement mit dem Fokus und von dort die Eltern hinauf
-			Control? focused = app.Window;
-			while (focused is { Focused: false })
-				focused = focused.Controls.Cast<Control>().FirstOrDefault(c => c.ContainsFocus);
-			Assert.NotNull(focused);
-			Call(focused!, "ProcessCmdKey", new Message(), Keys.Control | Keys.D);
-			Assert.Equal(2L, Convert.ToInt64(app.C.GetCount("*", "process_steps", "process_id = " + station)));
+			CtrlD();
+			Assert.Equal(3L, Convert.ToInt64(app.C.GetCount("*", "process_steps", "process_id = " + station)));
 		}
 		finally
 		{
 			Delete(app.C, new[] { area }, station);
 		}
 	}
+
 	[Fact]
 	public void A_new_station_gets_its_own_history_and_an_area_holding_a_station_is_not_deleted()
 	{
