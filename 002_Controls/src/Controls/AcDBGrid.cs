@@ -318,6 +318,17 @@ public class AcDBGrid : DataGridView
             base.OnKeyDown(e);
     }
 
+    // Monos DataGridView verwirft beim Abbrechen (Esc) den Zelleditor samt Fokus: das Grid nimmt ihn zurück,
+    // sonst erreicht keine Taste und kein Tastenkürzel des Formulars es mehr
+    protected override bool ProcessDialogKey(Keys keyData)
+    {
+        bool cancel = keyData == Keys.Escape && IsCurrentCellInEditMode;
+        bool result = base.ProcessDialogKey(keyData);
+        if (cancel && !ContainsFocus)
+            Focus();
+        return result;
+    }
+
     protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
     {
         if (keyData == (Keys.Control | Keys.C) || keyData == (Keys.Control | Keys.Insert))
@@ -381,6 +392,15 @@ public class AcDBGrid : DataGridView
         if (FDataSource == null || !FDataSource.AutoEdit)
             return;
         GetComboBoxValue();
+    }
+
+    // Monos DataGridView nimmt beim Klick den Fokus nicht (etwa nach einem geschlossenen Dialog): ohne ihn erreichen
+    // Tasten und Tastenkürzel des Formulars das Grid nicht
+    protected override void OnMouseDown(MouseEventArgs e)
+    {
+        if (!ContainsFocus)
+            Focus();
+        base.OnMouseDown(e);
     }
 
     protected override void OnCellMouseUp(DataGridViewCellMouseEventArgs e)

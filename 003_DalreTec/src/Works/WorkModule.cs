@@ -119,11 +119,11 @@ public class WorkModule : Module.GridView {
             Base.DbBinding.SingleColumn(ProgramGrid, "program_no", 132);
             ProgramGrid.DataSource = ProgramSource;
 
-            StepGrid.ControlOptions |=  AcControlOptions.coResize;
+            StepGrid.ControlOptions |=  AcControlOptions.coResize | AcControlOptions.coRowSelect | AcControlOptions.coMultiSelect; // Kopieren takes the selected rows
             StepGrid.AddColumn("Nr.", "no", 90);
             StepGrid.AddColumn(Base.Res.Term.Description2, "name", 480);
             StepGrid.AddColumn(Base.Res.Term.Photo, "show_photo", 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox);
-            StepGrid.AddColumn("Cs", "class_count", 60, "", HorizontalAlignment.Right, AcControlOptions.coCheckBox);
+            StepGrid.AddColumn("Cs", "class_count", 60, "", HorizontalAlignment.Right, AcControlOptions.coCheckBox | AcControlOptions.coReadOnly); // a count, not a field of process_steps
             _defaultStepCols = StepGrid.Columns.Count;
             StepGrid.DataSource = StepSource;
             StepGrid.ContextMenuStrip = _stepMenu;
@@ -136,6 +136,7 @@ public class WorkModule : Module.GridView {
             DataGrid.MouseUp += (_, e) => DataGridMouseUp(e);
             DataGrid.Resize += (_, _) => DataGridResize();
             StepGrid.CellClick += (_, e) => StepGridCellClick(e);
+            StepGrid.CurrentCellChanged += (_, _) => RefreshExtraPage(); // the media page shows the current step's photo
             StepGrid.DoubleClick += (_, _) => StepGridDblClick();
             ExtendStepPanel.Click += (_, _) => ExtendStepPanelClick();
 
@@ -322,7 +323,7 @@ public class WorkModule : Module.GridView {
                     _ = areaNodes.TryGetValue(Pv.Int(row["node_id"]), out area); // zero for revisions
                     StationNodeType nodeType = parentId == 0 ? StationNodeType.ntStation : StationNodeType.ntRevision;
                     stationNodes[id] = InsertData(area, nodeType, (ProcessType)Pv.Int(row["type"]),
-                        id, parentId, (DataStatus)Pv.Int(row["status"]),
+                        id, parentId == 0 ? Pv.Int(row["node_id"]) : parentId, (DataStatus)Pv.Int(row["status"]), // a station's parent is its area, as for a new one
                         Pv.Str(row["no"]), Pv.Str(row["revision"]), Pv.Str(row["name"]));
                 }
             } catch (Exception ex) {
@@ -331,7 +332,7 @@ public class WorkModule : Module.GridView {
 
             foreach (TreeGridNode child in stationNodes.Values) {
                 WorkData stationData = DataOf(child)!;
-                if (stationData.ParentId != 0 && stationNodes.TryGetValue(stationData.ParentId, out TreeGridNode? baseStation)) {
+                if (stationData.NodeType == StationNodeType.ntRevision && stationNodes.TryGetValue(stationData.ParentId, out TreeGridNode? baseStation)) {
                     DataGrid.MoveTo(child, baseStation, TreeGridAttachMode.amLastChild);
                     WorkData baseData = DataOf(baseStation)!;
                     if (stationData.State == DataStatus.dsCreated) {
@@ -415,13 +416,13 @@ public class WorkModule : Module.GridView {
                 focused: true);
         }
 
-        private TreeGridNode? FindNodeById(int id) {
+        private TreeGridNode? FindNodeById(int id, StationNodeType nodeType) {
             if (id <= 0) {
                 return null;
             }
             TreeGridNode? node = DataGrid.GetFirst();
             while (node != null) {
-                if (DataOf(node)?.Id == id) {
+                if (DataOf(node) is { } data && data.Id == id && data.NodeType == nodeType) { // areas and stations count their ids apart
                     return node;
                 }
                 node = DataGrid.GetNext(node);
@@ -612,8 +613,8 @@ public class WorkModule : Module.GridView {
             ChemicalsBox.Checked = Pv.Flag(row["hazardous_chemicals"]);
             DeviationReferenceBox.Text = Pv.Str(row["permission_no"]);
             _permissionDateWasNull = row["permission_date"] is DBNull;
-            _permissionDateShown = Pv.Date(row["permission_date"]).Date; // the picker drops the time
-            PermissionDateBox.Date = _permissionDateShown;
+            PermissionDateBox.Date = Pv.Date(row["permission_date"]).Date; // the picker drops the time
+            _permissionDateShown = PermissionDateBox.Date.Date; // outside editing the bound picker keeps its field's value, empty for NULL
             int typeIndex = _typeKeys.IndexOf(Pv.Int(row["type"]));
             TypeBox.ItemIndex = typeIndex;
             // the comment may be plain text or RTF
@@ -640,14 +641,14 @@ public class WorkModule : Module.GridView {
             List<string> fields = [];
             List<object> values = [];
             void AddText(string field, string value) {
-                if (value == Pv.Str(row[field])) {
+                if (value == Pv.Str(row[field, DataRowVersion.Current])) { // the bound controls hold their edits in the proposed version
                     return;
                 }
                 fields.Add(field);
                 values.Add(value);
             }
             void AddFlag(string field, bool value) {
-                if (value == Pv.Flag(row[field])) {
+                if (value == Pv.Flag(row[field, DataRowVersion.Current])) {
                     return;
                 }
                 fields.Add(field);
@@ -662,7 +663,7 @@ public class WorkModule : Module.GridView {
             AddFlag("use_glasses", UseGlassesBox.Checked);
             AddFlag("use_esd_protection", ESDProtectionBox.Checked);
             AddFlag("hazardous_chemicals", ChemicalsBox.Checked);
-            if (TypeBox.ItemIndex >= 0 && TypeBox.ItemIndex < _typeKeys.Count && _typeKeys[TypeBox.ItemIndex] != Pv.Int(row["type"])) {
+            if (TypeBox.ItemIndex >= 0 && TypeBox.ItemIndex < _typeKeys.Count && _typeKeys[TypeBox.ItemIndex] != Pv.Int(row["type", DataRowVersion.Current])) {
                 fields.Add("type");
                 values.Add(_typeKeys[TypeBox.ItemIndex]);
             }
@@ -733,7 +734,7 @@ public class WorkModule : Module.GridView {
             DataTable programSet = Connector.OpenQuery("SELECT * FROM process_programs WHERE process_id = " + Connector.VarToSql(Pv.Int(_msSet.Rows[0]["id"])));
             foreach (DataRow program in programSet.Rows) {
                 string programNo = Pv.Str(program["program_no"]);
-                StepGrid.AddColumn(programNo, programNo, 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox);
+                StepGrid.AddColumn(programNo, programNo, 60, "", HorizontalAlignment.Center, AcControlOptions.coCheckBox | AcControlOptions.coReadOnly); // StepGridCellClick toggles the assignment
             }
         }
 
@@ -971,7 +972,8 @@ public class WorkModule : Module.GridView {
             }
             if (data.NodeType == StationNodeType.ntArea) {
                 // selected node is a folder
-                long count = Convert.ToInt64(Connector.GetCount("*", "process_nodes", "parent_id = " + Connector.VarToSql(data.Id)) ?? 0);
+                long count = Convert.ToInt64(Connector.GetCount("*", "process_nodes", "parent_id = " + Connector.VarToSql(data.Id)) ?? 0)
+                    + Convert.ToInt64(Connector.GetCount("*", "processes", "node_id = " + Connector.VarToSql(data.Id)) ?? 0); // its stations too
                 if (count > 0) {
                     Base.Dialogs.DX_ShowError(Base.Res.Message.ThisFolderIsNotEmpty);
                     return;
@@ -1081,7 +1083,7 @@ public class WorkModule : Module.GridView {
                 new[] { "node_id", "no", "revision", "name", "status", "created_at", "created_by", "updated_at", "use_shoes", "use_gloves", "use_esd_protection" },
                 new object[] { nodeId, "XX", "1", "Neue Station", 0, DateTime.Today, Connector.UserName, DateTime.Today, 255, 255, 255 });
             int id = (int)Connector.GetLastAutoIncValue();
-            AddUpdate(DataStatus.dsCreated, "");
+            AddUpdate(id, ModuleId, DataStatus.dsCreated, ""); // the new station is not focused yet
             InsertData(area, StationNodeType.ntStation, ProcessType.ptDefault, id, nodeId, DataStatus.dsCreated,
                 "XX", "1", "Neue Station", focused: true);
             Editing = true;
@@ -1444,7 +1446,7 @@ public class WorkModule : Module.GridView {
                     new[] { "node_id" },
                     new object[] { dialog.StationId },
                     "(node_id = " + Connector.VarToSql(data.ParentId) + ") AND ((id = " + Connector.VarToSql(data.Id) + ") OR (parent_id = " + Connector.VarToSql(data.Id) + "))");
-                TreeGridNode? area = FindNodeById(dialog.StationId);
+                TreeGridNode? area = FindNodeById(dialog.StationId, StationNodeType.ntArea);
                 if (area != null) {
                     DataGrid.BeginUpdate();
                     try {
@@ -1461,7 +1463,7 @@ public class WorkModule : Module.GridView {
             }
             if (data.NodeType == StationNodeType.ntArea) {
                 // select a new area
-                TreeGridNode? parent = FindNodeById(dialog.StationId);
+                TreeGridNode? parent = FindNodeById(dialog.StationId, StationNodeType.ntArea);
                 if (parent == null) {
                     return;
                 }
