@@ -400,6 +400,10 @@ public class AcDBGrid : DataGridView
     {
         if (!ContainsFocus)
             Focus();
+        // Wie unter .NET ändert ein Rechtsklick die Auswahl nicht (Monos Grid wählt die Zeile unter der Maus):
+        // das Kontextmenü arbeitet auf den gewählten Zeilen
+        if (e.Button == MouseButtons.Right)
+            return;
         base.OnMouseDown(e);
     }
 

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Reflection;
 using DalreTec.Base;
 using DalreTec.Works;
 using Zentevik.Connector;
@@ -149,6 +150,10 @@ public class WorkModuleTests
 			Assert.Equal("020\tSchrauben\t\r", Clipboard.GetText());
 
 			grid.Rows[0].Selected = true; // Umschalt-Klick auf den ersten
+			// Rechtsklick auf den zweiten öffnet das Menü und lässt die Auswahl stehen
+			Rectangle cell = grid.GetCellDisplayRectangle(1, 1, false);
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)!
+				.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Right, 1, cell.X + 5, cell.Y + 5, 0) });
 			StepItem(module, 4).PerformClick();
 			module.Open();
 			Modal.Find<TreeGrid>(module, "DataGrid").FocusedNode = Node(module, other, StationNodeType.ntStation);
