@@ -131,7 +131,7 @@ namespace DalreTec.Invoices
             }
 
             DataTable data = Connector.OpenQuery("SELECT issues.no, issues.date, issues.title, "
-                                                 + "(SELECT COUNT(*) FROM invoices LEFT JOIN invoice_details "
+                                                 + "(SELECT COUNT(DISTINCT invoices.no) FROM invoices LEFT JOIN invoice_details "
                                                  + "ON invoices.no = invoice_details.invoice_no WHERE (invoice_details.reference_no = issues.no)) AS quantity "
                                                  + "FROM issues "
                                                  + "WHERE (issues.status <= " + Connector.VarToSql(2)
