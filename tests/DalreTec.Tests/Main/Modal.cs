@@ -28,7 +28,8 @@ public sealed class Modal : IDisposable
 
 	private void Tick()
 	{
-		Form? top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f.DialogResult == DialogResult.None);
+		// Mono setzt das DialogResult eines wieder gezeigten Dialogs nicht zurück: nur der zuletzt bediente schließt gerade
+		Form? top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && (f.DialogResult == DialogResult.None || f != _last));
 		if (top == null || (top == _last && _watch.Elapsed.TotalSeconds < 20))
 			return;
 		_last = top;

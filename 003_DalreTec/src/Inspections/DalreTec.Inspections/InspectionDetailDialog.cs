@@ -87,6 +87,7 @@ namespace DalreTec.Inspections
             SortDate.Date = DateTime.Today;
 
             LoadParts();
+            Validate();
 
             var result = ShowDialog();
             return result == DialogResult.Yes || result == DialogResult.OK;

@@ -61,6 +61,7 @@ public class InspectionDialog : BaseForm
         _dataMenu.Items.AddRange(new ToolStripItem[]
             { _createInspectionItem, _editInspectionItem, _n1, _deleteInspectionItem, _closeInspectionButton });
         _dataMenu.Opening += DataMenuPopup;
+        NiceViewGrid.OnChange += (_, node) => { NiceViewFrameNiceViewGridChange(node); };
         Load += FormCreate;
         FormClosed += (_, _) => { FormDestroy(); };
     }
@@ -107,7 +108,6 @@ public class InspectionDialog : BaseForm
         DetailGrid.ContextMenuStrip = _sortingPopup;
         NiceViewGrid.ContextMenuStrip = _dataMenu;
         NiceViewFrame_.OnGetText += GetText;
-        NiceViewGrid.OnChange += (_, node) => { NiceViewFrameNiceViewGridChange(node); };
     }
 
     private void FormDestroy()
@@ -280,7 +280,6 @@ public class InspectionDialog : BaseForm
         }
         finally
         {
-            _inspectionDetail.Close();
             RefreshDetail();
         }
     }
@@ -312,6 +311,7 @@ public class InspectionDialog : BaseForm
         {
             NiceViewGrid.EndUpdate();
         }
+        NiceViewGrid.FocusedNode = NiceViewGrid.GetFirst();
     }
 
     private void NiceViewFrameNiceViewGridChange(TreeGridNode node)
