@@ -90,7 +90,7 @@ namespace DalreTec.Releases
             BuildControls();
             WireGridView();
 
-            this.DataGrid.Options = TreeGridOptions.toTreeLines
+            this.DataGrid.Options = TreeGridOptions.toTreeLines | TreeGridOptions.toButtons | TreeGridOptions.toCheckBox
                                        | TreeGridOptions.toHeader
                                        | TreeGridOptions.toRowSelect;
             this.DataGrid.AddColumn("ID", 160, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
@@ -920,7 +920,7 @@ namespace DalreTec.Releases
         {
             if (Connector == null) return;
             
-            for (TreeGridNode node = DataGrid.GetFirst(); node != null; node = node.NextSibling)
+            for (TreeGridNode node = DataGrid.GetFirst(); node != null; node = DataGrid.GetNext(node))
             {
                 if ((node.States & TreeGridNodeStates.nsChecked) == 0)
                     continue;

@@ -1,0 +1,86 @@
+using System.Reflection;
+using DalreTec.Base;
+using DalreTec.Releases;
+using Zentevik.Connector;
+using Zentevik.Controls;
+
+namespace DalreTec.Tests;
+
+[Collection("WinForms")]
+public class ReleaseTests
+{
+	private static readonly MethodInfo MouseDown = typeof(TreeGrid).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+	/// <summary>Die Zeilen (oben, unten) des Knotens im Gitter.</summary>
+	private static (int, int) Row(TreeGrid grid, TreeGridNode node)
+	{
+		int top = grid.HeaderVisibleHeight();
+		while (grid.GetNodeAt(1, top) != node && top < grid.ClientSize.Height) top++;
+		int bottom = top;
+		while (grid.GetNodeAt(1, bottom + 1) == node) bottom++;
+		return (top, bottom);
+	}
+
+	/// <summary>Linksklick bei x in die Zeile des Knotens.</summary>
+	private static void Click(TreeGrid grid, TreeGridNode node, int x)
+	{
+		MouseDown.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, Row(grid, node).Item1 + 5, 0) });
+		Application.DoEvents();
+	}
+
+	[Fact]
+	public void Ticked_releases_are_added_to_the_focused_branch_and_detached_from_it_in_the_tree_opened_by_its_button()
+	{
+		using var c = TestDb.Open();
+		string admin = RightsTests.AddUser(c, ("admin_level", AdminLevel.Administrator));
+		string key = Guid.NewGuid().ToString("N").Substring(0, 8);
+		var ids = new List<uint>();
+		foreach (string name in new[] { "A", "B", "C" })
+		{
+			c.DoInsert("releases", new[] { "description" }, new object[] { name + key });
+			ids.Add((uint)c.GetLastAutoIncValue());
+		}
+		string where = "description LIKE " + Connector.VarToSql("_" + key);
+		uint Parent(int i) => Convert.ToUInt32(c.GetValue("parent_id", "releases", "id = " + ids[i]));
+		try
+		{
+			using var module = ModuleUse.Open<ReleaseModule>(c, admin);
+			Modal.Find<AcCheckBox>(module, "TreeModeBox").Checked = true;
+			TreeGrid grid = module.NiceGrid;
+			TreeGridNode Node(int i)
+			{
+				for (TreeGridNode? node = grid.GetFirst(); node != null; node = grid.GetNext(node))
+					if (((ReleaseData)node.Data!).Id == ids[i]) return node;
+				throw new InvalidOperationException();
+			}
+
+			// A im Fokus, B und C über ihr Häkchen (vor dem Text) angehakt
+			Click(grid, Node(0), 300);
+			Click(grid, Node(1), 8);
+			Click(grid, Node(2), 8);
+			ModuleUse.Menu(grid, Res.Term.AddToBranch);
+			Assert.Equal((ids[0], ids[0]), (Parent(1), Parent(2)));
+
+			// der Zweig ist zu; sein Knopf (+) ist zu sehen und öffnet ihn
+			var (top, bottom) = Row(grid, Node(0));
+			using (var picture = new Bitmap(grid.Width, grid.Height))
+			{
+				grid.DrawToBitmap(picture, new Rectangle(Point.Empty, picture.Size));
+				Assert.True(picture.GetPixel(8, top + (bottom - top + 1) / 2 - 2).GetBrightness() < 0.5);
+			}
+			Assert.False(grid.GetExpanded(Node(0)));
+			Click(grid, Node(0), 8);
+			Assert.True(grid.GetExpanded(Node(0)));
+
+			// B (eine Ebene tiefer) angehakt und vom Zweig gelöst
+			Click(grid, Node(1), 40);
+			ModuleUse.Menu(grid, Res.Term.DetachFromBranch);
+			Assert.Equal((0u, ids[0]), (Parent(1), Parent(2)));
+		}
+		finally
+		{
+			c.DoSql("DELETE FROM releases WHERE " + where);
+			RightsTests.DeleteUsers(c, admin);
+		}
+	}
+}
