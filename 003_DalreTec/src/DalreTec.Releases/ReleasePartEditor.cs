@@ -37,6 +37,7 @@ public class ReleasePartEditor : BaseDialog
 		IntPartNoBox.TextChanged += (_, _) => Validate();
 		IntPartRevBox.TextChanged += (_, _) => Validate();
 		YesButton.Click += (_, _) => Save();
+		SelectOldPartButton.Click += (_, _) => { using var dialog = new SelectPartDialog { Connector = Connector }; OldPartNoBox.Text = dialog.Execute(OldPartNoBox.Text); };
 	}
 
 	public bool Execute(uint trackingNo, string partNo)

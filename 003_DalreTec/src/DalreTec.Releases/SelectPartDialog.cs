@@ -13,6 +13,22 @@ public class SelectPartDialog : BaseDialog
 {
 	internal TreeGrid DataGrid;
 
+	public SelectPartDialog()
+	{
+		BuildControls();
+		DataGrid.AddColumn(Res.Term.ItemNo, 160);
+		DataGrid.AddColumn(Res.Term.Name, 480);
+		DataGrid.OnGetValue = (TreeGrid sender, int column, object? data, ref object? value) => value = ((System.Data.DataRow)data!)[column];
+	}
+
+	/// <summary>Zeigt die Artikel; liefert die Nummer des gewählten, bei Abbruch partNo.</summary>
+	public string Execute(string partNo)
+	{
+		foreach (System.Data.DataRow row in Connector.OpenQuery("SELECT no, name FROM parts ORDER BY no;").Rows)
+			DataGrid.AddChild(null, row);
+		return ShowDialog() == DialogResult.Yes && DataGrid.FocusedNode?.Data is System.Data.DataRow part ? $"{part["no"]}" : partNo;
+	}
+
 	private void BuildControls()
 	{
 		BuildFooter();

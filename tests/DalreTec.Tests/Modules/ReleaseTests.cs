@@ -83,4 +83,50 @@ public class ReleaseTests
 			RightsTests.DeleteUsers(c, admin);
 		}
 	}
+
+	[Fact]
+	public void The_item_editor_takes_the_replaced_part_from_the_part_list()
+	{
+		using var c = TestDb.Open();
+		string admin = RightsTests.AddUser(c, ("admin_level", AdminLevel.Administrator));
+		string key = Guid.NewGuid().ToString("N").Substring(0, 8), part = "N" + key, old = "O" + key;
+		c.DoInsert("releases", new[] { "description" }, new object[] { "R" + key });
+		uint id = (uint)c.GetLastAutoIncValue();
+		c.DoInsert("release_parts", new[] { "release_id", "part_no", "revision" }, new object[] { id, part, "A" });
+		c.DoInsert("parts", new[] { "no", "name" }, new object[] { old, "Vorgänger" });
+		try
+		{
+			using var module = ModuleUse.Open<ReleaseModule>(c, admin);
+			for (TreeGridNode? node = module.NiceGrid.GetFirst(); node != null; node = node.NextSibling)
+				if (((ReleaseData)node.Data!).Id == id)
+					module.NiceGrid.FocusedNode = node;
+			var seen = new List<string>();
+			using var modal = new Modal(
+				editor => Modal.Click(editor, "SelectOldPartButton"),
+				list =>
+				{
+					var parts = Modal.Find<TreeGrid>(list, "DataGrid");
+					for (TreeGridNode? node = parts.GetFirst(); node != null; node = node.NextSibling)
+						if ((string)((System.Data.DataRow)node.Data!)["no"] == old)
+							parts.FocusedNode = node;
+					Modal.Click(list, "YesButton");
+				},
+				editor =>
+				{
+					seen.Add(Modal.Find<AcEdit>(editor, "OldPartNoBox").Text);
+					Modal.Click(editor, "YesButton");
+				});
+			ModuleUse.Menu(Modal.Find<AcDBGrid>(module, "ArticleGrid"), Res.Command.Edit3);
+			Assert.Equal(new[] { nameof(ReleasePartEditor), nameof(SelectPartDialog), nameof(ReleasePartEditor) }, modal.Seen);
+			Assert.Equal(new[] { old }, seen);
+			Assert.Equal(old, c.GetValue("old_part_no", "release_parts", "release_id = " + id));
+		}
+		finally
+		{
+			c.DoSql("DELETE FROM release_parts WHERE release_id = " + id);
+			c.DoSql("DELETE FROM releases WHERE id = " + id);
+			c.DoSql("DELETE FROM parts WHERE no = " + Connector.VarToSql(old));
+			RightsTests.DeleteUsers(c, admin);
+		}
+	}
 }
