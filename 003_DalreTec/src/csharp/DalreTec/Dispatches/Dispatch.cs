@@ -125,7 +125,7 @@ namespace DalreTec.Dispatches
                     {
                         case 0: return "dispatches.status >= 0";
                         case 1: return "dispatches.status <= " + Connector.VarToSql(1);
-                        case 2: return "(dispatches.status <= " + Connector.VarToSql(1) + ") AND (dispatches.booking_no NOT LIKE " + Connector.VarToSql("frei") + ") AND (dispatches.booking_date IS NULL)";
+                        case 2: return "(dispatches.status <= " + Connector.VarToSql(1) + ") AND (IFNULL(dispatches.booking_no, '') NOT LIKE " + Connector.VarToSql("frei") + ") AND (dispatches.booking_date IS NULL)";
                         case 3: return "(dispatches.status <= " + Connector.VarToSql(1) + ") AND (dispatches.shipping_date IS NULL)";
                         default: return "";
                     }
