@@ -129,4 +129,34 @@ public class ReleaseTests
 			RightsTests.DeleteUsers(c, admin);
 		}
 	}
+
+	[Fact]
+	public void A_picture_chosen_on_the_media_page_stays_with_the_release()
+	{
+		using var c = TestDb.Open();
+		string admin = RightsTests.AddUser(c, ("admin_level", AdminLevel.Administrator));
+		c.DoInsert("releases", new[] { "description" }, new object[] { "Bild" });
+		uint id = (uint)c.GetLastAutoIncValue();
+		c.DoInsert("media", new[] { "parent_id", "parent_type", "file_name", "date", "user_name" }, new object[] { id.ToString(), (int)ModuleId.miReleases, "teil.jpg", DateTime.Now, admin });
+		uint media = (uint)c.GetLastAutoIncValue();
+		try
+		{
+			using var module = ModuleUse.Open<ReleaseModule>(c, admin);
+			for (TreeGridNode? node = module.NiceGrid.GetFirst(); node != null; node = node.NextSibling)
+				if (((ReleaseData)node.Data!).Id == id)
+					module.NiceGrid.FocusedNode = node;
+			// Doppelklick aufs Bild der Medienseite öffnet den Medieneditor; sein Bild wird verwendet
+			using var modal = new Modal(editor => Modal.Click(editor, "YesButton"));
+			typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)!
+				.Invoke(Modal.Find<AcPictureBox>(module, "PaintBox"), new object[] { EventArgs.Empty });
+			Assert.Equal(new[] { "MediaEditor" }, modal.Seen);
+			Assert.Equal(media, Convert.ToUInt32(c.GetValue("media_id", "releases", "id = " + id)));
+		}
+		finally
+		{
+			c.DoSql("DELETE FROM media WHERE id = " + media);
+			c.DoSql("DELETE FROM releases WHERE id = " + id);
+			RightsTests.DeleteUsers(c, admin);
+		}
+	}
 }

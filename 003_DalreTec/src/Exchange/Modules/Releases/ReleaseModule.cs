@@ -242,6 +242,15 @@ namespace DalreTec.Releases
                 : 0;
         }
 
+        public override bool SetImageId(uint imageId)
+        {
+            if (Connector == null || _sSet is not { Rows.Count: > 0 }) return false;
+            Connector.DoUpdate("releases", ["media_id"], [imageId], "id = " + Connector.VarToSql(_sSet.Rows[0]["id"]), false);
+            _sSet.Rows[0]["media_id"] = imageId;
+            if (CurrentData != null) CurrentData.ImageId = imageId;
+            return true;
+        }
+
         public ReleaseData? CurrentData => DataGrid.FocusedNode?.GetData() as ReleaseData;
 
         private void DataMenuPopup()
