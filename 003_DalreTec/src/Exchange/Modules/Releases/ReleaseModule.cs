@@ -90,7 +90,7 @@ namespace DalreTec.Releases
             BuildControls();
             WireGridView();
 
-            this.DataGrid.Options = TreeGridOptions.toTreeLines
+            this.DataGrid.Options = TreeGridOptions.toTreeLines | TreeGridOptions.toButtons | TreeGridOptions.toCheckBox
                                        | TreeGridOptions.toHeader
                                        | TreeGridOptions.toRowSelect;
             this.DataGrid.AddColumn("ID", 160, DX_DisplayFormat.dfText, AcControlOptions.coReadOnly);
@@ -240,6 +240,15 @@ namespace DalreTec.Releases
             return _sSet is { Rows.Count: > 0 } && _sSet.Rows[0]["media_id"] is not DBNull
                 ? Convert.ToUInt32(_sSet.Rows[0]["media_id"])
                 : 0;
+        }
+
+        public override bool SetImageId(uint imageId)
+        {
+            if (Connector == null || _sSet is not { Rows.Count: > 0 }) return false;
+            Connector.DoUpdate("releases", ["media_id"], [imageId], "id = " + Connector.VarToSql(_sSet.Rows[0]["id"]), false);
+            _sSet.Rows[0]["media_id"] = imageId;
+            if (CurrentData != null) CurrentData.ImageId = imageId;
+            return true;
         }
 
         public ReleaseData? CurrentData => DataGrid.FocusedNode?.GetData() as ReleaseData;
@@ -920,7 +929,7 @@ namespace DalreTec.Releases
         {
             if (Connector == null) return;
             
-            for (TreeGridNode node = DataGrid.GetFirst(); node != null; node = node.NextSibling)
+            for (TreeGridNode node = DataGrid.GetFirst(); node != null; node = DataGrid.GetNext(node))
             {
                 if ((node.States & TreeGridNodeStates.nsChecked) == 0)
                     continue;
