@@ -9,8 +9,8 @@ public sealed class CompanyCreateDialog : AcForm
     private readonly AcEdit _noBox = new() { Left = 120, Top = 16, Width = 200 };
     private readonly AcEdit _nameBox = new() { Left = 120, Top = 48, Width = 320 };
     private readonly RadioButton[] _relation = [new RadioButton { Text = Term.Supplier, Left = 120, Top = 88, Width = 200, AutoSize = true }, new RadioButton { Text = Term.Customer, Left = 120, Top = 112, Width = 200, AutoSize = true }, new RadioButton { Text = Term.Both, Left = 120, Top = 136, Width = 200, AutoSize = true }];
-    private readonly AcButton _okButton = new() { Text = Term.Create, Dock = DockStyle.Right, Enabled = false, DialogResult = DialogResult.OK };
-    private readonly AcButton _cancelButton = new() { Text = Command.Cancel, Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
+    private readonly AcButton _okButton = new() { Text = Term.Create, Dock = DockStyle.Fill, Enabled = false, DialogResult = DialogResult.OK };
+    private readonly AcButton _cancelButton = new() { Text = Command.Cancel, Dock = DockStyle.Fill, DialogResult = DialogResult.Cancel };
 
     public CompanyCreateDialog()
     {

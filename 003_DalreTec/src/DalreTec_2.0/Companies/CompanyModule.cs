@@ -344,7 +344,7 @@ public partial class CompanyModule : Module.GridView
 	    Connector.DoInsert("companies", ["no", "name", "status", "relation"],
 		    [no, _createDialog.NameValue, 1, _createDialog.RelationValue]);
 
-	    AddUpdate(DataStatus.dsCreated);
+	    AddUpdate(no, ModuleId, DataStatus.dsCreated);
 
 	    // also add to the live tree and jump straight into edit mode
 	    var node = NiceGrid.AddChild(null!, new CompanyData
