@@ -73,6 +73,15 @@ namespace Zentevik.Controls
         }
 
         /// <inheritdoc />
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            // A click focuses the box, as the native RichEdit does (Mono's RichTextBox only takes the focus while its form holds it)
+            if (!this.Focused)
+                this.Focus();
+            base.OnMouseDown(e);
+        }
+
+        /// <inheritdoc />
         protected override void OnEnabledChanged(EventArgs e)
         {
             base.OnEnabledChanged(e);
