@@ -52,6 +52,7 @@ public class PartCreateDialog : BaseDialog
         VendorNoBox.Text = "";
         VendorNameBox.Text = "";
         VendorAddressBox.Text = "";
+        Validate();
         return base.Execute(Res.Command.Create, "");
     }
 
