@@ -67,7 +67,10 @@ public class AcDBGrid : DataGridView
             CellEnter -= MyColEnter;
             CellLeave -= MyColExit;
             if (FDataSource != null)
+            {
                 FDataSource.Binding.DataSourceChanged -= BindingDataSourceChanged;
+                FDataSource.TableChanging -= SourceTableChanging;
+            }
             // Controls are disposed by the base container
             FRichEdit.Dispose();
         }
@@ -80,12 +83,26 @@ public class AcDBGrid : DataGridView
         set
         {
             if (FDataSource != null)
+            {
                 FDataSource.Binding.DataSourceChanged -= BindingDataSourceChanged;
+                FDataSource.TableChanging -= SourceTableChanging;
+            }
             FDataSource = value;
             base.DataSource = FDataSource?.Binding;
             if (FDataSource != null)
+            {
                 FDataSource.Binding.DataSourceChanged += BindingDataSourceChanged;
+                FDataSource.TableChanging += SourceTableChanging;
+            }
         }
+    }
+
+    // Monos DataGridView bringt eine offene Zellbearbeitung nicht in die neue Tabelle und meldet danach das Verlassen
+    // einer Zelle ohne Zeile (ArgumentOutOfRangeException): die Bearbeitung vorher beenden, wie beim Neubinden
+    private void SourceTableChanging(object? sender, EventArgs e)
+    {
+        if (IsCurrentCellInEditMode && !EndEdit())
+            CancelEdit();
     }
 
     // Monos DataGridView ordnet die Spalten ihren Feldern nur beim Binden zu: eine neue Tabelle der Quelle neu binden

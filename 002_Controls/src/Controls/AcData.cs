@@ -16,6 +16,8 @@ namespace Zentevik.Controls {
 
         public event EventHandler? StateChange;
         public event EventHandler<AcField?>? DataChange;
+        /// <summary>Vor dem Tausch der Tabelle; gebundene Raster beenden darin ihre Zellbearbeitung.</summary>
+        public event EventHandler? TableChanging;
 
         /// <summary>SQL-Tabelle, in die Änderungen geschrieben werden.</summary>
         public string UpdateTable { get; set; } = "";
@@ -107,6 +109,7 @@ namespace Zentevik.Controls {
         public DataTable? Table {
             get => FTable;
             set {
+                TableChanging?.Invoke(this, EventArgs.Empty);
                 if (FTable != null) {
                     FTable.ColumnChanged -= TableColumnChanged;
                     FTable.RowChanged -= TableRowChanged;
