@@ -44,9 +44,9 @@ namespace DalreTec.Parts
             ExecuteButton.Click += (_, _) => ExecuteButtonClick();
             CloseButton.Click += (_, _) => Close();
             CheckButton.Click += (_, _) => CheckButtonClick();
-            ActionInsertButton.Click += (_, _) => ActionButtonClick(1);
-            ActionUpdateButton.Click += (_, _) => ActionButtonClick(2);
-            ActionDeactivateButton.Click += (_, _) => ActionButtonClick(3);
+            ActionInsertButton.Change += (_, _) => ActionButtonClick(1);
+            ActionUpdateButton.Change += (_, _) => ActionButtonClick(2);
+            ActionDeactivateButton.Change += (_, _) => ActionButtonClick(3);
 
             ExecuteButton.Enabled = false;
             CheckButton.Enabled = false;
@@ -380,7 +380,7 @@ namespace DalreTec.Parts
                 ProgressBar.Value = Math.Min(ProgressBar.Value + 1, ProgressBar.Maximum);
             }
 
-            ProgressBar.Value = 0;
+            ProgressBar.Value = ProgressBar.Minimum;
             CheckButton.Enabled = false;
             ExecuteButton.Enabled = errorCount == 0;
             DataGrid.Invalidate();
@@ -535,6 +535,10 @@ namespace DalreTec.Parts
 
         private void ActionButtonClick(int mode)
         {
+            // Die drei Aktionen schließen einander aus
+            ActionInsertButton.Checked = mode == 1;
+            ActionUpdateButton.Checked = mode == 2;
+            ActionDeactivateButton.Checked = mode == 3;
             if (DataGrid.TotalCount > 0)
             {
                 var ret = MessageBox.Show(DalreTec.Base.Res.Message.ThisRemovesTheCurrentList, "DalreTec Automotive", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -613,7 +617,7 @@ namespace DalreTec.Parts
 
             // region "ActionUpdateButton"
             this.ActionUpdateButton = new Zentevik.Controls.AcCheckBox() { Name = "ActionUpdateButton" };
-            ActionUpdateButton.SetBounds(183, 24, 134, 15);
+            ActionUpdateButton.SetBounds(183, 24, 116, 15);
             ActionUpdateButton.Tag = 2;
             ActionUpdateButton.Text = DalreTec.Base.Res.Command.Refresh;
             ActionUpdateButton.TabIndex = 4;
