@@ -134,15 +134,16 @@ namespace DalreTec.Releases
     public bool CreateCompany(string partNo, string partRev, string companyNo, string extPartNo, CompanyRelation2 relation, bool releaseRequired)
     {
       string filter = "(part_no = " + Connector.VarToSql(partNo) + ") AND (company_no = " + Connector.VarToSql(companyNo) + ")";
+      var partRelation = relation == CompanyRelation2.ctSupplier ? CompanyRelation.crSupplier : CompanyRelation.crCustomer;
 
       if(Convert.ToInt64(Connector.GetCount("*", "part_companies", filter) ?? 0) == 0)
         Connector.DoInsert("part_companies",
           ["part_no", "revision", "company_no", "ext_part_no", "relation", "status", "release_required", "active"],
-          [partNo, partRev, companyNo, extPartNo, (int)relation, 0, releaseRequired ? 255 : 0, 255]);
+          [partNo, partRev, companyNo, extPartNo, (int)partRelation, 0, releaseRequired ? 255 : 0, 255]);
       else
         Connector.DoUpdate("part_companies",
           ["ext_part_no", "part_name", "relation", "release_required", "active"],
-          [extPartNo, null, (int)relation, releaseRequired ? 255 : 0, 255], filter, false);
+          [extPartNo, null, (int)partRelation, releaseRequired ? 255 : 0, 255], filter, false);
 
       return true;
     }
