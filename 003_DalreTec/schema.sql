@@ -766,6 +766,23 @@ INSERT IGNORE INTO generics (table_name, field_name, no, name) VALUES
 	('updates', 'action', 11, 'Weitergeleitet'),
 	('updates', 'action', 12, 'Geändert');
 
+-- ---------------------------------------------------------------- Berichtsvorlagen
+-- 386: Quarantäne-Etikett, gedruckt aus der Quarantäne eines Artikels (PartQuarantineDialog.PrintLabel) auf den
+-- Etikettendrucker der Einstellungen; Var1..Var4 füllt DalretecReport.SetVariables: Datum, Anwender, Artikel, Fehler.
+
+INSERT IGNORE INTO reports (id, name, data) VALUES (386, 'Quarantäne-Etikett',
+'{"type": "Report", "name": "Quarantäne-Etikett", "version": 2,
+ "parameters": [{"type": "Parameter", "name": "Var1"}, {"type": "Parameter", "name": "Var2"},
+  {"type": "Parameter", "name": "Var3"}, {"type": "Parameter", "name": "Var4"}],
+ "pages": [{"type": "Page", "name": "Page1", "paper": "Frei", "paperWidth": 100, "paperHeight": 50,
+  "marginLeft": 5, "marginTop": 5, "marginRight": 5, "marginBottom": 5,
+  "bands": [{"type": "Band", "name": "Band1", "kind": "reportHeader", "height": 40, "items": [
+   {"type": "Text", "name": "Title", "left": 0, "top": 0, "width": 90, "height": 8, "text": "Quarantäne", "font": {"size": 14, "bold": true}},
+   {"type": "Text", "name": "Date", "left": 0, "top": 12, "width": 90, "height": 6, "text": "Datum: [Var1]"},
+   {"type": "Text", "name": "User", "left": 0, "top": 18, "width": 90, "height": 6, "text": "Anwender: [Var2]"},
+   {"type": "Text", "name": "Part", "left": 0, "top": 24, "width": 90, "height": 6, "text": "Artikel: [Var3]"},
+   {"type": "Text", "name": "Error", "left": 0, "top": 30, "width": 90, "height": 6, "text": "Fehler: [Var4]"}]}]}]}');
+
 -- ---------------------------------------------------------------- Erster Administrator
 -- Ohne Passwort: die Anmeldung fragt beim ersten Mal nach einem neuen.
 
