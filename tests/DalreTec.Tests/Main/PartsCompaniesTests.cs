@@ -295,5 +295,11 @@ public class PartsCompaniesTests
 		File.Delete(pdf);
 		Assert.Equal($"Quarantäne Datum: <Zeit> Anwender: {s.User} Artikel: {part} Fehler: {error}",
 			System.Text.RegularExpressions.Regex.Replace(text, @"\d\d\.\d\d\.\d{4} \d\d:\d\d:\d\d", "<Zeit>"));
+		// Ein zweites Mal geöffnet (wie mit Strg+Q) erscheint der Dialog wieder
+		using (var modal = new Modal(form => form.DialogResult = DialogResult.Cancel))
+		{
+			Menu(module.NiceGrid, Res.Term.ManageQuarantine);
+			Assert.Equal(new[] { nameof(PartQuarantineDialog) }, modal.Seen);
+		}
 	}
 }

@@ -970,7 +970,7 @@ namespace DalreTec.Parts
                 return;
             }
 
-            if (this._quarantineDialog == null)
+            if (this._quarantineDialog == null || this._quarantineDialog.IsDisposed)
             {
                 this._quarantineDialog = new PartQuarantineDialog { Connector = this.Connector, SettingsFile = this.SettingsFile };
             }
