@@ -40,9 +40,13 @@ public class AcCheckBox : AcControl {
     }
   }
 
+  // Click meldet wie Delphis OnClick den neuen Zustand: das Fenster meldet den Klick vor OnMouseUp, das erst umschaltet
+  protected override void OnClick(EventArgs e) { }
+
   protected virtual void OnChange() {
     Checked = !Checked;
     Change?.Invoke(this, EventArgs.Empty);
+    base.OnClick(EventArgs.Empty);
   }
 
   protected override void OnPaint(PaintEventArgs e) {

@@ -277,7 +277,8 @@ public class PartsCompaniesTests
 		{
 			Select(Modal.Find<TreeGrid>(form, "ErrorGrid"), d => d is QuarantineErrorData e && e.ErrorNo == error);
 			Modal.Find<AcEdit>(form, "bxQuantity").Text = "3";
-			Modal.Find<AcCheckBox>(form, "SourceSortingBox").Checked = true;
+			Click(Modal.Find<AcCheckBox>(form, "SourceSortingBox"), 5, 5);
+			Assert.True(Modal.Find<AcButton>(form, "SaveAndPrintButton").Enabled);
 			Modal.Find<AcEdit>(form, "CommentBox").Text = "Sichtprüfung";
 			Modal.Click(form, "SaveAndPrintButton");
 			form.DialogResult = DialogResult.Cancel;
