@@ -65,4 +65,20 @@ public class InspectionTests
 			RightsTests.DeleteUsers(c, admin);
 		}
 	}
+
+	[Fact]
+	public void The_dashboard_opens_the_inspections_and_the_logbook_again_after_they_were_closed()
+	{
+		using var app = new LoggedIn();
+		Modal.Click(app.Window, "HomeButton");
+		foreach (string tile in new[] { "ShowInspectionsButton", "OpenLogbookButton" })
+			for (int i = 0; i < 2; i++)
+			{
+				Modal.Click(app.Window, tile);
+				Application.DoEvents();
+				Form shown = Application.OpenForms.Cast<Form>().Single(f => f.Visible && f.Owner == app.Window);
+				shown.Close();
+				Application.DoEvents();
+			}
+	}
 }

@@ -243,7 +243,7 @@ public class MainFrm : BaseForm
         {
             return;
         }
-        if (_inspectionForm == null)
+        if (_inspectionForm == null || _inspectionForm.IsDisposed)
         {
             _inspectionForm = new InspectionDialog();
             _inspectionForm.SettingsFile = SettingsFile;
@@ -274,7 +274,7 @@ public class MainFrm : BaseForm
 
     private void OpenLogbookButtonClick(object? sender, EventArgs e)
     {
-        if (_logbook == null)
+        if (_logbook == null || _logbook.IsDisposed)
         {
             _logbook = new Logbook { Connector = Connector! };
         }
