@@ -11,23 +11,23 @@ public sealed class LoggedIn : IDisposable
 {
 	public readonly Connector C = TestDb.Open();
 	public readonly MainFrm Window;
-	private readonly string _user;
+	public readonly string User;
 
 	public LoggedIn()
 	{
-		_user = RightsTests.AddUser(C, ("admin_level", AdminLevel.Administrator));
-		StartTests.SaveSettings(_user);
+		User = RightsTests.AddUser(C, ("admin_level", AdminLevel.Administrator));
+		StartTests.SaveSettings(User);
 		Window = new MainFrm();
 		Window.Show();
 		Application.DoEvents();
 	}
 
-	/// <summary>Das Modul an Stelle index des Menüs (0 Artikel … 4 Arbeitsplatz … 7 Bestellungen).</summary>
-	public T Open<T>(int index) where T : BaseModule
+	/// <summary>Das Modul id, geöffnet mit Enter auf seinem Menüknoten (wie ein Klick).</summary>
+	public T Open<T>(ModuleId id) where T : BaseModule
 	{
 		MenuFrame menu = Modal.Find<MenuFrame>(Window, "MenuFrame");
 		TreeGridNode node = menu.MenuGrid.GetFirst()!;
-		for (int i = 0; i < index; i++)
+		while (menu.GetMenuDataByNode(node)!.ModuleId != id)
 			node = node.NextSibling!;
 		menu.MenuGrid.FocusedNode = node;
 		Call(menu.MenuGrid, "OnKeyDown", new KeyEventArgs(Keys.Enter));
@@ -53,7 +53,7 @@ public sealed class LoggedIn : IDisposable
 	{
 		Window.Close();
 		Window.Dispose();
-		RightsTests.DeleteUsers(C, _user);
+		RightsTests.DeleteUsers(C, User);
 		new SettingsFile("").ClearUsers();
 		C.Dispose();
 	}

@@ -15,22 +15,20 @@ namespace DalreTec.Tests;
 [Collection("WinForms")]
 public class PartsCompaniesTests
 {
+	/// <summary>Das angemeldete Hauptfenster (LoggedIn) mit Testzeilen, die am Ende wieder gelöscht werden.</summary>
 	private sealed class Session : IDisposable
 	{
-		public readonly Connector Db = TestDb.Open();
-		public readonly MainFrm Window;
-		public readonly string User;
+		private readonly LoggedIn _app = new();
 		private readonly List<string> _cleanup = new();
 
 		public Session(string labelPrinter = "")
 		{
-			User = RightsTests.AddUser(Db, ("admin_level", AdminLevel.Administrator));
-			StartTests.SaveSettings(User);
-			new SettingsFile("") { LabelPrinter = labelPrinter }.Save(SettingsSaveMode.smGeneral);
-			Window = new MainFrm();
-			Window.Show();
-			Application.DoEvents();
+			_app.Window.SettingsFile!.LabelPrinter = labelPrinter;
 		}
+
+		public Connector Db => _app.C;
+		public MainFrm Window => _app.Window;
+		public string User => _app.User;
 
 		public string Id(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -43,27 +41,13 @@ public class PartsCompaniesTests
 
 		public void Cleanup(string sql) => _cleanup.Add(sql);
 
-		/// <summary>Enter auf dem Menüknoten des Moduls (wie ein Klick).</summary>
-		public T Open<T>(ModuleId id) where T : BaseModule
-		{
-			MenuFrame menu = Modal.Find<MenuFrame>(Window, "MenuFrame");
-			TreeGridNode node = menu.MenuGrid.GetFirst()!;
-			while (menu.GetMenuDataByNode(node)!.ModuleId != id)
-				node = node.NextSibling!;
-			menu.MenuGrid.FocusedNode = node;
-			typeof(TreeGrid).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(menu.MenuGrid, new object[] { new KeyEventArgs(Keys.Enter) });
-			return Assert.IsType<T>(Window.ActiveModule);
-		}
+		public T Open<T>(ModuleId id) where T : BaseModule => _app.Open<T>(id);
 
 		public void Dispose()
 		{
-			Window.Close();
-			Window.Dispose();
 			foreach (string sql in _cleanup)
 				Db.DoSql(sql);
-			RightsTests.DeleteUsers(Db, User);
-			new SettingsFile("").ClearUsers();
-			Db.Dispose();
+			_app.Dispose();
 		}
 	}
 

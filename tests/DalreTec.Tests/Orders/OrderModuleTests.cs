@@ -1,3 +1,4 @@
+using DalreTec.Base;
 using DalreTec.Orders;
 using Zentevik.Connector;
 using Zentevik.Controls;
@@ -16,7 +17,7 @@ public class OrderModuleTests
 			new object[] { no, DateTime.Today, "K1", "Zentrale", "Werk Nord", 0 });
 		try
 		{
-			var module = app.Open<OrderModule>(7);
+			var module = app.Open<OrderModule>(ModuleId.miOrders);
 			var tree = Modal.Find<TreeGrid>(module, "DataGrid");
 			for (TreeGridNode? node = tree.GetFirst(); node != null; node = tree.GetNext(node))
 				if (tree.GetNodeData(node) is OrderData { Id: var id } && id == no)

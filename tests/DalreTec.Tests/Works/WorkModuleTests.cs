@@ -46,7 +46,7 @@ public class WorkModuleTests
 		int station = Add(app.C, "processes", ("node_id", area), ("no", "XX"), ("revision", "1"), ("name", "Neue Station"), ("status", 0));
 		foreach (string step in steps)
 			Add(app.C, "process_steps", ("process_id", station), ("no", step.Split(' ')[0]), ("name", step.Split(' ')[1]));
-		var module = app.Open<WorkModule>(4);
+		var module = app.Open<WorkModule>(ModuleId.miProcesses);
 		Modal.Find<TreeGrid>(module, "DataGrid").FocusedNode = Node(module, station, StationNodeType.ntStation);
 		if (edit)
 			Modal.Find<AcButton>(module, "EditButton").PerformClick();
@@ -178,7 +178,7 @@ public class WorkModuleTests
 		int station = Add(app.C, "processes", ("node_id", area), ("no", "XX"), ("revision", "1"), ("name", "Neue Station"), ("status", 0));
 		try
 		{
-			var module = app.Open<WorkModule>(4);
+			var module = app.Open<WorkModule>(ModuleId.miProcesses);
 			var tree = Modal.Find<TreeGrid>(module, "DataGrid");
 			tree.FocusedNode = Node(module, station, StationNodeType.ntStation);
 			using (new Modal(form =>
@@ -249,7 +249,7 @@ public class WorkModuleTests
 		int station = 0;
 		try
 		{
-			var module = app.Open<WorkModule>(4);
+			var module = app.Open<WorkModule>(ModuleId.miProcesses);
 			var tree = Modal.Find<TreeGrid>(module, "DataGrid");
 			tree.FocusedNode = Node(module, area, StationNodeType.ntArea);
 			((ToolStripMenuItem)tree.ContextMenuStrip!.Items[0]).DropDownItems[1].PerformClick(); // Neu > Station
