@@ -24,6 +24,10 @@ public class AcComboBoxTests
 		}
 
 		public ListBox List => Ui.Child<ListBox>(FPopup);
+
+		public Form Popup => FPopup;
+
+		public void ClickDropButton() => InvokeOnClick(FButton, EventArgs.Empty);
 	}
 
 	private static Combo NameValueCombo()
@@ -77,5 +81,26 @@ public class AcComboBoxTests
 
 		combo.ComboText = "Z";
 		Assert.Equal((-1, "Z"), (combo.ItemIndex, combo.Text));
+	}
+
+	[Fact]
+	public void A_dialog_shown_again_shows_the_list_above_it_and_lets_it_take_clicks()
+	{
+		var combo = NameValueCombo();
+		using var dialog = new Form();
+		dialog.Controls.Add(combo);
+		bool above = false, enabled = false;
+		// Beim ersten Zeigen entsteht die Liste, beim zweiten liegt sie unter dem neu angelegten Fenster des Dialogs
+		for (int shown = 0; shown < 2; shown++)
+			using (new Modal(form =>
+			{
+				combo.ClickDropButton();
+				(above, enabled) = (Ui.IsAbove(combo.Popup, form), combo.List.Enabled);
+				combo.List.SelectedIndex = shown;
+				combo.CloseUp(true);
+				form.DialogResult = DialogResult.OK;
+			}))
+				dialog.ShowDialog();
+		Assert.Equal((true, true, "Beta", false), (above, enabled, combo.Text, combo.Popup.Visible));
 	}
 }

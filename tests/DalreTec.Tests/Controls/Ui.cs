@@ -20,6 +20,27 @@ public static class Ui
 		return form;
 	}
 
+	[System.Runtime.InteropServices.DllImport("libX11")]
+	private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+
+	/// <summary>Das äußere X-Fenster eines Formulars (Mono legt das Formular als Kind hinein) und das Wurzelfenster.</summary>
+	private static (IntPtr Window, IntPtr Root) TopWindow(IntPtr display, Form form)
+	{
+		XQueryTree(display, form.Handle, out IntPtr root, out IntPtr parent, out _, out _);
+		return (parent, root);
+	}
+
+	/// <summary>Ob das Formular auf dem Bildschirm über dem anderen liegt (Reihenfolge der Fenster des X-Servers).</summary>
+	public static bool IsAbove(Form upper, Form lower)
+	{
+		var display = (IntPtr)typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11")!
+			.GetField("DisplayHandle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+		var (top, root) = TopWindow(display, upper);
+		XQueryTree(display, root, out _, out _, out IntPtr children, out int count);
+		var stack = Enumerable.Range(0, count).Select(i => System.Runtime.InteropServices.Marshal.ReadIntPtr(children, i * IntPtr.Size)).ToList();
+		return stack.IndexOf(top) > stack.IndexOf(TopWindow(display, lower).Window);
+	}
+
 	/// <summary>Das eine Unterelement des Typs T (z. B. der Zelleditor).</summary>
 	public static T Child<T>(Control parent) where T : Control
 	{

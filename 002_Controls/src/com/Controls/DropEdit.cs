@@ -243,9 +243,13 @@ public class AcPopupForm : Form
 		int left = Math.Max(area.Left, Math.Min(below.Left, area.Right - width));
 		int top = below.Bottom + height <= area.Bottom ? below.Bottom : Math.Max(area.Top, below.Top - height);
 		Owner = PopupParent;
+		// Monos ShowDialog sperrt die schon angelegte Liste eines wieder gezeigten Dialogs, und dessen neu angelegtes
+		// Fenster liegt über ihr: freigeben und nach oben holen
+		Enabled = true;
 		SetBounds(left, top, width, height);
 		if (!Visible)
 			Show();
+		BringToFront();
 		Activate();
 	}
 
