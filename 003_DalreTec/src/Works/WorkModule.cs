@@ -1547,6 +1547,8 @@ public class WorkModule : Module.GridView {
             if (stationId == 0) {
                 return;
             }
+            // the revision keeps the number, name and area of its station, only the content comes from the source
+            Connector.DoSql("UPDATE processes INNER JOIN processes AS station ON station.id = " + Connector.VarToSql(data.Id) + " SET processes.no = station.no, processes.name = station.name, processes.node_id = station.node_id WHERE (processes.id = " + Connector.VarToSql(stationId) + ");");
             DataGrid.BeginUpdate();
             try {
                 data.HasEditableChild = true;
@@ -1615,7 +1617,7 @@ public class WorkModule : Module.GridView {
             }
             int newId;
             try {
-                Connector.DoSql("INSERT INTO processes(node_id, parent_id, no, name, revision, status, type, permission_no, permission_date, created_at, created_by, updated_at, updated_by, checked_at, checked_by, archive_comment, comment, use_shoes, use_gloves, use_glasses, use_esd_protection) SELECT processes.node_id, " + Connector.VarToSql(parentId) + " AS parent_id, processes.no, processes.name, " + Connector.VarToSql(revision) + " AS revision, " + Connector.VarToSql(0) + " AS status, processes.type, processes.permission_no, processes.permission_date, processes.created_at, processes.created_by, processes.updated_at, processes.updated_by, processes.checked_at, processes.checked_by, processes.archive_comment, processes.comment, processes.use_shoes, processes.use_gloves, processes.use_glasses, processes.use_esd_protection FROM processes WHERE (processes.id = " + Connector.VarToSql(sourceId) + ");");
+                Connector.DoSql("INSERT INTO processes(node_id, parent_id, no, name, revision, status, type, permission_no, permission_date, created_at, created_by, updated_at, updated_by, checked_at, checked_by, archive_comment, comment, use_shoes, use_gloves, use_glasses, use_esd_protection, hazardous_chemicals) SELECT processes.node_id, " + Connector.VarToSql(parentId) + " AS parent_id, processes.no, processes.name, " + Connector.VarToSql(revision) + " AS revision, " + Connector.VarToSql(0) + " AS status, processes.type, processes.permission_no, processes.permission_date, processes.created_at, processes.created_by, processes.updated_at, processes.updated_by, processes.checked_at, processes.checked_by, processes.archive_comment, processes.comment, processes.use_shoes, processes.use_gloves, processes.use_glasses, processes.use_esd_protection, processes.hazardous_chemicals FROM processes WHERE (processes.id = " + Connector.VarToSql(sourceId) + ");");
                 newId = (int)Connector.GetLastAutoIncValue();
                 Connector.DoSql("INSERT INTO process_controls (process_id, parent_id, name, class, device, value, comment) SELECT " + Connector.VarToSql(newId) + " AS process_id, id, name, class, device, value, comment FROM process_controls WHERE (process_controls.process_id = " + Connector.VarToSql(sourceId) + ");");
                 Connector.DoSql("INSERT INTO process_programs (process_id, program_no) SELECT " + Connector.VarToSql(newId) + " AS process_id, process_programs.program_no FROM process_programs WHERE (process_programs.process_id = " + Connector.VarToSql(sourceId) + ");");

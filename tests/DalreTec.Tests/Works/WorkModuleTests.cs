@@ -30,9 +30,9 @@ public class WorkModuleTests
 		c.DoSql($"DELETE FROM process_nodes WHERE id IN ({string.Join(", ", areas.Append(0))})");
 	}
 
-	private static TreeGridNode Node(WorkModule module, int id, StationNodeType type)
+	private static TreeGridNode Node(Control parent, int id, StationNodeType type, string grid = "DataGrid")
 	{
-		TreeGrid tree = Modal.Find<TreeGrid>(module, "DataGrid");
+		TreeGrid tree = Modal.Find<TreeGrid>(parent, grid);
 		for (TreeGridNode? node = tree.GetFirst(); node != null; node = tree.GetNext(node))
 			if (tree.GetNodeData(node) is WorkData data && data.Id == id && data.NodeType == type)
 				return node;
@@ -54,6 +54,9 @@ public class WorkModuleTests
 	}
 
 	private static ToolStripItem StepItem(WorkModule module, int index) => Modal.Find<AcDBGrid>(module, "StepGrid").ContextMenuStrip!.Items[index];
+
+	private static ToolStripItem DataItem(WorkModule module, string text) =>
+		Modal.Find<TreeGrid>(module, "DataGrid").ContextMenuStrip!.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
 
 	private static void Space(Control box) => Call(box, "OnKeyUp", new KeyEventArgs(Keys.Space));
 
@@ -318,6 +321,66 @@ public class WorkModuleTests
 			Assert.Equal(77, media.MediaId);
 			grid.CurrentCell = grid.Rows[1].Cells[1];
 			Assert.Equal(0, media.MediaId);
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
+
+	[Fact]
+	public void A_revision_carried_over_from_another_station_keeps_its_stations_number_name_and_area_and_Freigeben_leaves_both_stations()
+	{
+		using var app = new LoggedIn();
+		int area = Add(app.C, "process_nodes", ("parent_id", 0), ("name", "Halle"), ("type", 0));
+		int source = Add(app.C, "processes", ("node_id", area), ("no", "ST-010"), ("revision", "1"), ("name", "Schrauben anziehen"), ("status", 1));
+		int station = Add(app.C, "processes", ("node_id", area), ("no", "ST-020"), ("revision", "1"), ("name", "Lackieren"), ("status", 1));
+		Add(app.C, "process_steps", ("process_id", source), ("no", "010"), ("name", "Schrauben"));
+		int revision = 0;
+		try
+		{
+			var module = app.Open<WorkModule>(ModuleId.miProcesses);
+			Modal.Find<TreeGrid>(module, "DataGrid").FocusedNode = Node(module, station, StationNodeType.ntStation);
+			using (new Modal(form =>
+			       {
+				       Modal.Find<TreeGrid>(form, "ProcessGrid").FocusedNode = Node(form, source, StationNodeType.ntStation, "ProcessGrid");
+				       Modal.Click(form, "YesButton");
+			       }, Modal.Yes))
+				DataItem(module, Res.Command.CreateRevisionFrom).PerformClick();
+			revision = Convert.ToInt32(app.C.GetValue("id", "processes", "parent_id = " + station));
+			DataRow row = app.C.OpenQuery("SELECT * FROM processes WHERE id = " + revision).Rows[0];
+			Assert.Equal(("ST-020", "Lackieren", area, "Schrauben"), (row["no"], row["name"], Convert.ToInt32(row["node_id"]),
+				app.C.GetValue("name", "process_steps", "process_id = " + revision)));
+
+			using (new Modal(Modal.Yes, Modal.Yes))
+				DataItem(module, Res.Term.Release2).PerformClick();
+			Assert.Equal($"ST-010 {source}|ST-020 {revision}", string.Join("|", app.C.OpenQuery($"SELECT no, id FROM processes WHERE node_id = {area} AND parent_id = 0 AND status = 1 ORDER BY no")
+				.Rows.Cast<DataRow>().Select(r => r["no"] + " " + r["id"])));
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, source, station, revision);
+		}
+	}
+
+	[Fact]
+	public void Duplizieren_and_Revision_erstellen_keep_Chemikalien()
+	{
+		using var app = new LoggedIn();
+		int area = Add(app.C, "process_nodes", ("parent_id", 0), ("name", "Halle"), ("type", 0));
+		int station = Add(app.C, "processes", ("node_id", area), ("no", "ST-030"), ("revision", "1"), ("name", "Reinigen"), ("status", 1), ("hazardous_chemicals", 255));
+		try
+		{
+			var module = app.Open<WorkModule>(ModuleId.miProcesses);
+			var tree = Modal.Find<TreeGrid>(module, "DataGrid");
+			foreach (string item in new[] { Res.Term.Duplicate, Res.Term.CreateRevision })
+			{
+				tree.FocusedNode = Node(module, station, StationNodeType.ntStation);
+				using (new Modal(Modal.Yes))
+					DataItem(module, item).PerformClick();
+			}
+			Assert.Equal("0 255|" + station + " 255", string.Join("|", app.C.OpenQuery($"SELECT parent_id, hazardous_chemicals FROM processes WHERE node_id = {area} AND id <> {station} ORDER BY parent_id")
+				.Rows.Cast<DataRow>().Select(r => r["parent_id"] + " " + r["hazardous_chemicals"])));
 		}
 		finally
 		{
