@@ -103,4 +103,25 @@ public class AcComboBoxTests
 				dialog.ShowDialog();
 		Assert.Equal((true, true, "Beta", false), (above, enabled, combo.Text, combo.Popup.Visible));
 	}
+
+	[Fact]
+	public void A_click_outside_the_open_list_closes_it()
+	{
+		var combo = NameValueCombo();
+		using var dialog = new Form();
+		// Nicht Cancel: damit schließt Modal einen Dialog, dessen Schritt scheitert
+		var close = new Button { DialogResult = DialogResult.Abort, Top = 40 };
+		dialog.Controls.AddRange(new Control[] { combo, close });
+		bool dropped = false;
+		using (new Modal(form =>
+		{
+			combo.ClickDropButton();
+			dropped = combo.Popup.Visible;
+			// Ein Klick wie von der Maus auf die Schaltfläche, durch die Nachrichtenschleife
+			Ui.Post(close, 0x0201, 0x00050005);
+			Ui.Post(close, 0x0202, 0x00050005);
+		}))
+			Assert.Equal(DialogResult.Abort, dialog.ShowDialog());
+		Assert.Equal((true, false, false), (dropped, combo.DroppedDown, combo.Popup.Visible));
+	}
 }

@@ -10,6 +10,8 @@ public class AcDatePickerTests
 	{
 		public AcCalendar Calendar => Ui.Child<AcCalendar>(FPopup);
 
+		public Form Popup => FPopup;
+
 		/// <summary>Ein Klick auf einen Tag: der Kalender meldet DateSelected (MonthCalendar.OnDateSelected ist geschützt).</summary>
 		public void Pick(DateTime day)
 		{
@@ -56,5 +58,21 @@ public class AcDatePickerTests
 		picker.Format = AcPickFormat.pfDateTime;
 		picker.Date = new DateTime(2026, 3, 4, 10, 30, 5);
 		Assert.EndsWith(" 10:30:05", picker.Text);
+	}
+
+	[Fact]
+	public void The_calendar_opens_whole_with_the_time_panel_below_for_a_date_time()
+	{
+		var picker = new Picker();
+		using var form = Ui.Host(picker, fill: false);
+		picker.DropDown();
+		Application.DoEvents();
+		Assert.Equal(picker.Calendar.Size + new Size(2, 2), picker.Popup.Size);
+		picker.CloseUp(false);
+
+		picker.Format = AcPickFormat.pfDateTime;
+		picker.DropDown();
+		Application.DoEvents();
+		Assert.True(picker.Popup.Height > picker.Calendar.Height + 10);
 	}
 }

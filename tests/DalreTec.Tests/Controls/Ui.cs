@@ -41,6 +41,14 @@ public static class Ui
 		return stack.IndexOf(top) > stack.IndexOf(TopWindow(display, lower).Window);
 	}
 
+	/// <summary>Stellt eine Nachricht (z. B. WM_LBUTTONDOWN) in Monos Warteschlange, wie sie das X-Ereignis einstellt.</summary>
+	public static void Post(Control control, int msg, int lParam)
+	{
+		var xplat = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI")!;
+		var post = xplat.GetMethods(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Single(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+		post.Invoke(null, new object[] { control.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), IntPtr.Zero, (IntPtr)lParam });
+	}
+
 	/// <summary>Das eine Unterelement des Typs T (z. B. der Zelleditor).</summary>
 	public static T Child<T>(Control parent) where T : Control
 	{

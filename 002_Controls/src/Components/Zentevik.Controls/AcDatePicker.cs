@@ -124,6 +124,9 @@ namespace Zentevik.Controls
                 (int)SendMessage(handle, MCM_GETMAXTODAYWIDTH,
                     IntPtr.Zero, IntPtr.Zero));
             height = r.Bottom - r.Top;
+            // Mono's calendar answers neither message: then its own size holds.
+            if (height == 0)
+                (width, height) = (FCalendar.PreferredSize.Width, FCalendar.PreferredSize.Height);
             FCalendar.SetBounds(1, 1, width, height);
 
             var hasTime = FFormat == AcPickFormat.pfDateTime;

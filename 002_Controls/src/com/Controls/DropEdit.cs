@@ -219,7 +219,7 @@ public class AcDropEdit : TextBox
 // Borderless drop-down window of AcDropEdit, AcComboBox and AcDatePicker: shown below
 // (or, without room, above) its anchor, closed by HidePopup or when it loses focus.
 
-public class AcPopupForm : Form
+public class AcPopupForm : Form, IMessageFilter
 {
 	public AcPopupForm()
 	{
@@ -248,7 +248,10 @@ public class AcPopupForm : Form
 		Enabled = true;
 		SetBounds(left, top, width, height);
 		if (!Visible)
+		{
+			Application.AddMessageFilter(this);
 			Show();
+		}
 		BringToFront();
 		Activate();
 	}
@@ -257,6 +260,18 @@ public class AcPopupForm : Form
 	{
 		ClosedAt = Environment.TickCount;
 		if (Visible)
+		{
+			Application.RemoveMessageFilter(this);
 			Hide();
+		}
+	}
+
+	// Mono raises no Deactivate when the user clicks outside the popup: a click into another form ends it the same way.
+	bool IMessageFilter.PreFilterMessage(ref Message m)
+	{
+		Form target = Control.FromChildHandle(m.HWnd)?.FindForm();
+		if ((m.Msg == 0x0201 || m.Msg == 0x0204 || m.Msg == 0x00A1 || m.Msg == 0x00A4) && target != null && target != this)
+			OnDeactivate(EventArgs.Empty);
+		return false;
 	}
 }
