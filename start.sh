@@ -13,6 +13,10 @@ NETWORK=${DALRETEC_NETWORK:-$HOME/.local/share/dalretec}
 
 # SnapCam und der Videokompressor rufen ffmpeg auf
 command -v ffmpeg >/dev/null || { apt-get update && apt-get install -y ffmpeg; }
+# Dateien und Adressen öffnet das Programm mit xdg-open; hat die Maschine kein Programm dafür, nimmt xdg-open $BROWSER:
+# den Stand-in, der sie in opened/ des Netzwerkordners ablegt (README: Stand-ins)
+command -v xdg-open >/dev/null || { apt-get update && apt-get install -y xdg-utils; }
+export BROWSER=${BROWSER:-$PWD/stubs/opened.sh}
 mysqladmin ping >/dev/null 2>&1 || service mariadb start
 mysql -e "CREATE DATABASE IF NOT EXISTS \`$DB_NAME\` CHARACTER SET utf8mb4;
 	CREATE USER IF NOT EXISTS '$DB_USER'@'127.0.0.1' IDENTIFIED BY '$DB_PASSWORD';

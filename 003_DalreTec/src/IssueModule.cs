@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Zentevik.Connector;
@@ -745,7 +744,7 @@ public class IssueModule : GridView
         if (_rSet == null || _rSet.Rows.Count == 0) return;
         var reference_no = System.Convert.ToString(_rSet.Rows[0]["reference_no"]) ?? "";
         var url          = "https://irissearch.example/IRISSearch/#!/" + view + reference_no;
-        Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+        Shell.Open(url);
     }
 
     private void BuildControls()

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using Zentevik.Controls;
@@ -541,10 +540,7 @@ namespace DalreTec.Invoices
         private static void OpenIrisPage(string reference)
         {
             if (reference == "") return;
-            Process.Start(new ProcessStartInfo("https://irissearch.example/IRISSearch/#!/chargeBackDetailsSummary/" + reference)
-            {
-                UseShellExecute = true
-            });
+            Shell.Open("https://irissearch.example/IRISSearch/#!/chargeBackDetailsSummary/" + reference);
         }
 
         public override void DeleteRecord(object sender)

@@ -1,5 +1,4 @@
 using System.Data;
-using System.Diagnostics;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
@@ -333,12 +332,7 @@ public class MediaEditor : BaseDialog
         if (SearchGrid.FocusedNode?.GetData() is not MediaSearchData data) return;
         if (SettingsFile == null) return;
 
-        ProcessStartInfo startInfo = new(Path.Combine(SettingsFile.MediaPath, data.MediaId + ".jpg"))
-        {
-            UseShellExecute = true,
-            Verb = "edit"
-        };
-        Process.Start(startInfo);
+        Shell.Open(Path.Combine(SettingsFile.MediaPath, data.MediaId + ".jpg"), "edit");
     }
 
     private void DeleteItemClick()

@@ -1,5 +1,4 @@
 using System.Data;
-using System.Diagnostics;
 using Zentevik.Connector;
 using Zentevik.Report;
 
@@ -321,7 +320,7 @@ public sealed class DalretecReport
 
 			string path = Path.Combine( Path.GetTempPath(), "DalreTec_Mail_" + Guid.NewGuid().ToString( "N" ) + ".eml" );
 			File.WriteAllText( path, sb.ToString(), new System.Text.UTF8Encoding( false ) );		// UTF-8 without BOM
-			Process.Start( new ProcessStartInfo( path ) { UseShellExecute = true } );
+			DalreTec.Base.Shell.Open( path );
 			return true;
 		}
 		catch( Exception ex )

@@ -172,6 +172,6 @@ public partial class EvaluationsDetail : BaseDialog
         if (node?.GetData() is not EvaluationsDetailData d) return;
 
         var url = "https://rma-search.example/#!/summaryRMA/" + d.ComplaintReference;
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+        Shell.Open(url);
     }
 }

@@ -2,7 +2,6 @@ namespace DalreTec.Parts
 {
     using System;
     using System.Data;
-    using System.Diagnostics;
     using System.Windows.Forms;
     using Zentevik.Connector;
     using Zentevik.Controls;
@@ -951,11 +950,7 @@ namespace DalreTec.Parts
                 return;
             }
 
-            var psi = new ProcessStartInfo(url)
-            {
-                UseShellExecute = true
-            };
-            Process.Start(psi);
+            Shell.Open(url);
         }
 
         public void EditQuarantineClick()

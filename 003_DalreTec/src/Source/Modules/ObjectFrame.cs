@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 
@@ -618,12 +617,7 @@ namespace DalreTec.Module
                 return;
             }
 
-            var fileName = new ProcessStartInfo(path)
-            {
-                UseShellExecute = true
-            };
-
-            Process.Start(fileName);
+            Shell.Open(path);
         }
 
         private void ObjectMenuPopup()

@@ -61,7 +61,7 @@ namespace DalreTec.Reports
                 Directory.CreateDirectory(folder);
                 var tempPath= Path.Combine(folder, (safe == "" ? "Bericht" : safe) + ext);
                 File.WriteAllBytes(tempPath, content);
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(tempPath) { UseShellExecute = true });
+                Shell.Open(tempPath);
             }
             catch (Exception e) {
                 Dialogs.DX_ShowError(String.Format(Res.Message.TheExcelReportCouldNot, e.Message));

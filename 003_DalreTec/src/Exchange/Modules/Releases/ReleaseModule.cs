@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Zentevik.Connector;
@@ -997,7 +996,7 @@ namespace DalreTec.Releases
         private static void OpenUrl(string url)
         {
             if (url == "") return;
-            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            Shell.Open(url);
         }
 
         #region WINDOWS
