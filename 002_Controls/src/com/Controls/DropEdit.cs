@@ -269,8 +269,9 @@ public class AcPopupForm : Form, IMessageFilter
 	// Mono raises no Deactivate when the user clicks outside the popup: a click into another form ends it the same way.
 	bool IMessageFilter.PreFilterMessage(ref Message m)
 	{
+		if (m.Msg != 0x0201 && m.Msg != 0x0204 && m.Msg != 0x00A1 && m.Msg != 0x00A4) return false;
 		Form target = Control.FromChildHandle(m.HWnd)?.FindForm();
-		if ((m.Msg == 0x0201 || m.Msg == 0x0204 || m.Msg == 0x00A1 || m.Msg == 0x00A4) && target != null && target != this)
+		if (target != null && target != this)
 			OnDeactivate(EventArgs.Empty);
 		return false;
 	}
