@@ -17,6 +17,10 @@ command -v ffmpeg >/dev/null || { apt-get update && apt-get install -y ffmpeg; }
 # den Stand-in, der sie in opened/ des Netzwerkordners ablegt (README: Stand-ins)
 command -v xdg-open >/dev/null || { apt-get update && apt-get install -y xdg-utils; }
 export BROWSER=${BROWSER:-$PWD/stubs/opened.sh}
+# Monos Standardschrift "Microsoft Sans Serif" als Liberation Sans: in DejaVu Sans zeichnet der Kalender keine Tage
+# (README: Stand-ins)
+dpkg -s fonts-liberation >/dev/null 2>&1 || { apt-get update && apt-get install -y fonts-liberation; }
+export FONTCONFIG_FILE=${FONTCONFIG_FILE:-$PWD/stubs/fonts.conf}
 mysqladmin ping >/dev/null 2>&1 || service mariadb start
 mysql -e "CREATE DATABASE IF NOT EXISTS \`$DB_NAME\` CHARACTER SET utf8mb4;
 	CREATE USER IF NOT EXISTS '$DB_USER'@'127.0.0.1' IDENTIFIED BY '$DB_PASSWORD';
