@@ -159,4 +159,34 @@ public class ReleaseTests
 			RightsTests.DeleteUsers(c, admin);
 		}
 	}
+
+	[Fact]
+	public void A_release_without_a_date_keeps_none_when_another_field_is_saved()
+	{
+		using var app = new LoggedIn();
+		app.C.DoInsert("releases", new[] { "description" }, new object[] { "Ohne Datum" });
+		uint id = (uint)app.C.GetLastAutoIncValue();
+		try
+		{
+			var module = app.Open<ReleaseModule>(ModuleId.miReleases);
+			ReleaseData? data = null;
+			for (TreeGridNode? node = module.NiceGrid.GetFirst(); node != null; node = node.NextSibling)
+				if (((ReleaseData)node.Data!).Id == id)
+					(module.NiceGrid.FocusedNode, data) = (node, (ReleaseData)node.Data!);
+			Modal.Find<AcButton>(module, "EditButton").PerformClick();
+			Modal.Find<AcDBMemo>(module, "DescriptionBox").Text = "Geändert";
+			Modal.Find<AcButton>(module, "EditButton").PerformClick();
+
+			Assert.Equal("Geändert", app.C.GetValue("description", "releases", "id = " + id));
+			Assert.Null(app.C.GetValue("date", "releases", "id = " + id));
+			Assert.Equal(DateTime.MinValue, data!.TargetDate);
+			// wie nach "Lieferant ändern ...": die Zeile liest das Datum neu
+			module.UpdateItem();
+			Assert.Equal(DateTime.MinValue, data.TargetDate);
+		}
+		finally
+		{
+			app.C.DoSql("DELETE FROM releases WHERE id = " + id);
+		}
+	}
 }

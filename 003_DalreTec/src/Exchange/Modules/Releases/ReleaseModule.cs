@@ -626,15 +626,16 @@ namespace DalreTec.Releases
 
             var status = (DataStatus)Convert.ToInt32(_sSet.Rows[0]["status"]);
             if (status == DataStatus.dsCreated) status = DataStatus.dsOpened;
+            var targetDate = TargetBox.Date == AcConst.NullDate ? DateTime.MinValue : TargetBox.Date;
             Connector.DoUpdate("releases",
                 ["description", "date", "reference_no", "comment", "status"],
-                [DescriptionBox.Text, TargetBox.Date, ReferenceBox.Text, RichFrame_.RichBox.Content, (int)status],
+                [DescriptionBox.Text, targetDate == DateTime.MinValue ? null : targetDate, ReferenceBox.Text, RichFrame_.RichBox.Content, (int)status],
                 "id = " + varId, false);
 
             if (CurrentData != null)
             {
                 CurrentData.Title = DescriptionBox.Text;
-                CurrentData.TargetDate = TargetBox.Date;
+                CurrentData.TargetDate = targetDate;
                 CurrentData.State = status;
                 DataGrid.InvalidateNode(DataGrid.FocusedNode);
             }
@@ -649,7 +650,7 @@ namespace DalreTec.Releases
             var row = _sSet.Rows[0];
 
             CurrentData.Title = Convert.ToString(row["description"]) ?? "";
-            CurrentData.TargetDate = Convert.ToDateTime(row["date"]);
+            CurrentData.TargetDate = row["date"] is not DBNull ? Convert.ToDateTime(row["date"]) : DateTime.MinValue;
             CurrentData.CompanyNo = Convert.ToString(row["supplier_no"]) ?? "";
             CurrentData.CompanyName = Convert.ToString(row["supplier_name"]) ?? "";
             
