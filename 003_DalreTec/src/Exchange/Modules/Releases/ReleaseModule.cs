@@ -626,16 +626,16 @@ namespace DalreTec.Releases
 
             var status = (DataStatus)Convert.ToInt32(_sSet.Rows[0]["status"]);
             if (status == DataStatus.dsCreated) status = DataStatus.dsOpened;
-            var targetDate = TargetBox.Date == AcConst.NullDate ? DateTime.MinValue : TargetBox.Date;
+            DateTime? targetDate = TargetBox.Date == AcConst.NullDate ? null : TargetBox.Date;
             Connector.DoUpdate("releases",
                 ["description", "date", "reference_no", "comment", "status"],
-                [DescriptionBox.Text, targetDate == DateTime.MinValue ? null : targetDate, ReferenceBox.Text, RichFrame_.RichBox.Content, (int)status],
+                [DescriptionBox.Text, targetDate, ReferenceBox.Text, RichFrame_.RichBox.Content, (int)status],
                 "id = " + varId, false);
 
             if (CurrentData != null)
             {
                 CurrentData.Title = DescriptionBox.Text;
-                CurrentData.TargetDate = targetDate;
+                CurrentData.TargetDate = targetDate ?? DateTime.MinValue;
                 CurrentData.State = status;
                 DataGrid.InvalidateNode(DataGrid.FocusedNode);
             }
