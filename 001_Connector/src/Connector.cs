@@ -347,14 +347,14 @@ public sealed class Connector : IDisposable
 	/// </summary>
 	public static string NextNo(IEnumerable<string> existingValues, int start, int length)
 	{
-		int highest = 1;
+		int highest = 0;
 		foreach (var value in existingValues)
 		{
 			if (int.TryParse(Mid(value, start, length), System.Globalization.NumberStyles.Integer,
 					System.Globalization.CultureInfo.InvariantCulture, out int number) && number > highest)
 				highest = number;
-			highest++;
 		}
+		highest++;
 		string s = highest.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		return new string('0', Math.Max(0, length - s.Length)) + s;
 	}

@@ -95,7 +95,7 @@ public class ConnectorTests
 		Assert.Equal("001", c.GetNextNo("no", t, "SLS-26-%", 8, 3));
 		c.DoSql($"INSERT INTO {t} VALUES ('SLS-26-001'), ('SLS-26-007'), ('SLS-25-040'), ('SLS-26-00x')");
 
-		Assert.Equal("009", c.GetNextNo("no", t, "SLS-26-%", 8, 3));
+		Assert.Equal("008", c.GetNextNo("no", t, "SLS-26-%", 8, 3));
 		c.DoSql($"DROP TABLE {t}");
 	}
 
