@@ -20,7 +20,7 @@ namespace Zentevik.Controls
             base.Dispose(disposing);
         }
 
-        public int CheckedValue { get; set; }
+        public int CheckedValue { get; set; } = 255;
 
         protected override void OnChange()
         {
@@ -89,7 +89,7 @@ namespace Zentevik.Controls
             if (FDataLink.Field.DataType == AcFieldType.ftBoolean)
                 FDataLink.Field.AsBoolean = Checked;
             else
-                FDataLink.Field.AsInteger = Checked ? 255 : 0;
+                FDataLink.Field.AsInteger = Checked ? CheckedValue : 0;
         }
     }
 }
