@@ -145,7 +145,7 @@ public class AcDBGrid : DataGridView
     {
         int AIdx = (int)(FComboBox.Tag ?? 0);
         var AColumn = (AcDBGridColumn)Columns[AIdx];
-        if (FRecordSet == null) return;
+        if (FRecordSet == null || FComboBox.SelectedIndex < 0) return;
         FRecordSet.Edit();
         FRecordSet.FieldByName(AColumn.FieldName).AsString = AColumn.PickList[FComboBox.SelectedIndex];
     }
@@ -316,12 +316,15 @@ public class AcDBGrid : DataGridView
                 {
                     if (AColIdx < FColumns.Count && FColumns[AColIdx].FOptions.HasFlag(AcControlOptions.coCheckBox))
                     {
-                        FRecordSet.Edit();
                         var AField = FRecordSet.FieldByName(AFieldName);
-                        if (AField.AsInteger != 0)
-                            AField.AsInteger = 0;
-                        else
-                            AField.AsInteger = 255;
+                        if (!FColumns[AColIdx].FOptions.HasFlag(AcControlOptions.coReadOnly) && AField != null && AField.CanModify)
+                        {
+                            FRecordSet.Edit();
+                            if (AField.AsInteger != 0)
+                                AField.AsInteger = 0;
+                            else
+                                AField.AsInteger = 255;
+                        }
                     }
                 }
                 else if (AColumn != null)
@@ -437,8 +440,9 @@ public class AcDBGrid : DataGridView
                 if (FRecordSet != null)
                 {
                     string AFieldName = AColumn.FieldName;
-                    FRecordSet.Edit();
                     var AField = FRecordSet.FieldByName(AFieldName);
+                    if (FColumns[e.ColumnIndex].FOptions.HasFlag(AcControlOptions.coReadOnly) || AField == null || !AField.CanModify) return;
+                    FRecordSet.Edit();
                     if (AField.AsInteger == 0)
                         AField.AsInteger = 255;
                     else
