@@ -466,7 +466,7 @@ namespace Zentevik.Controls {
         public bool Edit() {
             if (CanModify && FDataSource != null && !FDataSource.Editing && FDataSource.AutoEdit)
                 FDataSource.Edit();
-            return FEditing && FDataSource?.AutoEdit == true;
+            return FEditing;
         }
 
         /// <summary>Markiert den aktuellen Datensatz als geändert.</summary>
