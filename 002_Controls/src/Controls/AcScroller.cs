@@ -88,7 +88,7 @@ namespace Zentevik.Controls
 					break;
 			}
 
-			Position.X = Math.Max(0, Math.Min(Maximum.X, Position.X));
+			Position.X = Math.Max(0, Math.Min(Maximum.X - PageSize.X, Position.X));
 			Update();
 		}
 
@@ -121,7 +121,7 @@ namespace Zentevik.Controls
 					break;
 			}
 
-			Position.Y = Math.Max(0, Math.Min(Maximum.Y, Position.Y));
+			Position.Y = Math.Max(0, Math.Min(Maximum.Y - PageSize.Y, Position.Y));
 			Update();
 		}
 
