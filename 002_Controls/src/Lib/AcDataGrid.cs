@@ -489,7 +489,9 @@ namespace Zentevik.Controls {
             FColumns[Col].SortDirection = Direction;
             BeginUpdate();
             try {
-                FRows.Sort(Compare);
+                if (Direction != SortDirection.sdNone) {
+                    FRows.Sort(Compare);
+                }
             } finally {
                 EndUpdate();
             }
