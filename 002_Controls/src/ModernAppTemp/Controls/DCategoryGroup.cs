@@ -38,6 +38,8 @@ public class DCategoryGroup : AcPanel
 		set
 		{
 			_headerHeight = value;
+			foreach (var p in Controls.OfType<DCategoryPanel>())
+				p.ApplyGroupMode();
 			PerformLayout();
 		}
 	}
