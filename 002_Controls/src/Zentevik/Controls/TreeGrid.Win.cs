@@ -2048,7 +2048,7 @@ public class TreeGrid : Control
 	protected override void OnMouseWheel(MouseEventArgs e)
 	{
 		if (FEditor != null) EndEditNode();
-		ScrollBy(-e.Delta / 120 * 3 * DefaultRowHeight);
+		ScrollBy(-e.Delta * 3 * DefaultRowHeight / 120);
 		base.OnMouseWheel(e);
 	}
 
