@@ -76,6 +76,10 @@ public class SettingsTests
 		new SettingsFile("").GetUserInfo("rita", info);
 		Assert.True(info.RememberUser && info.StorePassword && info.AutoLogin);
 		Assert.Contains("rita", info.StoredUsers);
+		// Die Anmeldedaten ohne Namen und ohne „Benutzer merken“ gespeichert: die übrigen Benutzer bleiben
+		new SettingsFile("") { UserName = "", StoreUser = false }.Save(SettingsSaveMode.smLogin);
+		new SettingsFile("").GetUserInfo("rita", info);
+		Assert.True(info.RememberUser && info.StorePassword);
 
 		loaded.ClearUsers();
 		new SettingsFile("").GetUserInfo("rita", info);

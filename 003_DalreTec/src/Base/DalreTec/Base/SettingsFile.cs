@@ -372,7 +372,7 @@ public sealed class SettingsFile : IDisposable
 				regKey.SetValue("SavePassword", _savePassword ? 1 : 0, RegistryValueKind.DWord);
 			}
 		}
-		else if (ShouldSave(SettingsSaveMode.smLogin))
+		else if (ShouldSave(SettingsSaveMode.smLogin) && _userName != "")
 		{
 			registryKey.DeleteSubKeyTree("Software\\DALRETEC Automotive\\Login\\Users\\" + _userName, false);
 		}
