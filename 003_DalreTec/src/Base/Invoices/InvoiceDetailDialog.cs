@@ -93,7 +93,7 @@ public class InvoiceDetailDialog : BaseDialog
     {
         ((Control)bxPartName).Text = "";
         var p = Connector?.GetValue("name", "parts", "no = " + Connector.VarToSql(((Control)bxPartNo).Text));
-        if (p == null || p is DBNull) return;
+        if (p == null || p is DBNull) { Validate(); return; }
         ((Control)bxPartName).Text = Convert.ToString(p) ?? "";
         Validate();
     }
@@ -102,7 +102,7 @@ public class InvoiceDetailDialog : BaseDialog
     {
         ((Control)bxReferenceTitle).Text = "";
         var t = Connector?.GetValue("title", "issues", "no = " + Connector.VarToSql(((Control)bxReferenceNo).Text));
-        if (t == null || t is DBNull) return;
+        if (t == null || t is DBNull) { Validate(); return; }
         ((Control)bxReferenceTitle).Text = Convert.ToString(t) ?? "";
         Validate();
     }
