@@ -352,5 +352,6 @@ public class FLW_FRM : BaseForm
 
     public FLW_FRM()
     {
+        BuildControls();
     }
 }
