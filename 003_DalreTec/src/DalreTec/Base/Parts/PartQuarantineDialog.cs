@@ -883,7 +883,14 @@ namespace DalreTec.Parts
 						{
 								return;
 						}
-						int totalQuantityByErrorNo = GetTotalQuantityByErrorNo(quarantineSummaryData.ErrorNo);
+						int totalQuantityByErrorNo = 0;
+						using (DataTable stockTable = base.Connector.OpenQuery("SELECT quantity FROM quarantines WHERE part_no = " + Connector.VarToSql(PartNo) + " AND error_no = " + Connector.VarToSql(quarantineSummaryData.ErrorNo) + " AND supplier_no = " + Connector.VarToSql(SupplierNo) + ";"))
+						{
+								if (stockTable.Rows.Count > 0 && !(stockTable.Rows[0][0] is DBNull))
+								{
+										totalQuantityByErrorNo = Convert.ToInt32(stockTable.Rows[0][0]);
+								}
+						}
 						PartClearDialog partClearDialog = new PartClearDialog();
 						if (!partClearDialog.Execute(totalQuantityByErrorNo))
 						{
