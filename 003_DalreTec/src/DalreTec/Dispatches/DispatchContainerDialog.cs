@@ -161,7 +161,7 @@ public class DispatchContainerDialog : Base.BaseDialog
         if (Connector == null || !Connector.UserHasRights(ModuleId.miDispatches, ModuleRights.mrLeader, true))
             return;
 
-        if (Convert.ToInt64(Connector.GetCount("*", "dispatch_containers", "name = " + Connector.VarToSql(ContainerName)) ?? 0) > 0)
+        if (Convert.ToInt64(Connector.GetCount("*", "dispatch_containers", $"(name = {Connector.VarToSql(ContainerName)}) AND (is_template >= 1)") ?? 0) > 0)
         {
             if (Dialogs.DX_ShowExclamation(Base.Res.Message.ATemplateWithThisName) != DialogResult.Yes)
                 return;
