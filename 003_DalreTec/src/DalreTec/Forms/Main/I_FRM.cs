@@ -739,6 +739,7 @@ namespace DalreTec.Main
 
         public I_FRM()
         {
+            BuildControls();
         }
     }
 }
