@@ -440,6 +440,7 @@ namespace DalreTec.Invoices
                     if (Dialogs.ShowDialog(Term.CloseRecord, MessageBoxButtons.YesNo) != DialogResult.Yes) return false;
                     break;
                 case DataStatus.dsCancelled:
+                    if (!Connector.UserHasRights(ModuleId.miInvoices, ModuleRights.mrLeader, true)) return false;
                     if (Dialogs.ShowDialog(Term.CancelRecord, MessageBoxButtons.YesNo) != DialogResult.Yes) return false;
                     break;
                 case DataStatus.dsUpdated:
