@@ -151,7 +151,10 @@ public class MainFrm : BaseForm
         {
             return;
         }
-        bitmap.Save(saveFileDialog.FileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+        bitmap.Save(saveFileDialog.FileName,
+            saveFileDialog.FilterIndex == 2 ? System.Drawing.Imaging.ImageFormat.Bmp
+            : saveFileDialog.FilterIndex == 3 ? System.Drawing.Imaging.ImageFormat.Png
+            : System.Drawing.Imaging.ImageFormat.Jpeg);
         Dialogs.DX_ShowInfo(Res.Term.ImageCreatedSuccessfully);
     }
 
@@ -230,7 +233,7 @@ public class MainFrm : BaseForm
 
     private void CompressVideoButtonClick(object? sender, EventArgs e)
     {
-        if (_videoCompressorDialog == null)
+        if (_videoCompressorDialog == null || _videoCompressorDialog.IsDisposed)
         {
             _videoCompressorDialog = new VideoCompressorDialog();
         }
@@ -254,7 +257,7 @@ public class MainFrm : BaseForm
 
     private void ShowDisciplinesButtonClick(object? sender, EventArgs e)
     {
-        if (_disciplineEditor == null)
+        if (_disciplineEditor == null || _disciplineEditor.IsDisposed)
         {
             _disciplineEditor = new DisciplineEditor { SettingsFile = SettingsFile, Connector = Connector! };
         }
