@@ -54,6 +54,9 @@ public class DX_DispatchDetail : Base.BaseDialog
         // 諸品目を更新
         SetupItems();
 
+        // 検査
+        Validate();
+
         var res = ShowDialog();
 
         return res is DialogResult.Yes or DialogResult.OK;
