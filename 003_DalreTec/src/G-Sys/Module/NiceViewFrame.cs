@@ -149,7 +149,13 @@ namespace DalreTec.Module
         {
             try
             {
-                if (_lastMousePos != _mousePos || _mousePos.X > 100 || _hintActive)
+                if (_lastMousePos != _mousePos)
+                {
+                    _lastMousePos = _mousePos;
+                    return;
+                }
+
+                if (_mousePos.X > 100 || _hintActive)
                 {
                     return;
                 }
