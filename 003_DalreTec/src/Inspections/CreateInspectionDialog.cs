@@ -87,7 +87,7 @@ namespace DalreTec.Inspections
         /// <summary>
         ///     Gets the title of the issue that is affecting the vendor.
         /// </summary>
-        public string IssueTitle => SampleDescBox.Text;
+        public string IssueTitle => IssueTitleBox.Text;
 
         /// <summary>
         ///     Gets the unique identifier of the media associated with the complaint.
