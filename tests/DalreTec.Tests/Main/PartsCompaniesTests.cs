@@ -203,7 +203,7 @@ public class PartsCompaniesTests
 		}
 		using (var modal = new Modal(form =>
 		{
-			Import(form, "", $"{a}\tDeckel oben\tA\t\tKunststoffteile\t\t\t\t{program}\t", $"{b}\tDeckel unten\tA\t\t\t\t\t\t{program}\t");
+			Import(form, "", $"{a}\tDeckel oben\tA\t1,5\tKunststoffteile\t\t\t\t{program}\t", $"{b}\tDeckel unten\tA\t\t\t\t\t\t{program}\t");
 			Import(form, "ActionUpdateButton", $"{a}\tDeckel oben lackiert\tB\t\t\t\t\t\t\t");
 			Import(form, "ActionDeactivateButton", $"{b}\t\t\t\t\t\t\t\t\t");
 			Modal.Click(form, "CloseButton");
@@ -215,6 +215,7 @@ public class PartsCompaniesTests
 
 		Assert.Equal(new[] { $"{a}|Deckel oben lackiert|B|1|2", $"{b}|Deckel unten|A|2|0" },
 			Column(s.Db, $"SELECT no, name, revision, status, group_no FROM parts WHERE no IN ({Connector.VarToSql(a)}, {Connector.VarToSql(b)}) ORDER BY no"));
+		Assert.Equal(1.5m, Convert.ToDecimal(s.Db.GetValue("weight", "parts", "no = " + Connector.VarToSql(a))));
 	}
 
 	[Fact]

@@ -219,10 +219,13 @@ namespace DalreTec.Parts
                     Program = cellArr[cellIndex + 8],
                     PurchaseNo = cellArr[cellIndex + 9]
                 };
+                double weight = 0.0, price = 0.0;
+                bool numbersOk = (cellArr[cellIndex + 3] == "" || double.TryParse(cellArr[cellIndex + 3], NumberStyles.Float | NumberStyles.AllowThousands, germanCulture, out weight))
+                    & (cellArr[cellIndex + 7] == "" || double.TryParse(cellArr[cellIndex + 7], NumberStyles.Float | NumberStyles.AllowThousands, germanCulture, out price));
                 if (cellArr[cellIndex + 3] != "")
-                    row.PartWeight = double.Parse(cellArr[cellIndex + 3], germanCulture);
+                    row.PartWeight = weight;
                 if (cellArr[cellIndex + 7] != "")
-                    row.VendorPrice = double.Parse(cellArr[cellIndex + 7], germanCulture);
+                    row.VendorPrice = price;
 
                 if (row.PartNo.Length < 6)
                 {
@@ -239,6 +242,12 @@ namespace DalreTec.Parts
                     _partIndex.Add(row.PartNo);
                     row.StatusText = "";
                     row.Status = ImporterStatus.isUnknown;
+                }
+
+                if (!numbersOk)
+                {
+                    row.StatusText += "Ungültiger Zahlenwert. ";
+                    row.Status = ImporterStatus.isError;
                 }
 
                 if (row.PartName != "" && ActionType != ImporterType.itDeactivate)
@@ -318,7 +327,7 @@ namespace DalreTec.Parts
                         row.Status = ImporterStatus.isError;
                     }
                 }
-                else if (ActionType == ImporterType.itUpdate)
+                else if (ActionType == ImporterType.itUpdate || ActionType == ImporterType.itDeactivate)
                 {
                     row.StatusText += "Artikel nicht vorhanden. ";
                     row.Status = ImporterStatus.isError;
@@ -408,7 +417,7 @@ namespace DalreTec.Parts
         {
             foreach (var row in Rows())
             {
-                Connector.DoInsert("parts", new[] { "no", "name", "revision", "status", "type", "group_no" }, new object?[] { row.PartNo, row.PartName, row.Revision, 1, 1, row.PartGroup });
+                Connector.DoInsert("parts", new[] { "no", "name", "revision", "status", "type", "group_no", "weight" }, new object?[] { row.PartNo, row.PartName, row.Revision, 1, 1, row.PartGroup, row.PartWeight });
                 Connector.DoInsert("updates", new[] { "date", "user_name", "action", "parent_type", "parent_id", "comment" }, new object?[] { DateTime.Now, Connector.UserName, 0, 2, row.PartNo, "Importer" });
                 Connector.DoInsert("part_programs", new[] { "part_no", "program_no" }, new object?[] { row.PartNo, row.Program });
                 if (row.VendorStatus == ImporterVendorStatus.ivsNotLinked)
@@ -543,7 +552,10 @@ namespace DalreTec.Parts
             {
                 var ret = MessageBox.Show(DalreTec.Base.Res.Message.ThisRemovesTheCurrentList, "DalreTec Automotive", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                 if (ret != DialogResult.Yes)
+                {
+                    ExecuteButton.Enabled = false;
                     return;
+                }
             }
 
             ExecuteButton.Enabled = false;
