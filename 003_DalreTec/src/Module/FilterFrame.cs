@@ -142,6 +142,7 @@ namespace DalreTec.Module {
 
   private void FilterGridGetText(TreeGrid sender, TreeGridNode node, int column, ref string cellText) {
    if(node.GetData() is not FilterField field) return;
+   if(column == 0) {cellText = field.Name; return;}
    if(field.Value is null or DBNull) {cellText = ""; return;}
    if(field.Format == DX_DisplayFormat.dfDate) {
     cellText = IsNullDate(field.Value) ? "" : Convert.ToDateTime(field.Value).ToShortDateString();
