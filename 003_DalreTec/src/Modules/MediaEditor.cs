@@ -130,7 +130,7 @@ public class MediaEditor : BaseDialog
                 "media",
                 $"(parent_id = {Zentevik.Connector.Connector.VarToSql(parentId)}) AND (parent_type = {Zentevik.Connector.Connector.VarToSql(parentType)})") ?? 0) == 0)
             {
-                Connector.DoSql($"INSERT INTO media (parent_id, parent_type, file_name, keywords, date, user_name) SELECT {Zentevik.Connector.Connector.VarToSql(parentId)} AS parent_id, parent_type, file_name, keywords, date, user_name FROM media WHERE (media.id = {Zentevik.Connector.Connector.VarToSql(imageId)});");
+                Connector.DoSql($"INSERT INTO media (parent_id, parent_type, file_name, keywords, date, user_name) SELECT {Zentevik.Connector.Connector.VarToSql(parentId)} AS parent_id, {Zentevik.Connector.Connector.VarToSql(parentType)} AS parent_type, file_name, keywords, date, user_name FROM media WHERE (media.id = {Zentevik.Connector.Connector.VarToSql(imageId)});");
                 var newMediaId = Connector.GetLastAutoIncValue();
                 Connector.DoUpdate("process_steps", ["media_id"], [newMediaId], "id = " + Zentevik.Connector.Connector.VarToSql(parentId), ignoreNulls: false);
                 
