@@ -219,6 +219,25 @@ public class PartsCompaniesTests
 	}
 
 	[Fact]
+	public void Changing_a_parts_number_takes_its_stock_along()
+	{
+		using var s = new Session();
+		string part = s.Id("N"), renamed = s.Id("M");
+		s.Add("parts", "no", ("no", part), ("name", "Teil " + part), ("revision", "A"), ("status", 1), ("type", 1));
+		s.Cleanup($"DELETE FROM parts WHERE no = {Connector.VarToSql(renamed)}");
+		s.Cleanup($"DELETE FROM updates WHERE parent_id = {Connector.VarToSql(renamed)}");
+		s.Add("stock", "part_no", ("part_no", part), ("location", "ST"), ("quantity", 5));
+		s.Cleanup($"DELETE FROM stock WHERE part_no = {Connector.VarToSql(renamed)}");
+		var module = s.Open<PartModule>(ModuleId.miParts);
+		Select(module.NiceGrid, d => d is PartData p && p.Id == part);
+
+		using (new Modal(form => { form.Controls.OfType<TextBox>().Single().Text = renamed; form.DialogResult = DialogResult.OK; }))
+			Menu(module.NiceGrid, Res.Command.ChangeNumber);
+
+		Assert.Equal(new[] { $"{renamed}|ST" }, Column(s.Db, $"SELECT part_no, location FROM stock WHERE part_no IN ({Connector.VarToSql(part)}, {Connector.VarToSql(renamed)})"));
+	}
+
+	[Fact]
 	public void Creating_a_releases_parts_in_the_item_master_keeps_its_supplier_as_supplier_and_its_customer_as_customer()
 	{
 		using var s = new Session();

@@ -678,6 +678,11 @@ namespace DalreTec.Parts
                 return;
             }
 
+            if (!this.Connector.UserHasRights(ModuleId.miParts, ModuleRights.mrLeader, true))
+            {
+                return;
+            }
+
             if (Dialogs.DX_ShowExclamation(Term.DuplicateRecord) != DialogResult.Yes)
             {
                 return;
@@ -757,6 +762,7 @@ namespace DalreTec.Parts
             this.Connector.DoUpdate("invoice_details", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
             this.Connector.DoUpdate("quarantines", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
             this.Connector.DoUpdate("quarantine_details", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
+            this.Connector.DoUpdate("stock", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
             this.Connector.DoUpdate("release_parts", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
             this.Connector.DoUpdate("release_parts", new[] { "old_part_no" }, new object[] { newNo }, "old_part_no = " + oldSql, false);
             this.AddUpdate(DataStatus.dsUpdated, "Rename");
