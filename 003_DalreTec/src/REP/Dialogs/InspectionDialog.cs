@@ -163,6 +163,11 @@ public class InspectionDialog : BaseForm
             return;
         }
 
+        if (!Connector.UserHasRights(ModuleId.miIssues, ModuleRights.mrManager, true))
+        {
+            return;
+        }
+
         long checkCount = Convert.ToInt64(Connector.GetCount("*", "inspection_details",
             "issue_no = " + Connector.VarToSql(data.IssueNo)) ?? 0);
         if (checkCount > 0)
@@ -258,6 +263,11 @@ public class InspectionDialog : BaseForm
 
     private void CreateSortingClick(object sender, EventArgs e)
     {
+        if (_dataset == null || _dataset.Rows.Count == 0)
+        {
+            return;
+        }
+
         _inspectionDetail ??= new InspectionDetailDialog
         {
             Connector = Connector
