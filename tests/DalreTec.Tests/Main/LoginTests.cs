@@ -53,6 +53,31 @@ public class LoginTests
 	}
 
 	[Fact]
+	public void Choosing_a_remembered_user_after_one_with_a_saved_password_asks_for_his_password()
+	{
+		using var c = TestDb.Open();
+		string user = RightsTests.AddUser(c, ("password", PasswordCheck.Hash("geheim")));
+		try
+		{
+			new SettingsFile("") { UserName = "rita", StoreUser = true, SavePassword = true }.Save(SettingsSaveMode.smLogin);
+			new SettingsFile("") { UserName = user, StoreUser = true }.Save(SettingsSaveMode.smLogin);
+			using LoginDialog dialog = NewDialog(c);
+			using var modal = new Modal(form =>
+			{
+				Modal.Find<AcComboBox>(form, "UserNameBox").Text = "rita";
+				LogIn(user, "falsch")(form);
+			}, Modal.Yes, LogIn(user, "geheim"));
+			Assert.Equal(DialogResult.Yes, dialog.Execute(""));
+			Assert.Equal(new[] { nameof(LoginDialog), Res.Message.UserNameAndOrPassword, nameof(LoginDialog) }, modal.Seen);
+		}
+		finally
+		{
+			RightsTests.DeleteUsers(c, user);
+			new SettingsFile("").ClearUsers();
+		}
+	}
+
+	[Fact]
 	public void A_temporary_or_missing_password_must_be_replaced_before_the_login()
 	{
 		using var c = TestDb.Open();

@@ -75,11 +75,12 @@ namespace DalreTec.Main
             UserNameBox.Items.Clear();
             _useHashCode = false;
             UserInfo user = new();
-            if (SettingsFile != null && SettingsFile.GetUserInfo(UserName, user))
+            if (SettingsFile != null && SettingsFile.GetUserInfo(userName, user))
             {
                 foreach (string userItem in user.StoredUsers)
                     UserNameBox.Items.Add(userItem);
             }
+            UserNameBox.Text = userName;
             return ShowDialog();
         }
 
@@ -183,6 +184,13 @@ namespace DalreTec.Main
                 PasswordBox.Text = Term.Hashcode;
                 PasswordBox.Enabled = false;
                 _useHashCode = true;
+            }
+            else
+            {
+                if (_useHashCode)
+                    PasswordBox.Text = "";
+                _useHashCode = false;
+                PasswordBox.Enabled = true;
             }
         }
 
