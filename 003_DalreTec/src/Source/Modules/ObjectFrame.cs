@@ -440,7 +440,7 @@ namespace DalreTec.Module
                 return;
             }
 
-            File.Copy(GetObjectPath(data.Id, SettingsFile.ObjectPath, data.FileName), dlg.FileName, false);
+            File.Copy(GetObjectPath(data.Id, SettingsFile.ObjectPath, data.FileName), dlg.FileName, true);
         }
 
         // Ziehen eines Anhangs aus der Liste heraus (z. B. in den Windows-Explorer)
@@ -556,11 +556,27 @@ namespace DalreTec.Module
                 return;
             }
 
+            if (data.UserName != Connector.UserName && Connector.GetAdminLevel(Connector.UserName) == AdminLevel.None)
+            {
+                return;
+            }
+
             string name = Interaction.InputBox("Geben Sie einen neuen Namen ein", "DalreTec", data.FileName);
 
             if (name == data.FileName || name == "")
             {
                 return;
+            }
+
+            if (data.GroupNo == 0 && SettingsFile is not null)
+            {
+                string oldPath = GetObjectPath(data.Id, SettingsFile.ObjectPath, data.FileName);
+                string newPath = GetObjectPath(data.Id, SettingsFile.ObjectPath, name);
+
+                if (oldPath != newPath && File.Exists(oldPath))
+                {
+                    File.Move(oldPath, newPath);
+                }
             }
 
             Connector.DoUpdate("attachments", new[]
@@ -595,7 +611,7 @@ namespace DalreTec.Module
                     }
 
                     string objectFile = GetObjectPath(data.Id, SettingsFile.ObjectPath, data.FileName);
-                    string copiedFile = Path.Combine(Path.GetTempPath(), data.FileName);
+                    string copiedFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(data.FileName));
                     File.Copy(objectFile, copiedFile, true);
                     OpenFile(copiedFile);
                 }
@@ -627,12 +643,12 @@ namespace DalreTec.Module
             bool hasData = Data != null;
 
             ShowItem.Enabled = connected && pathAvailable && hasData;
-            EditItem.Enabled = connected && pathAvailable && hasData;
-            AddFileItem.Enabled = connected && pathAvailable;
-            AddLinkItem.Enabled = connected;
+            EditItem.Enabled = connected && pathAvailable && hasData && !_singleMode;
+            AddFileItem.Enabled = connected && pathAvailable && !_singleMode;
+            AddLinkItem.Enabled = connected && !_singleMode;
             DownloadItem.Enabled = connected && pathAvailable && hasData && Data.GroupNo == 0;
-            RenameItem.Enabled = connected && hasData && Data.GroupNo == 0;
-            DeleteItem.Enabled = connected && pathAvailable && hasData;
+            RenameItem.Enabled = connected && hasData && Data.GroupNo == 0 && !_singleMode;
+            DeleteItem.Enabled = connected && pathAvailable && hasData && !_singleMode;
         }
 
         private void SetSingleMode(bool singleMode)
