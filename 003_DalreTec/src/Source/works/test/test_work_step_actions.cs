@@ -19,7 +19,8 @@ public partial class WorkStepEditor: Base.BaseDialog
 
 		btOk.Click += (_, _) =>
 		{
-			SaveCriteria();
+			if (!_readOnly)
+				SaveCriteria();
 			DialogResult = DialogResult.OK;
 		};
 
@@ -168,6 +169,7 @@ public partial class WorkStepEditor: Base.BaseDialog
 
 	private void AddCriteriaButtonClick()
 	{
+		SaveCriteria();
 		try
 		{
 			Connector.DoInsert("process_controls", new[] { "process_id", "class", "device", "name" }, new object?[] { _stationId, "SC", null, "Neuer Eintrag" });
@@ -196,6 +198,7 @@ public partial class WorkStepEditor: Base.BaseDialog
 			return;
 
 		var id = Pv.Int(_criteriaSet.Rows[index]["id"]);
+		SaveCriteria();
 
 		try
 		{
