@@ -25,7 +25,7 @@ public abstract class BaseModule : BaseForm
 
     public virtual object GetInfo(ModuleInfo info, int index)
     {
-        throw new InvalidOperationException("Schwerwiegender Fehler: Module " + GetInfo(ModuleInfo.miModuleName) + " hat folgende virtuelle Funktion nicht überschrieben: GetInfo");
+        throw new InvalidOperationException("Schwerwiegender Fehler: Module " + GetType().Name + " hat folgende virtuelle Funktion nicht überschrieben: GetInfo");
     }
 
     public object GetInfo(ModuleInfo info)
@@ -76,6 +76,8 @@ public abstract class BaseModule : BaseForm
                     catch
                     {
                     }
+
+                    throw;
                 }
             }
 
