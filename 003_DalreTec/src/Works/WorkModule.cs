@@ -1162,7 +1162,7 @@ public class WorkModule : Module.GridView {
             // copy the program assignments, controls and the photo
             Connector.DoSql("INSERT INTO process_step_programs (step_id, program_no) SELECT " + Connector.VarToSql(id) + " AS step_id, process_step_programs.program_no FROM process_step_programs WHERE (process_step_programs.step_id = " + Connector.VarToSql(stepId) + ");");
             Connector.DoSql("INSERT INTO process_controls (process_id, parent_id, name, class, device, value, comment) SELECT " + Connector.VarToSql(stationId) + " AS process_id, id, name, class, device, value, comment FROM process_controls INNER JOIN process_step_controls ON process_controls.id = process_step_controls.control_id WHERE (process_step_controls.step_id = " + Connector.VarToSql(stepId) + ");");
-            Connector.DoSql("INSERT INTO process_step_controls (step_id, control_id) SELECT " + Connector.VarToSql(id) + " AS step_id, process_controls.id FROM process_step_controls INNER JOIN process_controls ON process_step_controls.control_id = process_controls.parent_id WHERE (process_step_controls.step_id = " + Connector.VarToSql(stepId) + ");");
+            Connector.DoSql("INSERT INTO process_step_controls (step_id, control_id) SELECT " + Connector.VarToSql(id) + " AS step_id, process_controls.id FROM process_step_controls INNER JOIN process_controls ON process_step_controls.control_id = process_controls.parent_id WHERE (process_step_controls.step_id = " + Connector.VarToSql(stepId) + ") AND (process_controls.process_id = " + Connector.VarToSql(stationId) + ");");
             if (mediaId > 0) {
                 Connector.DoSql("INSERT INTO media (parent_id, parent_type, file_name, keywords, date, user_name) SELECT " + Connector.VarToSql(id) + " AS parent_id, parent_type, file_name, keywords, date, user_name FROM media WHERE (media.id = " + Connector.VarToSql(mediaId) + ");");
                 int newMediaId = (int)Connector.GetLastAutoIncValue();
@@ -1211,7 +1211,7 @@ public class WorkModule : Module.GridView {
         }
 
         private void ResortStepClick() {
-            if (Editing || Connector == null || _mpSet == null || _mpSet.Rows.Count <= 0) {
+            if (!Editing || Connector == null || _mpSet == null || _mpSet.Rows.Count <= 0) {
                 return;
             }
             if (Base.Dialogs.DX_ShowExclamation(Base.Res.Message.ReSortAreYouSure) != DialogResult.Yes) {

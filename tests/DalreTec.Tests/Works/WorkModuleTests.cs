@@ -245,6 +245,23 @@ public class WorkModuleTests
 	}
 
 	[Fact]
+	public void Neu_sortieren_numbers_the_steps_of_the_edited_station_in_tens()
+	{
+		using var app = new LoggedIn();
+		var (area, station, module) = Station(app, true, "030 Bohren", "070 Schrauben");
+		try
+		{
+			using (new Modal(Modal.Yes))
+				Modal.Find<AcDBGrid>(module, "StepGrid").ContextMenuStrip!.Items.Cast<ToolStripItem>().Single(i => i.Text == Res.Term.ReSort).PerformClick();
+			Assert.Equal(new[] { "010", "020" }, app.C.OpenQuery("SELECT no FROM process_steps WHERE process_id = " + station + " ORDER BY id").Rows.Cast<DataRow>().Select(r => (string)r[0]));
+		}
+		finally
+		{
+			Delete(app.C, new[] { area }, station);
+		}
+	}
+
+	[Fact]
 	public void A_new_station_gets_its_own_history_and_an_area_holding_a_station_is_not_deleted()
 	{
 		using var app = new LoggedIn();
