@@ -18,6 +18,7 @@ namespace DalreTec.Module
 		internal AcComboBox TextStyleNameBox;
 		internal AcComboBox TextStyleSizeBox;
 		internal AcComboBox TextStyleColorBox;
+		private bool updatingStyleBoxes;
 
         public RichFrame()
         {
@@ -30,12 +31,12 @@ namespace DalreTec.Module
 
             TextStyleNameBox.SelectedIndexChanged += (_, _) =>
             {
-                if (TextStyleNameBox.Text != "")
+                if (!updatingStyleBoxes && TextStyleNameBox.Text != "")
                     ApplyFont(f => new Font(TextStyleNameBox.Text, f.Size, f.Style));
             };
             TextStyleSizeBox.SelectedIndexChanged += (_, _) =>
             {
-                if (float.TryParse(TextStyleSizeBox.Text, out float size) && size > 0)
+                if (!updatingStyleBoxes && float.TryParse(TextStyleSizeBox.Text, out float size) && size > 0)
                     ApplyFont(f => new Font(f.FontFamily, size, f.Style));
             };
             TextStyleColorBox.SelectedIndexChanged += (_, _) =>
@@ -90,8 +91,16 @@ namespace DalreTec.Module
         private void RichBoxSelectionChange()
         {
             Font f = RichBox.SelectionFont ?? RichBox.Font;
-            TextStyleNameBox.Text = f.FontFamily.Name;
-            TextStyleSizeBox.Text = ((int)f.Size).ToString();
+            updatingStyleBoxes = true;
+            try
+            {
+                TextStyleNameBox.Text = f.FontFamily.Name;
+                TextStyleSizeBox.Text = ((int)f.Size).ToString();
+            }
+            finally
+            {
+                updatingStyleBoxes = false;
+            }
         }
 
         public void SetColorBlack()  => SetColor(Color.Black);
