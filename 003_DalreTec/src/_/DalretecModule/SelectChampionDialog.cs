@@ -18,7 +18,7 @@ namespace DalreTec.Module
         {
             BuildControls();
             FilterBox.TextChanged += (_, _) => DisplayContacts();
-            ListBox.Click += (_, _) => Locked = ListBox.SelectedIndex < 0;
+            ListBox.SelectedIndexChanged += (_, _) => Locked = ListBox.SelectedIndex < 0;
         }
 
         /// <summary>The selected champion's user name, or empty string.</summary>
