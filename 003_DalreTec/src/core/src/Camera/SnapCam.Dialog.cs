@@ -396,7 +396,10 @@ public class SnapCamDialog: BaseForm
 			var box = new AcPictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.StretchImage, Tag = i };
 			box.Click += (_,_) => FrameHit((int)box.Tag);
 			_liveBoxes[i] = box;
-			GridPanel.Controls.Add(box, i % cols, i / cols);
+			bool vr = _frameSplit == FrameSplit.fsVRSplit;
+			GridPanel.Controls.Add(box, vr ? (i == 0 ? 0 : 1) : i % cols, vr ? (i == 0 ? 0 : i - 1) : i / cols);
+			if(vr && i == 0)
+				GridPanel.SetRowSpan(box, 2);
 		}
 	}
 
