@@ -333,7 +333,14 @@ namespace DalreTec.Dispatches
             Connector.DoInsert("dispatch_containers",
                 new[] { "dispatch_no", "name", "quantity", "length", "height", "width", "units", "is_template", "weight" },
                 new object[] { CurrentData.Id, _containerDialog.ContainerName, 1, _containerDialog.ContainerLength, _containerDialog.ContainerHeight, _containerDialog.ContainerWidth, _containerDialog.Units, 0, _containerDialog.Weight });
-            DataGridChange();
+            ReloadContainers();
+        }
+        private void ReloadContainers()
+        {
+            if (CurrentData is null || Connector is null) return;
+            _dcSet = Connector.OpenQuery("SELECT * FROM dispatch_containers WHERE (dispatch_containers.dispatch_no = " + Connector.VarToSql(CurrentData.Id) + ");");
+            _containerSource.Table = _dcSet;
+            _containerSource.Refresh();
         }
         private void RemoveContainerBoxClick()
         {
@@ -344,7 +351,7 @@ namespace DalreTec.Dispatches
             Connector.DoDeleteSql("dispatch_containers",
                 new[] { "dispatch_no", "name" },
                 new object[] { CurrentData.Id, row["name"] });
-            DataGridChange();
+            ReloadContainers();
         }
         private void EditContainerButtonClick()
         {
@@ -357,7 +364,7 @@ namespace DalreTec.Dispatches
                 new[] { "name", "quantity", "length", "height", "width", "units", "is_template", "weight" },
                 new object[] { _containerDialog.ContainerName, 1, _containerDialog.ContainerLength, _containerDialog.ContainerHeight, _containerDialog.ContainerWidth, _containerDialog.Units, 0, _containerDialog.Weight },
                 "(dispatch_no = " + Connector.VarToSql(CurrentData.Id) + ") AND (name = " + Connector.VarToSql(row["name"]) + ")", false);
-            DataGridChange();
+            ReloadContainers();
         }
         private bool Validate(bool showErrorMsg)
         {
