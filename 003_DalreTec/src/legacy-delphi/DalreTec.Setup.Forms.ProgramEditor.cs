@@ -28,6 +28,8 @@ public class ProgramEditor : BaseDialog
 		CorporationBox.ItemKind = ItemKind.ikNameValue;
 
 		NumberBox.Leave += (_, _) => Validate();
+		NumberBox.TextChanged += (_, _) => Validate();
+		NameBox.TextChanged += (_, _) => Validate();
 	}
 
 	public string No => NumberBox.Text;
