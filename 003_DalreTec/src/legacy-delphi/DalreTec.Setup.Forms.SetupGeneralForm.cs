@@ -129,6 +129,8 @@ public class SetupGeneralForm : SetupForm
 		// Include current Text in list, even if not an installed printer
 		string current = LabelPrinterBox.Text;
 		FillPrinters();
+		if (current != "" && LabelPrinterBox.Items.IndexOf(current) < 0)
+			LabelPrinterBox.Items.Add(current);
 		LabelPrinterBox.ItemIndex = LabelPrinterBox.Items.IndexOf(current);
 	}
 
