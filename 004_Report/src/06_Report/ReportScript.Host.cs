@@ -599,12 +599,24 @@ internal class ReportScriptHost : IReportScriptHost
 		AValue = null;
 		switch(AName.ToLowerInvariant())
 		{
-			/* The value reads as the bare name of the input does. */
+			/* The value reads as the bare name of the input does, even where a field
+			 * of the band's data set has the same name. */
 			case "value":
 			case "text":
 			case "date":
 			case "keyvalue":
-				return GetName(AInput.Name, out AValue);
+			{
+				ReportBand ABand = Band;
+				Band = null;
+				try
+				{
+					return GetName(AInput.Name, out AValue);
+				}
+				finally
+				{
+					Band = ABand;
+				}
+			}
 			case "name":
 				AValue = AInput.Name;
 				return true;
