@@ -25,10 +25,14 @@ namespace Zentevik.Report
 		private static System.Drawing.Graphics FMeasure;
 
 		/// <summary>Generic typographic format without clipping or wrapping that measures trailing spaces.</summary>
-		private static readonly System.Drawing.StringFormat FFormat = new System.Drawing.StringFormat(System.Drawing.StringFormat.GenericTypographic)
+		[ThreadStatic]
+		private static System.Drawing.StringFormat FFormatThread;
+
+		/// <summary>Per-thread instance of the format, since StringFormat is not thread-safe.</summary>
+		private static System.Drawing.StringFormat FFormat => FFormatThread ?? (FFormatThread = new System.Drawing.StringFormat(System.Drawing.StringFormat.GenericTypographic)
 		{
 			FormatFlags = System.Drawing.StringFormat.GenericTypographic.FormatFlags | System.Drawing.StringFormatFlags.NoClip | System.Drawing.StringFormatFlags.MeasureTrailingSpaces | System.Drawing.StringFormatFlags.NoWrap,
-		};
+		});
 
 		/// <summary>
 		/// Get the cached reference-size font for a family and style.
