@@ -543,6 +543,7 @@ public class FrxImporter
 		if (!APlan.Report.ReportPages.Any())
 			APlan.Messages.Add("Die Datei enthält keine Berichtsseite, der Bericht beginnt mit einer leeren Seite");
 		var script = APlan.Report.Script.Trim();
+		FScript = "";
 		if (!Regex.IsMatch(script, @"^(begin\s*end\.)?$", RegexOptions.IgnoreCase))
 			FScript = script;
 		BuildDataSets();
