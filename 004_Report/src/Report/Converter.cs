@@ -287,11 +287,17 @@ public class PascalConverter {
   }
 
   private void SkipRoutine() {
-    int LDepth = 0;
+    int LDepth = 0, LRoutines = 0;
     while (Current.Kind != TokenKind.tkEnd) {
+      if (LDepth == 0 && (Is("procedure") || Is("function"))) ++LRoutines;
       if (Is("begin") || Is("case") || Is("try")) ++LDepth;
       if (Is("end")) {
-        if (--LDepth <= 0) {++FPos; Accept(";"); return;}
+        if (--LDepth <= 0) {
+          ++FPos; Accept(";");
+          if (--LRoutines <= 0) return;
+          LDepth = 0;
+          continue;
+        }
       }
       ++FPos;
     }
@@ -405,7 +411,7 @@ public class PascalConverter {
       string LBody = Statements("    ", "end");
       Accept(";");
       FFunction = "";
-      List<string> LGlobals = FAssigned.Where(A => FGlobals.ContainsValue(A)).OrderBy(A => A).ToList();
+      List<string> LGlobals = FAssigned.Where(A => FGlobals.ContainsValue(A) && !FLocals.ContainsValue(A)).OrderBy(A => A).ToList();
       if (LGlobals.Count > 0) LScope = "    global " + string.Join(", ", LGlobals) + "\n" + LScope;
       if (Function) LBody += "    return result\n";
       if (LScope != "" && LBody.Trim() == "pass") LBody = "";
