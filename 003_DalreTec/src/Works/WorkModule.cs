@@ -804,7 +804,7 @@ public class WorkModule : Module.GridView {
                 SetValue(data);
             }
             Editing = false;
-            ((Control)DataGrid).Invalidate();
+            DataGrid.Invalidate();
             return true;
         }
 

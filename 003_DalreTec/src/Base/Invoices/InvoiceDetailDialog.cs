@@ -35,14 +35,14 @@ public class InvoiceDetailDialog : BaseDialog
     {
         BuildControls();
 
-        ((Control)bxPartNo).TextChanged += (_, _) => { PartNoChange(); };
-        ((Control)bxReferenceNo).TextChanged += (_, _) => { ReferenceNoChange(); };
-        ((Control)bxType).TextChanged += (_, _) => { Validate(); };
-        ((Control)bxQuantity).TextChanged += (_, _) => { Validate(); };
-        ((Control)bxPrice).TextChanged += (_, _) => { Validate(); };
-        ((Control)this.btOk).Click += (_, _) => { this.DialogResult = DialogResult.Yes; };
-        ((Control)this.btCancel).Click += (_, _) => { this.DialogResult = DialogResult.Cancel; };
-        this.Shown += (_, _) => { Clear(); ((Control)bxType).Focus(); };
+        bxPartNo.TextChanged += (_, _) => { PartNoChange(); };
+        bxReferenceNo.TextChanged += (_, _) => { ReferenceNoChange(); };
+        bxType.TextChanged += (_, _) => { Validate(); };
+        bxQuantity.TextChanged += (_, _) => { Validate(); };
+        bxPrice.TextChanged += (_, _) => { Validate(); };
+        this.btOk.Click += (_, _) => { this.DialogResult = DialogResult.Yes; };
+        this.btCancel.Click += (_, _) => { this.DialogResult = DialogResult.Cancel; };
+        this.Shown += (_, _) => { Clear(); bxType.Focus(); };
     }
 
     public bool Execute(string vendorNo)
@@ -57,32 +57,32 @@ public class InvoiceDetailDialog : BaseDialog
     {
         bxType.ItemIndex = -1;
         bxPartNo.ItemIndex = -1;
-        ((Control)bxPartName).Text = "";
-        ((Control)bxDescription).Text = "";
-        ((Control)bxQuantity).Text = (1).ToString("F2", CultureInfo.CurrentCulture);
-        ((Control)bxPrice).Text = "0";
+        bxPartName.Text = "";
+        bxDescription.Text = "";
+        bxQuantity.Text = (1).ToString("F2", CultureInfo.CurrentCulture);
+        bxPrice.Text = "0";
         bxReferenceNo.ItemIndex = -1;
-        ((Control)bxReferenceNo).Text = "";
-        ((Control)bxReferenceTitle).Text = "";
+        bxReferenceNo.Text = "";
+        bxReferenceTitle.Text = "";
     }
 
     private static double ToFloat(string text)
         => double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out var d) ? d : 0;
 
     public double GetPrice()
-        => ToFloat(((Control)bxPrice).Text);
+        => ToFloat(bxPrice.Text);
 
     public double GetQuantity()
-        => ToFloat(((Control)bxQuantity).Text);
+        => ToFloat(bxQuantity.Text);
 
     public string GetDescription()
-        => ((Control)bxDescription).Text;
+        => bxDescription.Text;
 
     public string GetPartNo()
-        => ((Control)bxPartNo).Text;
+        => bxPartNo.Text;
 
     public string GetReferenceNo()
-        => ((Control)bxReferenceNo).Text;
+        => bxReferenceNo.Text;
 
     public int GetType_()
         => bxType.ItemIndex >= 0 && bxType.ItemIndex < _categories.Count ? _categories[bxType.ItemIndex] : 0;
@@ -91,19 +91,19 @@ public class InvoiceDetailDialog : BaseDialog
 
     private void PartNoChange()
     {
-        ((Control)bxPartName).Text = "";
-        var p = Connector?.GetValue("name", "parts", "no = " + Connector.VarToSql(((Control)bxPartNo).Text));
+        bxPartName.Text = "";
+        var p = Connector?.GetValue("name", "parts", "no = " + Connector.VarToSql(bxPartNo.Text));
         if (p == null || p is DBNull) { Validate(); return; }
-        ((Control)bxPartName).Text = Convert.ToString(p) ?? "";
+        bxPartName.Text = Convert.ToString(p) ?? "";
         Validate();
     }
 
     private void ReferenceNoChange()
     {
-        ((Control)bxReferenceTitle).Text = "";
-        var t = Connector?.GetValue("title", "issues", "no = " + Connector.VarToSql(((Control)bxReferenceNo).Text));
+        bxReferenceTitle.Text = "";
+        var t = Connector?.GetValue("title", "issues", "no = " + Connector.VarToSql(bxReferenceNo.Text));
         if (t == null || t is DBNull) { Validate(); return; }
-        ((Control)bxReferenceTitle).Text = Convert.ToString(t) ?? "";
+        bxReferenceTitle.Text = Convert.ToString(t) ?? "";
         Validate();
     }
 
@@ -148,7 +148,7 @@ public class InvoiceDetailDialog : BaseDialog
 
     private void Validate()
     {
-        ((Control)btOk).Enabled = GetType_() != 0 && GetPartNo() != "" && GetQuantity() != 0 && GetPrice() != 0 && GetReferenceNo() != "";
+        btOk.Enabled = GetType_() != 0 && GetPartNo() != "" && GetQuantity() != 0 && GetPrice() != 0 && GetReferenceNo() != "";
     }
 
     // ----------------------------------------------------------
@@ -181,125 +181,125 @@ public class InvoiceDetailDialog : BaseDialog
         // Label6
         //
         Label6 = new() { Name = "Label6" };
-        ((Control)Label6).SetBounds(5, 275, 78, 18);
-        ((Control)Label6).AutoSize = true;
-        ((Control)Label6).Text = Res.Term.ReferenceNo;
+        Label6.SetBounds(5, 275, 78, 18);
+        Label6.AutoSize = true;
+        Label6.Text = Res.Term.ReferenceNo;
 
         //
         // Label5
         //
         Label5 = new() { Name = "Label5" };
-        ((Control)Label5).SetBounds(6, 239, 31, 18);
-        ((Control)Label5).AutoSize = true;
-        ((Control)Label5).Text = Res.Term.Price;
+        Label5.SetBounds(6, 239, 31, 18);
+        Label5.AutoSize = true;
+        Label5.Text = Res.Term.Price;
 
         //
         // Label4
         //
         Label4 = new() { Name = "Label4" };
-        ((Control)Label4).SetBounds(6, 191, 42, 18);
-        ((Control)Label4).AutoSize = true;
-        ((Control)Label4).Text = Res.Term.Quantity2;
+        Label4.SetBounds(6, 191, 42, 18);
+        Label4.AutoSize = true;
+        Label4.Text = Res.Term.Quantity2;
 
         //
         // Label3
         //
         Label3 = new() { Name = "Label3" };
-        ((Control)Label3).SetBounds(6, 133, 84, 18);
-        ((Control)Label3).AutoSize = true;
-        ((Control)Label3).Text = Res.Term.Description2;
+        Label3.SetBounds(6, 133, 84, 18);
+        Label3.AutoSize = true;
+        Label3.Text = Res.Term.Description2;
 
         //
         // Label1
         //
         Label1 = new() { Name = "Label1" };
-        ((Control)Label1).SetBounds(8, 48, 63, 18);
-        ((Control)Label1).AutoSize = true;
-        ((Control)Label1).Text = Res.Term.ItemNo;
+        Label1.SetBounds(8, 48, 63, 18);
+        Label1.AutoSize = true;
+        Label1.Text = Res.Term.ItemNo;
 
         //
         // Label2
         //
         Label2 = new() { Name = "Label2" };
-        ((Control)Label2).SetBounds(8, 11, 84, 18);
-        ((Control)Label2).AutoSize = true;
-        ((Control)Label2).Text = Res.Term.InvoiceType;
+        Label2.SetBounds(8, 11, 84, 18);
+        Label2.AutoSize = true;
+        Label2.Text = Res.Term.InvoiceType;
 
         //
         // YesButton
         //
-        ((Control)YesButton).Enabled = false;
+        YesButton.Enabled = false;
 
         //
         // bxType
         //
         bxType = new() { Name = "bxType" };
-        ((Control)bxType).SetBounds(150, 8, 209, 26);
-        ((Control)bxType).TabIndex = 0;
+        bxType.SetBounds(150, 8, 209, 26);
+        bxType.TabIndex = 0;
 
         //
         // btPartNo
         //
         btPartNo = new() { Name = "btPartNo" };
-        ((Control)btPartNo).SetBounds(334, 45, 25, 22);
-        ((Control)btPartNo).Text = "...";
-        ((Control)btPartNo).TabStop = false;
-        ((Control)btPartNo).TabIndex = 7;
+        btPartNo.SetBounds(334, 45, 25, 22);
+        btPartNo.Text = "...";
+        btPartNo.TabStop = false;
+        btPartNo.TabIndex = 7;
 
         //
         // bxQuantity
         //
         bxQuantity = new() { Name = "bxQuantity" };
-        ((Control)bxQuantity).SetBounds(150, 191, 175, 23);
-        ((Control)bxQuantity).Text = "1";
-        ((Control)bxQuantity).TabIndex = 3;
+        bxQuantity.SetBounds(150, 191, 175, 23);
+        bxQuantity.Text = "1";
+        bxQuantity.TabIndex = 3;
 
         //
         // bxPrice
         //
         bxPrice = new() { Name = "bxPrice" };
-        ((Control)bxPrice).SetBounds(150, 232, 171, 23);
-        ((Control)bxPrice).Text = "1";
-        ((Control)bxPrice).TabIndex = 4;
+        bxPrice.SetBounds(150, 232, 171, 23);
+        bxPrice.Text = "1";
+        bxPrice.TabIndex = 4;
 
         //
         // bxReferenceNo
         //
         bxReferenceNo = new() { Name = "bxReferenceNo" };
-        ((Control)bxReferenceNo).SetBounds(150, 272, 209, 26);
-        ((Control)bxReferenceNo).TabIndex = 5;
+        bxReferenceNo.SetBounds(150, 272, 209, 26);
+        bxReferenceNo.TabIndex = 5;
 
         //
         // bxDescription
         //
         bxDescription = new() { Name = "bxDescription" };
-        ((Control)bxDescription).SetBounds(150, 133, 208, 44);
-        ((Control)bxDescription).TabIndex = 2;
+        bxDescription.SetBounds(150, 133, 208, 44);
+        bxDescription.TabIndex = 2;
 
         //
         // bxPartNo
         //
         bxPartNo = new() { Name = "bxPartNo" };
-        ((Control)bxPartNo).SetBounds(150, 45, 182, 23);
-        ((Control)bxPartNo).TabIndex = 1;
+        bxPartNo.SetBounds(150, 45, 182, 23);
+        bxPartNo.TabIndex = 1;
 
         //
         // bxPartName
         //
         bxPartName = new() { Name = "bxPartName" };
-        ((Control)bxPartName).SetBounds(150, 73, 208, 44);
-        ((Control)bxPartName).TabStop = false;
+        bxPartName.SetBounds(150, 73, 208, 44);
+        bxPartName.TabStop = false;
         bxPartName.ReadOnly = true;
-        ((Control)bxPartName).TabIndex = 9;
+        bxPartName.TabIndex = 9;
 
         //
         // bxReferenceTitle
         //
         bxReferenceTitle = new() { Name = "bxReferenceTitle" };
-        ((Control)bxReferenceTitle).SetBounds(150, 301, 209, 44);
-        ((Control)bxReferenceTitle).TabStop = false;
+        bxReferenceTitle.SetBounds(150, 301, 209, 44);
+        bxReferenceTitle.TabStop = false;
         bxReferenceTitle.ReadOnly = true;
-        ((Control)bxReferenceTitle).TabIndex = 10;
+        bxReferenceTitle.TabIndex = 10;
 
         // --- Regular Add ---
         Controls.Add(Label2);
@@ -319,7 +319,7 @@ public class InvoiceDetailDialog : BaseDialog
         Controls.Add(bxReferenceTitle);
 
         // --- Finalize ---
-        ((Control)FooterPanel).SendToBack();
+        FooterPanel.SendToBack();
         ResumeLayout(false);
     }
 }

@@ -179,7 +179,7 @@ namespace DalreTec.Module
 
         private void AddFile(string fileName)
         {
-            if (!(Connector is not null))
+            if (Connector is null)
             {
                 return;
             }
@@ -237,7 +237,7 @@ namespace DalreTec.Module
 
         private bool EnsureObjectPath()
         {
-            if (!(SettingsFile is not null))
+            if (SettingsFile is null)
             {
                 return false;
             }
@@ -312,7 +312,7 @@ namespace DalreTec.Module
 
         private void AddLinkItemClick()
         {
-            if (!(Connector is not null))
+            if (Connector is null)
             {
                 return;
             }
@@ -368,7 +368,7 @@ namespace DalreTec.Module
 
         private void DeleteClick()
         {
-            if (!(Connector is not null))
+            if (Connector is null)
             {
                 return;
             }
@@ -480,7 +480,7 @@ namespace DalreTec.Module
 
         private void EditClick()
         {
-            if (!(Connector is not null))
+            if (Connector is null)
             {
                 return;
             }
@@ -499,7 +499,7 @@ namespace DalreTec.Module
 
             if (data.GroupNo == 0)
             {
-                if (!(SettingsFile is not null) || !Directory.Exists(SettingsFile.ObjectPath))
+                if (SettingsFile is null || !Directory.Exists(SettingsFile.ObjectPath))
                 {
                     return;
                 }
@@ -544,7 +544,7 @@ namespace DalreTec.Module
 
         private void RenameItemClick()
         {
-            if (!(Connector is not null))
+            if (Connector is null)
             {
                 return;
             }
@@ -605,7 +605,7 @@ namespace DalreTec.Module
             {
                 if (data.GroupNo == 0)
                 {
-                    if (!(SettingsFile is not null) || !Directory.Exists(SettingsFile.ObjectPath))
+                    if (SettingsFile is null || !Directory.Exists(SettingsFile.ObjectPath))
                     {
                         return;
                     }
