@@ -163,7 +163,7 @@ public partial class CompanyModule : Module.GridView
 	    if (remaining == 0 && Connector.UserHasRights(ModuleId.miContacts, ModuleRights.mrLeader, false) &&
 	        Dialogs.ShowDialog(Base.Res.Message.TheContactNoLongerBelongs, MessageBoxButtons.YesNoCancel) == System.Windows.Forms.DialogResult.Yes)
 	    {
-		    Connector.DoSql("DELETE FROM updates WHERE (parent_type = " + Connector.VarToSql(6) + ") AND (parent_id = " + Connector.VarToSql(Convert.ToString(contactId)) + ");");
+		    Connector.DoSql("DELETE FROM updates WHERE (parent_type = " + Connector.VarToSql((int)ModuleId.miContacts) + ") AND (parent_id = " + Connector.VarToSql(Convert.ToString(contactId)) + ");");
 		    Connector.DoSql("DELETE FROM contact_programs WHERE (contact_id = " + Connector.VarToSql(contactId) + ");");
 		    Connector.DoSql("DELETE FROM contacts WHERE (contacts.id = " + Connector.VarToSql(contactId) + ");");
 	    }

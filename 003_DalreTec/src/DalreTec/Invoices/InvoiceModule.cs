@@ -138,7 +138,7 @@ namespace DalreTec.Invoices
                     0 => "",
                     1 => "invoices.status <= " + Connector.VarToSql(1),
                     2 => "(SELECT MAX(updates.date) FROM updates WHERE (invoices.status <= " + Connector.VarToSql(1) +
-                         ") AND (updates.parent_id = invoices.no) AND (updates.parent_type = " + Connector.VarToSql(17) + ")) < " +
+                         ") AND (updates.parent_id = invoices.no) AND (updates.parent_type = " + Connector.VarToSql((int)ModuleId.miInvoices) + ")) < " +
                          Connector.VarToSql(DateTime.Today.AddDays(-7)),
                     _ => ""
                 },

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Globalization;
 
 using Zentevik.Controls;
+using DalreTec.Base;
 
 namespace DalreTec.Parts
 {
@@ -418,7 +419,7 @@ namespace DalreTec.Parts
             foreach (var row in Rows())
             {
                 Connector.DoInsert("parts", new[] { "no", "name", "revision", "status", "type", "group_no", "weight" }, new object?[] { row.PartNo, row.PartName, row.Revision, 1, 1, row.PartGroup, row.PartWeight });
-                Connector.DoInsert("updates", new[] { "date", "user_name", "action", "parent_type", "parent_id", "comment" }, new object?[] { DateTime.Now, Connector.UserName, 0, 2, row.PartNo, "Importer" });
+                Connector.DoInsert("updates", new[] { "date", "user_name", "action", "parent_type", "parent_id", "comment" }, new object?[] { DateTime.Now, Connector.UserName, (int)DataStatus.dsCreated, (int)ModuleId.miParts, row.PartNo, "Importer" });
                 Connector.DoInsert("part_programs", new[] { "part_no", "program_no" }, new object?[] { row.PartNo, row.Program });
                 if (row.VendorStatus == ImporterVendorStatus.ivsNotLinked)
                     Connector.DoInsert("part_companies", new[] { "part_no", "company_no", "ext_part_no", "price", "purchase_no", "status", "active", "relation", "release_required" },
@@ -438,7 +439,7 @@ namespace DalreTec.Parts
             foreach (var row in Rows())
             {
                 Connector.DoUpdate("parts", new[] { "status" }, new object?[] { 2 }, "no = " + Zentevik.Connector.Connector.VarToSql(row.PartNo), false);
-                Connector.DoInsert("updates", new[] { "date", "user_name", "action", "parent_type", "parent_id", "comment" }, new object[] { DateTime.Now, Connector.UserName, 2, 2, row.PartNo, "Importer" });
+                Connector.DoInsert("updates", new[] { "date", "user_name", "action", "parent_type", "parent_id", "comment" }, new object[] { DateTime.Now, Connector.UserName, (int)DataStatus.dsClosed, (int)ModuleId.miParts, row.PartNo, "Importer" });
 
                 row.StatusText = "Erfolgreich deaktiviert.";
                 row.Status = ImporterStatus.isDone;
@@ -484,7 +485,7 @@ namespace DalreTec.Parts
                 if (cols.Count > 0)
                 {
                     Connector.DoUpdate("parts", cols, vals, "no = " + Zentevik.Connector.Connector.VarToSql(row.PartNo), false);
-                    Connector.DoInsert("updates", new[] { "date", "user_name", "action", "parent_type", "parent_id", "comment" }, new object[] { DateTime.Now, Connector.UserName, 4, 2, row.PartNo, "Importer" });
+                    Connector.DoInsert("updates", new[] { "date", "user_name", "action", "parent_type", "parent_id", "comment" }, new object[] { DateTime.Now, Connector.UserName, (int)DataStatus.dsUpdated, (int)ModuleId.miParts, row.PartNo, "Importer" });
                 }
 
                 if (DeleteProgramsBox.Checked)

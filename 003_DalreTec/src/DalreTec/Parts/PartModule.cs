@@ -752,10 +752,10 @@ namespace DalreTec.Parts
 
             var oldSql = Q(oldNo);
             this.Connector.DoUpdate("parts", new[] { "no" }, new object[] { newNo }, "no = " + oldSql, false);
-            this.Connector.DoUpdate("updates", new[] { "parent_id" }, new object[] { newNo }, "parent_id = " + oldSql + " AND parent_type = " + Connector.VarToSql(2), false);
+            this.Connector.DoUpdate("updates", new[] { "parent_id" }, new object[] { newNo }, "parent_id = " + oldSql + " AND parent_type = " + Connector.VarToSql((int)ModuleId.miParts), false);
             this.Connector.DoUpdate("part_companies", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
             this.Connector.DoUpdate("part_programs", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
-            this.Connector.DoUpdate("attachments", new[] { "parent_id" }, new object[] { newNo }, "parent_id = " + oldSql + " AND parent_type = " + Connector.VarToSql(2), false);
+            this.Connector.DoUpdate("attachments", new[] { "parent_id" }, new object[] { newNo }, "parent_id = " + oldSql + " AND parent_type = " + Connector.VarToSql((int)ModuleId.miParts), false);
             this.Connector.DoUpdate("issue_parts", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
             this.Connector.DoUpdate("inspection_details", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
             this.Connector.DoUpdate("dispatch_details", new[] { "part_no" }, new object[] { newNo }, "part_no = " + oldSql, false);
