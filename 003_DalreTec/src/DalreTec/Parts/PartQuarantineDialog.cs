@@ -864,18 +864,6 @@ namespace DalreTec.Parts
 						SummaryGrid.ContextMenuStrip = _summaryMenu;
 				}
 
-				private int GetTotalQuantityByErrorNo(string errorNo)
-				{
-						for (TreeGridNode treeGridNode = SummaryGrid.GetFirst(); treeGridNode != null; treeGridNode = treeGridNode.NextSibling)
-						{
-								if (treeGridNode.GetData() is QuarantineSummaryData { ErrorNo: var errorNo2 } quarantineSummaryData && errorNo2 == errorNo)
-								{
-										return quarantineSummaryData.Quantity;
-								}
-						}
-						return 0;
-				}
-
 				private void QuarantineReturnItemClick()
 				{
 						QuarantineSummaryData quarantineSummaryData = SummaryGrid.FocusedNode?.GetData() as QuarantineSummaryData;
