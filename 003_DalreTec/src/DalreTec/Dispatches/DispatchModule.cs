@@ -204,9 +204,7 @@ namespace DalreTec.Dispatches
             _dSet = Connector.OpenQuery("SELECT dispatches.*, (SELECT companies.name FROM companies WHERE (no = company_no)) AS company_name FROM dispatches WHERE (no = " + Connector.VarToSql(CurrentData.Id) + ");");
             _editorSource.Table = _dSet;
             ShowHeader();
-            _dcSet = Connector.OpenQuery("SELECT * FROM dispatch_containers WHERE (dispatch_containers.dispatch_no = " + Connector.VarToSql(CurrentData.Id) + ");");
-            _containerSource.Table = _dcSet;
-            _containerSource.Refresh();
+            ReloadContainers();
             DetailSheetChange();
         }
         private void ShowHeader()
