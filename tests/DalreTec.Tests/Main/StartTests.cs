@@ -137,4 +137,25 @@ public class StartTests
 		Assert.Equal(new[] { nameof(ThreadExceptionDialog) }, seen);
 		Assert.True(open);
 	}
+
+	[Fact]
+	public void A_dialog_opened_at_the_start_by_DALRETEC_DIALOG_leaves_the_user_logged_out()
+	{
+		SaveSettings("");
+		Environment.SetEnvironmentVariable("DALRETEC_DIALOG", "logbook");
+		using var window = new MainFrm();
+		try
+		{
+			window.Show();
+			for (var watch = System.Diagnostics.Stopwatch.StartNew(); !Application.OpenForms.OfType<Logbook>().Any() && watch.Elapsed.TotalSeconds < 10; Thread.Sleep(20))
+				Application.DoEvents();
+			// der Dialog ist offen, angemeldet ist niemand
+			Assert.Equal((false, 1), (window.LoggedIn, Application.OpenForms.OfType<Logbook>().Count()));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("DALRETEC_DIALOG", null);
+			window.Close();
+		}
+	}
 }

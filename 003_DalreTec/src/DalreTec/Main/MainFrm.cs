@@ -600,7 +600,6 @@ public class MainFrm : BaseForm
         {
         BeginInvoke(() =>
         {
-            _loggedIn = true;
             switch (dlg)
             {
                 case "setup":
