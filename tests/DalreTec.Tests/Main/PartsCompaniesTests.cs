@@ -178,8 +178,10 @@ public class PartsCompaniesTests
 	public void The_part_import_checks_and_inserts_updates_and_deactivates_pasted_spreadsheet_rows()
 	{
 		using var s = new Session();
-		string program = s.Id("G"), a = s.Id("PA"), b = s.Id("PB");
+		string program = s.Id("G"), a = s.Id("PA"), b = s.Id("PB"), vendor = s.Id("L");
 		s.Add("programs", "no", ("no", program), ("name", program));
+		s.Add("companies", "no", ("no", vendor), ("name", vendor));
+		s.Cleanup($"DELETE FROM part_companies WHERE company_no = {Connector.VarToSql(vendor)}");
 		foreach (string part in new[] { a, b })
 			s.Cleanup($"DELETE FROM parts WHERE no = {Connector.VarToSql(part)}");
 		s.Cleanup($"DELETE FROM part_programs WHERE program_no = {Connector.VarToSql(program)}");
@@ -187,11 +189,11 @@ public class PartsCompaniesTests
 		var module = s.Open<PartModule>(ModuleId.miParts);
 
 		// Zeilen, wie sie eine Tabellenkalkulation in die Zwischenablage legt: Tabulatoren, CR LF
-		void Import(Form form, string mode, params string[] rows)
+		void Import(Form form, string boxes, params string[] rows)
 		{
-			if (mode != "")
+			foreach (string mode in boxes.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
-				// Das Kästchen der Aktion liegt frei und wird angeklickt
+				// Das Kästchen der Aktion (und der Option) liegt frei und wird angeklickt
 				var box = Modal.Find<AcCheckBox>(form, mode);
 				Assert.Same(box, box.Parent.GetChildAtPoint(box.Location + new Size(5, 5)));
 				Click(box, 5, 5);
@@ -203,8 +205,9 @@ public class PartsCompaniesTests
 		}
 		using (var modal = new Modal(form =>
 		{
-			Import(form, "", $"{a}\tDeckel oben\tA\t1,5\tKunststoffteile\t\t\t\t{program}\t", $"{b}\tDeckel unten\tA\t\t\t\t\t\t{program}\t");
-			Import(form, "ActionUpdateButton", $"{a}\tDeckel oben lackiert\tB\t\t\t\t\t\t\t");
+			Import(form, "", $"{a}\tDeckel oben\tA\t1,5\tKunststoffteile\t{vendor}\t\t\t{program}\t", $"{b}\tDeckel unten\tA\t\t\t\t\t\t{program}\t");
+			// Aktualisieren mit "Vorhandene Lieferanten deaktivieren": der genannte Lieferant bleibt aktiv
+			Import(form, "ActionUpdateButton DeactiveVendorsBox", $"{a}\tDeckel oben lackiert\tB\t\t\t{vendor}\tL-4711\t\t\t");
 			Import(form, "ActionDeactivateButton", $"{b}\t\t\t\t\t\t\t\t\t");
 			Modal.Click(form, "CloseButton");
 		}, Modal.Yes, Modal.Yes, Modal.Yes, Modal.Yes, Modal.Yes))
@@ -216,6 +219,7 @@ public class PartsCompaniesTests
 		Assert.Equal(new[] { $"{a}|Deckel oben lackiert|B|1|2", $"{b}|Deckel unten|A|2|0" },
 			Column(s.Db, $"SELECT no, name, revision, status, group_no FROM parts WHERE no IN ({Connector.VarToSql(a)}, {Connector.VarToSql(b)}) ORDER BY no"));
 		Assert.Equal(1.5m, Convert.ToDecimal(s.Db.GetValue("weight", "parts", "no = " + Connector.VarToSql(a))));
+		Assert.Equal(new[] { $"{a}|255|L-4711" }, Column(s.Db, $"SELECT part_no, active, ext_part_no FROM part_companies WHERE company_no = {Connector.VarToSql(vendor)}"));
 	}
 
 	[Fact]

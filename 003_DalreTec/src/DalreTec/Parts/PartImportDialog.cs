@@ -528,6 +528,12 @@ namespace DalreTec.Parts
                         colsV.Add("purchase_no");
                         valsV.Add(row.PurchaseNo);
                     }
+                    // Der importierte Lieferant bleibt aktiv, wenn die übrigen deaktiviert wurden
+                    if (DeactiveVendorsBox.Checked)
+                    {
+                        colsV.Add("active");
+                        valsV.Add(255);
+                    }
 
                     if (colsV.Count > 0)
                     {
