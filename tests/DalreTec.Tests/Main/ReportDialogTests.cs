@@ -1,6 +1,7 @@
 using DalreTec.Base;
 using DalreTec.Reports;
 using Zentevik.Connector;
+using UglyToad.PdfPig;
 using Zentevik.Controls;
 
 namespace DalreTec.Tests;
@@ -44,6 +45,34 @@ public class ReportDialogTests
 		finally
 		{
 			c.DoSql("DELETE FROM reports WHERE name = " + Connector.VarToSql(name + ".json"));
+		}
+	}
+
+	[Fact]
+	public void Senden_mails_the_report_as_a_PDF_protected_by_its_send_password()
+	{
+		// Der Mail-Entwurf geht an xdg-open; "true" als Browser nimmt ihn an, ohne etwas zu öffnen
+		Environment.SetEnvironmentVariable("BROWSER", "true");
+		using var c = TestDb.Open();
+		string name = "Versand " + Guid.NewGuid().ToString("N").Substring(0, 8);
+		c.DoInsert("reports", new[] { "name", "module_id", "password", "mail_list", "mail_subject" },
+			new object[] { name + ".fr3", (int)ModuleId.miIssues, "Geheim-4711", "qs@example.com", "Reklamation %no" });
+		try
+		{
+			uint id = Convert.ToUInt32(c.GetValue("id", "reports", "name = " + Connector.VarToSql(name + ".fr3")));
+			Assert.True(ReportBlob.Save(c, id, File.ReadAllBytes(ReportTemplateTests.DataFile("Sample.fr3"))));
+			var report = new DalretecReport(c, id);
+			// wie ReportDialog: mit Passwortschutz, die Mail wird vor dem Senden gezeigt
+			Assert.True(report.Send("", true, true), report.LastError);
+			byte[] attachment = File.ReadAllBytes(Path.Combine(Path.GetTempPath(), name + ".pdf"));
+			Assert.ThrowsAny<Exception>(() => PdfDocument.Open(attachment).GetPage(1));
+			using var pdf = PdfDocument.Open(attachment, new ParsingOptions { Password = "Geheim-4711" });
+			Assert.Contains("Reklamationsliste", pdf.GetPage(1).Text);
+		}
+		finally
+		{
+			c.DoSql("DELETE FROM reports WHERE name = " + Connector.VarToSql(name + ".fr3"));
+			Environment.SetEnvironmentVariable("BROWSER", null);
 		}
 	}
 }

@@ -256,6 +256,13 @@ public sealed class DalretecReport
 
 		string attachment = Path.Combine( Path.GetTempPath(), FileName + ".pdf" );
 		File.Copy( ExportPath, attachment, true );
+		// When asked for, the report's send password protects the attached PDF.
+		if( requestPassword && PasswordSend != "" )
+			using( PdfSharp.Pdf.PdfDocument pdf = PdfSharp.Pdf.IO.PdfReader.Open( ExportPath, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify ) )
+			{
+				pdf.SecuritySettings.UserPassword = PasswordSend;
+				pdf.Save( attachment );
+			}
 
 		// "%no" in the subject is replaced by the first text parameter.
 		string subject = SubjectText.Replace( "%no", _paramText[0], StringComparison.OrdinalIgnoreCase );
