@@ -1,7 +1,7 @@
 using DalreTec.Base;
 using DalreTec.Reports;
-using Zentevik.Connector;
 using UglyToad.PdfPig;
+using Zentevik.Connector;
 using Zentevik.Controls;
 
 namespace DalreTec.Tests;
